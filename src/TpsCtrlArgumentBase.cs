@@ -4,7 +4,6 @@ using System.Collections;
 using DRAVEVIO.Robotics.Tps.Windows.Forms;
 using DRAVEVIO.Robotics.Dcl;
 using DRAVEVIO.Robotics.Dcl.Rapid;
-using DRAVEVIO.Robotics.Dcl.FileSystem;
 using DRAVEVIO.Robotics.Dcl.Base;
 using DRAVEVIO.Robotics.Tps.Controls.TpsCtrlChangeInstrucution;
 using DRAVEVIO.Robotics.Tps.Resources;
