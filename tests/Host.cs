@@ -1,0 +1,54 @@
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using DRAVEVIO.Robotics.Dcl;
+using DRAVEVIO.Robotics.Dcl.Rapid;
+using DRAVEVIO.Robotics.Tps.Controls;
+using DRAVEVIO.Robotics.Tps.Windows.Forms;
+
+namespace DRAVEVIO.Robotics.Tps.Controls.Tests
+{
+    /// <summary>Test helper: does the host program editor's part and finds open dialogs.</summary>
+    internal static class Host
+    {
+        public static Form NewForm()
+        {
+            Form form = new Form();
+            form.ClientSize = new System.Drawing.Size(640, 480);
+            form.Show();
+            return form;
+        }
+
+        /// <summary>The front-most visible dialog of type T below root, or null.</summary>
+        public static T Find<T>(Control root) where T : Control
+        {
+            foreach (Control child in root.Controls)
+            {
+                T inner = Find<T>(child);
+                if (inner != null)
+                {
+                    return inner;
+                }
+                if (child is T && child.Visible)
+                {
+                    return (T)child;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>Answers the newest open message box and returns its text.</summary>
+        public static string Answer(DialogResult result)
+        {
+            MessageBoxForm box = GTPUMessageBox.OpenBoxes.Last();
+            string message = box.Message;
+            box.Press(result);
+            return message;
+        }
+
+        public static void Click(GTPUMasterDialog dialog, int menuIndex)
+        {
+            dialog.Menu.MenuItems[menuIndex].PerformClick();
+        }
+    }
+}
