@@ -1,5 +1,7 @@
 // Stand-in for the controller data layer: instructions and their parameters.
 using System;
+using System.Linq;
+using DRAVEVIO.Robotics.Dcl.Model;
 
 namespace DRAVEVIO.Robotics.Dcl.Rapid
 {
@@ -62,39 +64,61 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
     /// <summary>A parsed instruction statement.</summary>
     public class Instruction
     {
+        private readonly InstructionInfo _info;
+
+        /// <summary>
+        /// Parses the call at pos: every declared parameter, in declaration order, with the
+        /// argument given for it (Value; "&lt;EXP&gt;" for a missing required one) and Visible
+        /// for optional ones that are present.
+        /// </summary>
         public Instruction(string moduleUrl, TextPos pos, Module module)
         {
-            throw new NotImplementedException();
+            Node call = module.Call(pos);
+            Node routine = Ctl.Callee(call);
+            if (routine == null)
+            {
+                throw Ctl.Error("Unknown instruction " + call.Name);
+            }
+            var given = Ctl.Match(call, routine);
+            _info = new InstructionInfo { Name = routine.Name };
+            _info.Parameters = module.GetRoutineInstrParameters(Ctl.Url(routine));
+            foreach (InstructionParameter p in _info.Parameters)
+            {
+                Node arg = given.FirstOrDefault(kv => kv.Value != null && Ctl.Eq(kv.Value.Name, p.Name)).Key;
+                p.Visible = arg != null || p.Required;
+                p.Value = arg == null ? (p.Required ? "<EXP>" : "") : arg.Kids.Count > 0 ? arg.Kids[0].Text : "";
+            }
         }
 
         public Instruction(InstructionInfo info, Module module)
         {
-            throw new NotImplementedException();
+            _info = info;
         }
 
         public InstructionInfo Info
         {
-            get { throw new NotImplementedException(); }
+            get { return _info; }
         }
 
         public InstructionInfo InstructionInformation
         {
-            get { throw new NotImplementedException(); }
+            get { return _info; }
         }
 
         public string GetInstructionName()
         {
-            throw new NotImplementedException();
+            return _info.Name;
         }
 
         public InstructionParameter[] GetInstructionParameters()
         {
-            throw new NotImplementedException();
+            return _info.Parameters ?? new InstructionParameter[0];
         }
 
+        /// <summary>True for an aggregate literal such as a robtarget written in the call.</summary>
         public bool CheckIfValueIsAliteral(string value)
         {
-            throw new NotImplementedException();
+            return value != null && value.Trim().StartsWith("[");
         }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the controller data layer: symbol handles, properties and search hits.
 using System;
+using DRAVEVIO.Robotics.Dcl.Model;
 
 namespace DRAVEVIO.Robotics.Dcl.Rapid
 {
@@ -24,29 +25,44 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
     public class Symbol
     {
+        private SymbolData _properties;
+        private readonly SymbolInfo _info;
+
         public Symbol(SymbolInfo info, Module module)
         {
-            throw new NotImplementedException();
+            _info = info;
         }
 
+        /// <summary>The symbol's properties, read once (callers set Mode on them).</summary>
         public SymbolData Properties
         {
-            get { throw new NotImplementedException(); }
+            get
+            {
+                if (_properties == null)
+                {
+                    Node n = _info == null ? null : Ctl.Resolve(_info.SymbolUrl);
+                    if (n == null)
+                    {
+                        throw Ctl.Error("No symbol " + (_info == null ? "" : _info.SymbolUrl));
+                    }
+                    _properties = Ctl.Data(n);
+                }
+                return _properties;
+            }
         }
     }
 
     /// <summary>A search hit: name, kind, URLs and two kind-dependent properties.</summary>
-    public class RobSymbolDynamic
+    public class RobSymbolDynamic : SymbolInfo
     {
         public RobSymbolDynamic(string name, string url, SymbolType type)
         {
             Name = name;
             Url = url;
+            SymbolUrl = Ctl.Strip(url);
             Type = type;
         }
 
-        public string Name { get; set; }
-        public string Url { get; set; }
         public SymbolType Type { get; set; }
         public string NameOfDataType { get; set; }
         public string UrlOfDataType { get; set; }
@@ -55,7 +71,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
         public static int GetDimension(RobSymbolDynamic symbol)
         {
-            throw new NotImplementedException();
+            return symbol.Prop4 is Array ? ((Array)symbol.Prop4).Length : symbol.Prop4 is int ? (int)symbol.Prop4 : 0;
         }
     }
 
@@ -63,7 +79,17 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
     {
         public static ModuleInfo CreateFromUrl(string url)
         {
-            throw new NotImplementedException();
+            string[] p = Ctl.Parts(url);
+            if (p.Length < 3 || p[0] != "RAPID")
+            {
+                throw Ctl.Error("Not a module URL: " + url);
+            }
+            return new ModuleInfo { Url = Ctl.Full("RAPID/" + p[1] + "/" + p[2]), TaskInfo = TaskInfo.CreateFromUrl(url) };
+        }
+
+        public string Name
+        {
+            get { return Ctl.Parts(Url)[2]; }
         }
 
         public string Url { get; set; }
@@ -74,7 +100,12 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
     {
         public static TaskInfo CreateFromUrl(string url)
         {
-            throw new NotImplementedException();
+            string[] p = Ctl.Parts(url);
+            if (p.Length < 2 || p[0] != "RAPID")
+            {
+                throw Ctl.Error("Not a task URL: " + url);
+            }
+            return new TaskInfo { Name = p[1], Url = Ctl.Full("RAPID/" + p[1]) };
         }
 
         public string Name { get; set; }
@@ -85,7 +116,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
     {
         public static RoutineInfo CreateFromUrl(string url)
         {
-            throw new NotImplementedException();
+            return new RoutineInfo { SymbolUrl = Ctl.Strip(url) };
         }
 
         public string SymbolUrl { get; set; }
@@ -100,11 +131,14 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         public string DataType { get; set; }
     }
 
+    /// <summary>The children of an instruction: its data object reference is its first argument passed by reference.</summary>
     public class ObjectChildren
     {
+        internal TextPos Reference;
+
         public TextPos GetDataObjectReference()
         {
-            throw new NotImplementedException();
+            return Reference ?? new TextPos();
         }
     }
 
