@@ -68,7 +68,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
         /// <summary>
         /// Parses the call at pos: every declared parameter, in declaration order, with the
-        /// argument given for it (Value; "&lt;EXP&gt;" for a missing required one) and Visible
+        /// argument given for it (Value; "&lt;EXP&gt;" for a missing one but a switch) and Visible
         /// for optional ones that are present.
         /// </summary>
         public Instruction(string moduleUrl, TextPos pos, Module module)
@@ -86,7 +86,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 Node arg = given.FirstOrDefault(kv => kv.Value != null && Ctl.Eq(kv.Value.Name, p.Name)).Key;
                 p.Visible = arg != null || p.Required;
-                p.Value = arg == null ? (p.Required ? "<EXP>" : "") : arg.Kids.Count > 0 ? arg.Kids[0].Text : "";
+                p.Value = arg == null ? (p.DataType != "switch" ? "<EXP>" : "") : arg.Kids.Count > 0 ? arg.Kids[0].Text : "";
             }
         }
 

@@ -1,0 +1,142 @@
+using System.Linq;
+using System.Windows.Forms;
+using DRAVEVIO.Robotics.Dcl;
+using DRAVEVIO.Robotics.Dcl.Rapid;
+using DRAVEVIO.Robotics.Controllers.RapidDomain;
+using DRAVEVIO.Robotics.Tps.Controls;
+using DRAVEVIO.Robotics.Tps.Windows.Forms;
+using Xunit;
+using ListView = DRAVEVIO.Robotics.Tps.Windows.Forms.ListView;
+using ListViewItem = DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem;
+using TabControl = System.Windows.Forms.TabControl;
+
+namespace DRAVEVIO.Robotics.Tps.Controls.Tests
+{
+    /// <summary>Issue 6: changing an instruction's arguments, driven as the program editor drives it.</summary>
+    public class Jobs6Tests
+    {
+        private Form _form = Host.NewForm();
+
+        /// <summary>Opens the editor on the instruction at the row of the sample module and activates an argument row.</summary>
+        private TpsCtrlChangeInstruction Open(int row, int column, out TpsCtrlChangeArgument argument, int argumentRow)
+        {
+            TpsCtrlChangeInstruction editor = Host.Open(_form, Host.Load("demo", "JobsDemo"), row, column, 0);
+            Host.Find<ListView>(editor).ActivateItem(argumentRow);
+            argument = Host.Find<TpsCtrlChangeArgument>(_form);
+            return editor;
+        }
+
+        private static string[] Rows(ListView list)
+        {
+            return list.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
+        }
+
+        private static void Pick(ListView list, string text)
+        {
+            list.ActivateItem(System.Array.IndexOf(Rows(list), text));
+        }
+
+        private static string Ok(TpsCtrlChangeInstruction editor)
+        {
+            editor.ActionItem.PerformClick();
+            Assert.Equal(DialogResult.OK, editor.DialogResult);
+            return editor.InstructionText;
+        }
+
+        [Fact]
+        public void PicksAnotherRobtargetForToPoint()
+        {
+            TpsCtrlChangeInstruction editor = Host.Open(_form, Host.Load("demo", "JobsDemo"), 19, 11, 0);
+            ListView list = Host.Find<ListView>(editor);
+            Assert.Equal(new[] { "ToPoint", "Speed", "Zone", "Tool" }, Rows(list));
+            list.ActivateItem(0);
+            TpsCtrlChangeArgument argument = Host.Find<TpsCtrlChangeArgument>(_form);
+            TpsCtrlArgumentBrowser data = Host.Find<TpsCtrlArgumentBrowser>(argument);
+            Assert.Equal(new[] { "New...", "*", "p10", "p20" }, Rows(data));
+            Pick(data, "p20");
+            argument.ActionItem.PerformClick();
+            Assert.Equal("MoveL p20, v1000, z50, tool0;", Ok(editor));
+
+            editor = Open(19, 11, out argument, 0);
+            Pick(Host.Find<TpsCtrlArgumentBrowser>(argument), "p20");
+            argument.CancelItem.PerformClick();
+            Assert.False(editor.ActionItem.Enabled);
+            editor.CancelItem.PerformClick();
+            Assert.Equal("MoveL p10, v1000, z50, tool0;", editor.InstructionText);
+        }
+
+        [Fact]
+        public void StarWritesTheCurrentPosition()
+        {
+            TpsCtrlChangeArgument argument;
+            TpsCtrlChangeInstruction editor = Open(19, 11, out argument, 0);
+            Pick(Host.Find<TpsCtrlArgumentBrowser>(argument), "*");
+            Assert.Equal("* ,", Host.Find<TpsCtrlArgumentViewser>(argument).Arguments[1].FormatedText);
+            argument.ActionItem.PerformClick();
+            RobTarget position = new RobTarget();
+            position.FillFromString(VirtualController.CurrentRobTarget);
+            Assert.Equal("MoveL " + position + ", v1000, z50, tool0;", Ok(editor));
+        }
+
+        [Fact]
+        public void FunctionFromTheFunctionsTabGoesThroughTheExpressionEditor()
+        {
+            TpsCtrlChangeArgument argument;
+            TpsCtrlChangeInstruction editor = Open(23, 14, out argument, 0);
+            TabControl tabs = Host.Find<TabControl>(argument);
+            tabs.SelectedIndex = 1;
+            ListView functions = Host.Find<ListView>(tabs.TabPages[1]);
+            Assert.Contains("Abs", Rows(functions));
+            Assert.Contains("addUp", Rows(functions));
+            Assert.DoesNotContain("NumToStr", Rows(functions));
+            Pick(functions, "Abs");
+            Assert.Equal("Abs(<EXP>)", argument.InstructionInfo.Parameters.Single(p => p.Name == "Time").Value);
+
+            GTPUMasterDialog expressionEditor = Host.Find<GTPUMasterDialog>(_form);
+            Assert.Equal("TpsCtrlExpressionEditor", expressionEditor.GetType().Name);
+            Pick(Host.Find<ListView>(Host.Find<TabControl>(expressionEditor).TabPages[0]), "reg1");
+            expressionEditor.ActionItem.PerformClick();
+            argument.ActionItem.PerformClick();
+            Assert.Equal("WaitTime Abs(reg1);", Ok(editor));
+        }
+
+        [Fact]
+        public void OptionalArgumentsAreShownAndHidden()
+        {
+            TpsCtrlChangeInstruction editor = Host.Open(_form, Host.Load("demo", "JobsDemo"), 19, 11, 0);
+            Host.Click(editor, 0); // Optional arguments
+            GTPUMasterDialog optional = Host.Find<TpsCtrlChangeInstrucution.TpsCtrlOptionalParameters>(_form);
+            ListView rows = Host.Find<ListView>(optional);
+            Toggle(optional, rows, "\\Conc", 0); // Show
+            Toggle(optional, rows, "\\WObj", 0);
+            Host.Answer(DialogResult.No); // the work object question: stays hidden
+            Assert.Equal("   [\\WObj]", rows.SelectedItem.Text);
+            Toggle(optional, rows, "\\WObj", 0);
+            Host.Answer(DialogResult.Yes);
+            Toggle(optional, rows, "\\T", -1); // the \V || \T group opens the alternatives
+            GTPUMasterDialog alternatives = Host.Find<GTPUMasterDialog>(_form);
+            Assert.Equal(new[] { "\\V", "\\T" }, Rows(Host.Find<ListView>(alternatives)));
+            Toggle(alternatives, Host.Find<ListView>(alternatives), "\\T", 0);
+            alternatives.ActionItem.PerformClick();
+            Assert.Equal("   [\\V]   ||   \\T", rows.Items[3].Text);
+            optional.ActionItem.PerformClick();
+            Assert.Equal(new[] { "Conc", "ToPoint", "Speed", "T", "Zone", "Tool", "WObj" }, Rows(Host.Find<ListView>(editor)));
+
+            Host.Click(editor, 0);
+            optional = Host.Find<TpsCtrlChangeInstrucution.TpsCtrlOptionalParameters>(_form);
+            Toggle(optional, Host.Find<ListView>(optional), "\\Conc", 1); // Hide
+            optional.ActionItem.PerformClick();
+            Assert.Equal("MoveL p10, v1000\\T:=<EXP>, z50, tool0\\WObj:=<EXP>;", Ok(editor));
+        }
+
+        /// <summary>Activates the row containing the text, then taps the menu item (if any).</summary>
+        private static void Toggle(GTPUMasterDialog dialog, ListView rows, string text, int menuIndex)
+        {
+            rows.ActivateItem(System.Array.FindIndex(Rows(rows), r => r.Contains(text)));
+            if (menuIndex >= 0)
+            {
+                Host.Click(dialog, menuIndex);
+            }
+        }
+    }
+}
