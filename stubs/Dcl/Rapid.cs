@@ -84,6 +84,10 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     : routine != null ? routine.Descendants().Where(k => k.IsSymbol && k.Routine == routine)
                     : m != null ? m.Root.Kids.Where(k => k.IsSymbol) : prog.Sys.Root.Kids.Where(k => k.IsSymbol);
             }
+            else if (p.Method == SymbolSearchMethod.ListAll && row == 0)
+            {
+                c = prog.Symbols.Where(k => k.Module == m || prog.Visible(k, m, 0, 0));
+            }
             else
             {
                 c = prog.Search(m, row, col, null);
