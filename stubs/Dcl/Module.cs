@@ -74,17 +74,17 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             };
         }
 
-        /// <summary>The object type of a statement; a call with placeholder arguments is INSTRUCTION_PH.</summary>
+        /// <summary>The object type of a statement; a call with /// <summary>The object type of a statement; a call with placeholder arguments is INSTRUCTION_PH.</summary>lt;EXP/// <summary>The object type of a statement; a call with placeholder arguments is INSTRUCTION_PH.</summary>gt;//// <summary>The object type of a statement; a call with placeholder arguments is INSTRUCTION_PH.</summary>lt;ARG/// <summary>The object type of a statement; a call with placeholder arguments is INSTRUCTION_PH.</summary>gt; placeholders is INSTRUCTION_PH.</summary>
         static ObjectType StatementType(Node s)
         {
             switch (s.Kind)
             {
                 case NodeKind.Call:
-                    return s.Ph != null ? ObjectType.ROUTINE_CALL_PH : s.Descendants().Any(d => d.Ph != null) ? ObjectType.INSTRUCTION_PH : ObjectType.INSTRUCTION;
+                    return s.Ph != null ? ObjectType.ROUTINE_CALL_PH : ObjectType.INSTRUCTION_PH;
                 case NodeKind.SmtPh:
                     return ObjectType.ROUTINE_CALL_PH;
                 case NodeKind.Assign:
-                    return ObjectType.ASSIGN_STATEMENT;
+                    return ObjectType.INSTRUCTION;
                 case NodeKind.If:
                     return ObjectType.IF_STATEMENT;
                 case NodeKind.ElseIf:
@@ -118,8 +118,8 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
         /// <summary>
         /// THIS_LEVEL: the object at pos (a statement, or a part of one: placeholders are
-        /// PLACE_HOLDER, a FOR variable EXPRESSION_PH, a call's routine name ROUTINE_CALL_PH, an
-        /// argument of a call INSTRUCTION_PH, other parts take their statement's type).
+        /// PLACE_HOLDER, a FOR variable EXPRESSION_PH, a call's routine name ROUTINE_CALL_PH,
+        /// parts of an assignment ASSIGN_STATEMENT, other parts take their statement's type).
         /// NEXT_LEVEL: the first part of the statement at pos (a call's routine name, an
         /// assignment's target). TARGET: the statement a part belongs to (null for a statement
         /// outside a compound one). Definition: the declaration of the data referenced at pos.
@@ -169,11 +169,11 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 return Obj(n, ObjectType.EXPRESSION_PH);
             }
-            if (st != null && st.Kind == NodeKind.Call)
+            if (st != null && st.Kind == NodeKind.Call && n.Span.Same(st.NameSpan))
             {
-                return Obj(n, n.Span.Same(st.NameSpan) ? ObjectType.ROUTINE_CALL_PH : ObjectType.INSTRUCTION_PH);
+                return Obj(n, ObjectType.ROUTINE_CALL_PH);
             }
-            return Obj(n, st == null ? ObjectType.UNKNOWN : StatementType(st));
+            return Obj(n, st == null ? ObjectType.UNKNOWN : st.Kind == NodeKind.Assign ? ObjectType.ASSIGN_STATEMENT : StatementType(st));
         }
 
         public ObjectInfo GetStatement(TextPos pos)
@@ -196,11 +196,13 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             return st;
         }
 
+        /// <summary>The data object reference: an assignment's target, or a call's first argument passed by reference.</summary>
         public object GetObjectChildren(TextPos pos)
         {
-            Node call = Call(pos);
-            var refArg = Ctl.Match(call, Ctl.Callee(call)).FirstOrDefault(kv => kv.Value != null && kv.Value.Mode != "");
-            return new ObjectChildren { Reference = refArg.Key == null ? null : Ctl.Pos(refArg.Key.Span, Info) };
+            Node st = Statement(At(pos));
+            Node r = st == null ? null : st.Kind == NodeKind.Assign ? st.Kid("target")
+                : st.Kind == NodeKind.Call ? Ctl.Match(st, Ctl.Callee(st)).FirstOrDefault(kv => kv.Value != null && kv.Value.Mode != "").Key : null;
+            return new ObjectChildren { Reference = r == null ? null : Ctl.Pos((r.Kids.FirstOrDefault() ?? r).Span, Info) };
         }
 
         /// <summary>Statement: the rows of a routine's statements. Declarations: the rows of the module's data declarations.</summary>
