@@ -19,6 +19,24 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             return form;
         }
 
+        /// <summary>Loads the modules of tests/data/NAME (or the sample module for "demo").</summary>
+        public static ModuleInfo Load(string folder, string module)
+        {
+            VirtualController.Load(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "data", folder));
+            return ModuleInfo.CreateFromUrl(DclBase.ControllerUrl + "/RAPID/T_ROB1/" + module);
+        }
+
+        /// <summary>Opens the change-instruction editor on the object at row/column, as the host does.</summary>
+        public static TpsCtrlChangeInstruction Open(Form host, ModuleInfo moduleInfo, int row, int column, int argNo)
+        {
+            Module module = new Module(moduleInfo);
+            ObjectInfo objectInfo = module.GetObject(new TextPos(moduleInfo, row, column, row, column), ObjectDestination.THIS_LEVEL);
+            string text = module.GetText(objectInfo.Position).TrimEnd('\n');
+            TpsCtrlChangeInstruction editor = new TpsCtrlChangeInstruction(objectInfo, moduleInfo, text, argNo);
+            editor.ShowMe(host);
+            return editor;
+        }
+
         /// <summary>The front-most visible dialog of type T below root, or null.</summary>
         public static T Find<T>(Control root) where T : Control
         {
