@@ -83,7 +83,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             this.Icon = _tpsRM.GetImage("tpu-rapidEditor16.png");
             this.LabelItemType.Text = _tpsRM.GetString("VIEWRCO_TXT_ROUTDECLDTYE");
             this.LabelAction.Text = _tpsRM.GetString("VIEWRDA_TXT_ACTION");
-            this.Menu = new MainMenu();
+            this.Menu = new DRAVEVIO.Robotics.Tps.Windows.Forms.MainMenu();
             this.ActionItemEnabled = true;
             this.CancelItemEnabled = true;
             this.ActionItem.Text = _tpsRM.GetString("COMMON_TXT_OK");
