@@ -124,6 +124,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         {
             Button bt = new Button();
             bt.Text = text;
+            bt.Name = text;
             bt.Location = location;
             bt.Size = new Size(width, 38);
             bt.Click += click;

@@ -492,9 +492,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls {
 			try {
 				if (_listView.SelectedItem != null) {
 
-					// Reference and label entries are inserted by name as they stand; other types
-					// get an instruction template generated for the routine.
-					if (_filter != SymbolType.Reference && _filter != SymbolType.Label) {
+					// Reference, label and trap entries are inserted by name as they stand; other
+					// types get an instruction template generated for the routine.
+					if (_filter != SymbolType.Reference && _filter != SymbolType.Label && _filter != SymbolType.Trap) {
 						SymbolInfo symbolInfo = (SymbolInfo)_listView.SelectedItem.Tag;
 						TextCollection textCollection = _module.GenerateInstructionTemplate(symbolInfo.Name, _selectedText);
 						if (textCollection != null && textCollection.Count > 0) {

@@ -145,10 +145,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     : (storage == "PERS" ? SymbolType.Persistent : SymbolType.Constant);
                 base.ActionItem_Click(sender, e);
             }
-            catch (GeneralException gex)
-            {
-                ExceptionHelp.HandleException(this, "ActionItem_Click", gex);
-            }
             catch (System.Exception ex)
             {
                 ExceptionHelp.HandleException(this, "ActionItem_Click", ex);
@@ -190,9 +186,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 SearchPropertiesLimited sp;
                 SearchPropertiesLimited.ResetSearchProperties(out sp);
                 sp.Types = SymbolType.Constant | SymbolType.Variable | SymbolType.Persistent | SymbolType.Routine | SymbolType.Function;
-                sp.Method = SymbolSearchMethod.PatternMatching;
-                sp.LocalVisibility = true;
-                return rapid.SearchSymbols(sp, string.Empty, "^" + name + "$", moduleUrl).Length > 0;
+                sp.Method = SymbolSearchMethod.ListAll;
+                return rapid.SearchSymbols(sp, string.Empty, name, moduleUrl).Length > 0;
             }
         }
 

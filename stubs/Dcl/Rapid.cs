@@ -91,10 +91,6 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             else
             {
                 c = prog.Search(m, row, col, null);
-                if (p.Method == SymbolSearchMethod.SYM_LOCAL_ONLY)
-                {
-                    c = c.Where(k => k.Scope != null);
-                }
             }
             string type = string.IsNullOrEmpty(dataTypeUrl) || dataTypeUrl.Contains("ANYTYPE#") ? null : Ctl.Parts(dataTypeUrl).LastOrDefault();
             Regex re = null;
