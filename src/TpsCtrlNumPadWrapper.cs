@@ -92,6 +92,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         {
             Button bt = new Button();
             bt.Text = text;
+            bt.Name = text;
             bt.Location = location;
             bt.Size = new Size(width, 40);
             bt.Click += click;
@@ -104,7 +105,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             base.OnParentChanged(e);
             // Stands at the right edge of the owner, beside the narrowed lists.
             if (Parent != null)
-                this.Location = new Point(Parent.Width - this.Width, Math.Max(0, Parent.Height - this.Height - 42));
+                this.Location = new Point(Parent.ClientSize.Width - this.Width, Math.Max(0, Parent.ClientSize.Height - this.Height - 42));
         }
 
         private void UpdateLimits()
