@@ -9,6 +9,7 @@ using Xunit;
 using ListView = DRAVEVIO.Robotics.Tps.Windows.Forms.ListView;
 using ListViewItem = DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem;
 using TabControl = System.Windows.Forms.TabControl;
+using Button = System.Windows.Forms.Button;
 
 namespace DRAVEVIO.Robotics.Tps.Controls.Tests
 {
@@ -127,6 +128,38 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Toggle(optional, Host.Find<ListView>(optional), "\\Conc", 1); // Hide
             optional.ActionItem.PerformClick();
             Assert.Equal("MoveL p10, v1000\\T:=<EXP>, z50, tool0\\WObj:=<EXP>;", Ok(editor));
+        }
+
+        [Fact]
+        public void NumberPadWritesANumber()
+        {
+            TpsCtrlChangeArgument argument;
+            TpsCtrlChangeInstruction editor = Open(23, 14, out argument, 0);
+            Host.Click(argument, 1); // 123...
+            Control pad = Host.Find<TpsCtrlNumPadWrapper>(argument);
+            ((Button)pad.Controls["2"]).PerformClick();
+            ((Button)pad.Controls["NumPadOK"]).PerformClick();
+            Assert.Null(Host.Find<TpsCtrlNumPadWrapper>(argument));
+            argument.ActionItem.PerformClick();
+            Assert.Equal("WaitTime 2;", Ok(editor));
+        }
+
+        [Fact]
+        public void AnytypeArgumentBrowsesTheChosenDataType()
+        {
+            TpsCtrlChangeArgument argument;
+            TpsCtrlChangeInstruction editor = Open(25, 16, out argument, 1);
+            TpsCtrlArgumentBrowser data = Host.Find<TpsCtrlArgumentBrowser>(argument);
+            Assert.Contains("reg1", Rows(data)); // reg2 is a num
+            argument.Menu.MenuItems[3].MenuItems[0].PerformClick(); // Edit > Change data type
+            GTPUMasterDialog types = Host.Find<GTPUMasterDialog>(_form);
+            Assert.Equal("TpsCtrlChangeDataType", types.GetType().Name);
+            Pick(Host.Find<ListView>(types), "bool");
+            types.ActionItem.PerformClick();
+            Assert.Equal(new[] { "New...", "TRUE", "FALSE", "flag" }, Rows(data));
+            Pick(data, "flag");
+            argument.ActionItem.PerformClick();
+            Assert.Equal("SetDataVal \"reg1\", flag;", Ok(editor));
         }
 
         /// <summary>Activates the row containing the text, then taps the menu item (if any).</summary>
