@@ -1757,6 +1757,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					_instructionInfo = _currentInstruction.InstructionInformation;
 					
 					LabelItem.Text = _currentInstruction.GetInstructionName();
+					ProcessRapidMetaDataXmlFiles();
 					InitArgumentList();
 
 					// The optional-arguments menu entry is removed for instructions whose
@@ -2632,7 +2633,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					}
 					}
 				}
-				// The site rules are read only from the copy under /Temp.
+				// The site rules are read from their copy under /Temp, fetched from (HOME$).
+				if(downloader.FileExists(_srcCUSTOMER_XML))
+					downloader.GetFileUsingPath(_srcCUSTOMER_XML, _desCUSTOMER_XML);
 				if(System.IO.File.Exists(_desCUSTOMER_XML))
 				{
 					// if the Edit tag has an attribute && value show hide the parameter

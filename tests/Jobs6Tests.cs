@@ -1,4 +1,8 @@
+using System;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Resources;
 using System.Windows.Forms;
 using DRAVEVIO.Robotics.Dcl;
 using DRAVEVIO.Robotics.Dcl.Rapid;
@@ -135,10 +139,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         {
             TpsCtrlChangeArgument argument;
             TpsCtrlChangeInstruction editor = Open(23, 14, out argument, 0);
-            Host.Click(argument, 1); // 123...
-            Control pad = Host.Find<TpsCtrlNumPadWrapper>(argument);
-            ((Button)pad.Controls["2"]).PerformClick();
-            ((Button)pad.Controls["NumPadOK"]).PerformClick();
+            TypeNumber(argument, "2");
             Assert.Null(Host.Find<TpsCtrlNumPadWrapper>(argument));
             argument.ActionItem.PerformClick();
             Assert.Equal("WaitTime 2;", Ok(editor));
@@ -160,6 +161,63 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Pick(data, "flag");
             argument.ActionItem.PerformClick();
             Assert.Equal("SetDataVal \"reg1\", flag;", Ok(editor));
+        }
+
+        [Fact]
+        public void SiteRulesHideArgumentsAndLimitValues()
+        {
+            string rules = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "rules6");
+            VirtualController.HomeDirectory = Path.Combine(rules, "HOME");
+            VirtualController.InternalDirectory = Path.Combine(rules, "INTERNAL");
+            ForgetRulesFile();
+            try
+            {
+                TpsCtrlChangeInstruction editor = Host.Open(_form, Host.Load("demo", "JobsDemo"), 20, 11, 0);
+                Assert.Equal(new[] { "ToPoint", "Speed", "Zone", "Tool" }, Rows(Host.Find<ListView>(editor))); // no WObj
+                Host.Click(editor, 0);
+                GTPUMasterDialog optional = Host.Find<TpsCtrlChangeInstrucution.TpsCtrlOptionalParameters>(_form);
+                Assert.DoesNotContain(Rows(Host.Find<ListView>(optional)), r => r.Contains("WObj"));
+                optional.ActionItem.PerformClick();
+                editor.CancelItem.PerformClick();
+
+                TpsCtrlChangeArgument argument;
+                editor = Open(23, 14, out argument, 0);
+                TypeNumber(argument, "20");
+                argument.ActionItem.PerformClick();
+                Assert.Equal(new ResourceManager("DRAVEVIO.Robotics.Tps.Controls.Strings", typeof(TpsCtrlChangeInstruction).Assembly)
+                    .GetString("NPWRPR_TXT_VALOOR"), Host.Answer(DialogResult.OK));
+                Assert.True(argument.Visible);
+                TypeNumber(argument, "5");
+                argument.ActionItem.PerformClick();
+                Assert.Equal("WaitTime 5;", Ok(editor));
+            }
+            finally
+            {
+                VirtualController.HomeDirectory = null;
+                VirtualController.InternalDirectory = null;
+                ForgetRulesFile();
+                foreach (string copy in new[] { "rapid_edit_rules.xml", "rapid_metadata_registry.xml", "waittime_rules.xml" })
+                {
+                    File.Delete("/Temp/" + copy); // the pendant's local copies
+                }
+            }
+        }
+
+        /// <summary>The optional-arguments dialog looks for the rules file once per process: start afresh.</summary>
+        private static void ForgetRulesFile()
+        {
+            typeof(TpsCtrlChangeInstrucution.TpsCtrlOptionalParameters).GetField("CustomerFileChecked", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        }
+
+        private static void TypeNumber(TpsCtrlChangeArgument argument, string number)
+        {
+            Host.Click(argument, 1); // 123...
+            Control pad = Host.Find<TpsCtrlNumPadWrapper>(argument);
+            foreach (char key in number)
+            {
+                ((Button)pad.Controls[key.ToString()]).PerformClick();
+            }
+            ((Button)pad.Controls["NumPadOK"]).PerformClick();
         }
 
         /// <summary>Activates the row containing the text, then taps the menu item (if any).</summary>
