@@ -203,6 +203,30 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             }
         }
 
+        [Fact]
+        public void ManyMatchingDataAskFirst()
+        {
+            string folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "many6");
+            Directory.CreateDirectory(folder);
+            File.WriteAllLines(Path.Combine(folder, "Many.mod"), new[] { "MODULE Many" }
+                .Concat(Enumerable.Range(1, 501).Select(i => "  VAR num n" + i + " := " + i + ";"))
+                .Concat(new[] { "  PROC main()", "    WaitTime 0.5;", "  ENDPROC", "ENDMODULE" }));
+            TpsCtrlChangeInstruction editor = Host.Open(_form, Host.Load("many6", "Many"), 504, 14, 0);
+            ListView list = Host.Find<ListView>(editor);
+            list.ActivateItem(0);
+            TpsCtrlChangeArgument argument = Host.Find<TpsCtrlChangeArgument>(_form);
+            Assert.Empty(Host.Find<TpsCtrlArgumentBrowser>(argument).Items);
+            Host.Answer(DialogResult.Yes);
+            Assert.True(Host.Find<TpsCtrlArgumentBrowser>(argument).Items.Count > 501);
+            argument.CancelItem.PerformClick();
+
+            list.ActivateItem(0);
+            Host.Answer(DialogResult.No);
+            Assert.Null(Host.Find<TpsCtrlChangeArgument>(_form));
+            Assert.False(editor.ActionItem.Enabled);
+            Assert.Equal("WaitTime 0.5;", editor.InstructionText);
+        }
+
         /// <summary>The optional-arguments dialog looks for the rules file once per process: start afresh.</summary>
         private static void ForgetRulesFile()
         {

@@ -56,7 +56,8 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         /// <summary>
         /// The symbols matching the search, closest first. scopeUrl: "RAPID" (system), a task, its
         /// "#SYS", a module or a routine URL, with or without controller prefix. With Line set the
-        /// symbols are those visible from that position of the module.
+        /// symbols are those visible from that position of the module. ClosestUsed/ClosestUnused
+        /// with a name give the one declaration closest (used) there; with a pattern, all matches.
         /// </summary>
         internal static List<Node> Find(SearchPropertiesLimited p, string dataTypeUrl, string namePattern, string scopeUrl)
         {
@@ -128,11 +129,11 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 }
                 return exact ? Ctl.Eq(n.Name, namePattern) : re == null || re.IsMatch(n.Name);
             }).OrderBy(n => n.Module.IsSystem ? 4 : n.Kind == NodeKind.ForVar ? 0 : n.Scope != null ? 1 : n.Module == m ? 2 : 3).ToList();
-            if (p.Method == SymbolSearchMethod.ClosestUsed)
+            if (exact && p.Method == SymbolSearchMethod.ClosestUsed)
             {
                 res = res.Where(Used).Take(1).ToList();
             }
-            else if (p.Method == SymbolSearchMethod.ClosestUnused)
+            else if (exact && p.Method == SymbolSearchMethod.ClosestUnused)
             {
                 res = res.Take(1).ToList();
             }
