@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
+using BindingFlags = System.Reflection.BindingFlags;
 using System.Resources;
 using System.Windows.Forms;
 using DRAVEVIO.Robotics.Dcl;
@@ -225,6 +225,35 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Assert.Null(Host.Find<TpsCtrlChangeArgument>(_form));
             Assert.False(editor.ActionItem.Enabled);
             Assert.Equal("WaitTime 0.5;", editor.InstructionText);
+        }
+
+        [Fact]
+        public void InstructionDetailsAndProcedureCallTemplateOpenOneArgument()
+        {
+            ModuleInfo moduleInfo = Host.Load("demo", "JobsDemo");
+            VirtualController.AddRoutine("JobsDemo", "PROC callIt()\n  myProc <EXP>, <EXP>;\nENDPROC");
+            int row = Array.FindIndex(VirtualController.GetModuleText("JobsDemo").Split('\n'), l => l.Contains("myProc <EXP>")) + 1;
+            Module module = new Module(moduleInfo);
+            TextPos pos = module.GetStatement(new TextPos(moduleInfo, row, 5, row, 5)).Position;
+            TpsCtrlChangeInstruction editor = new TpsCtrlChangeInstruction(new Instruction(moduleInfo.Url, pos, module).InstructionInformation, pos, moduleInfo, "<EXP>");
+            editor.ShowMe(_form);
+            TpsCtrlChangeArgument argument = Host.Find<TpsCtrlChangeArgument>(_form);
+            Assert.Equal("n", argument.LabelItem.Text);
+            Pick(Host.Find<TpsCtrlArgumentBrowser>(argument), "reg1");
+            argument.ActionItem.PerformClick();
+            Assert.Equal("myProc reg1, <EXP>;", editor.InstructionText);
+            Assert.Equal(DialogResult.OK, editor.DialogResult);
+
+            pos = module.GetStatement(new TextPos(moduleInfo, 19, 5, 19, 5)).Position; // MoveL p10, v1000, z50, tool0;
+            InstructionInfo details = new Instruction(moduleInfo.Url, pos, module).InstructionInformation;
+            editor = new TpsCtrlChangeInstruction(details, pos, moduleInfo, Array.FindIndex(details.Parameters, p => p.Name == "Speed"));
+            editor.ShowMe(_form);
+            GTPUMasterDialog expressionEditor = Host.Find<GTPUMasterDialog>(_form);
+            Assert.Equal("TpsCtrlExpressionEditor", expressionEditor.GetType().Name);
+            Pick(Host.Find<ListView>(Host.Find<TabControl>(expressionEditor).TabPages[0]), "v500");
+            expressionEditor.ActionItem.PerformClick();
+            Assert.Equal("v500", editor.InstructionText);
+            Assert.Equal(DialogResult.OK, editor.DialogResult);
         }
 
         /// <summary>The optional-arguments dialog looks for the rules file once per process: start afresh.</summary>
