@@ -38,7 +38,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
 
         private static void Pick(ListView list, string text)
         {
-            list.ActivateItem(System.Array.IndexOf(Rows(list), text));
+            list.ActivateItem(Array.IndexOf(Rows(list), text));
         }
 
         private static string Ok(TpsCtrlChangeInstruction editor)
@@ -62,11 +62,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             argument.ActionItem.PerformClick();
             Assert.Equal("MoveL p20, v1000, z50, tool0;", Ok(editor));
 
-            editor = Open(19, 11, out argument, 0);
+            editor = Host.Open(_form, Host.Load("demo", "JobsDemo"), 19, 11, 2); // a tap on p10 (argument 2, after \Conc): its editor opens at once
+            argument = Host.Find<TpsCtrlChangeArgument>(_form);
             Pick(Host.Find<TpsCtrlArgumentBrowser>(argument), "p20");
             argument.CancelItem.PerformClick();
-            Assert.False(editor.ActionItem.Enabled);
-            editor.CancelItem.PerformClick();
+            Assert.Equal(DialogResult.Cancel, editor.DialogResult);
             Assert.Equal("MoveL p10, v1000, z50, tool0;", editor.InstructionText);
         }
 
@@ -126,6 +126,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Assert.Equal("   [\\V]   ||   \\T", rows.Items[3].Text);
             optional.ActionItem.PerformClick();
             Assert.Equal(new[] { "Conc", "ToPoint", "Speed", "T", "Zone", "Tool", "WObj" }, Rows(Host.Find<ListView>(editor)));
+            Assert.Equal("MoveL\\Conc, p10, v1000\\T:=<EXP>, z50, tool0\\WObj:=<EXP>;", editor.InstructionText);
 
             Host.Click(editor, 0);
             optional = Host.Find<TpsCtrlChangeInstrucution.TpsCtrlOptionalParameters>(_form);
@@ -276,7 +277,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         /// <summary>Activates the row containing the text, then taps the menu item (if any).</summary>
         private static void Toggle(GTPUMasterDialog dialog, ListView rows, string text, int menuIndex)
         {
-            rows.ActivateItem(System.Array.FindIndex(Rows(rows), r => r.Contains(text)));
+            rows.ActivateItem(Array.FindIndex(Rows(rows), r => r.Contains(text)));
             if (menuIndex >= 0)
             {
                 Host.Click(dialog, menuIndex);
