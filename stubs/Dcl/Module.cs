@@ -117,9 +117,10 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         }
 
         /// <summary>
-        /// THIS_LEVEL: the object at pos (a statement, or a part of one: placeholders are
-        /// PLACE_HOLDER, a FOR variable EXPRESSION_PH, a call's routine name ROUTINE_CALL_PH,
-        /// parts of an assignment ASSIGN_STATEMENT, other parts take their statement's type).
+        /// THIS_LEVEL: the object at pos (a statement, or a part of one: placeholders and the two
+        /// names of a CONNECT are PLACE_HOLDER, a FOR variable EXPRESSION_PH, a call's routine name
+        /// ROUTINE_CALL_PH (with the whole call's span), parts of an assignment ASSIGN_STATEMENT,
+        /// other parts take their statement's type).
         /// NEXT_LEVEL: the first part of the statement at pos (a call's routine name, an
         /// assignment's target). TARGET: the statement a part belongs to (null for a statement
         /// outside a compound one). Definition: the declaration of the data referenced at pos.
@@ -159,9 +160,10 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             }
             if (n == st)
             {
-                return Obj(n, n.Ph != null && n.Kind == NodeKind.Label ? ObjectType.LABEL_STATEMENT : StatementType(n));
+                bool callee = st.Kind == NodeKind.Call && st.NameSpan != null && st.NameSpan.Contains(pos.StartRow, pos.StartColumn);
+                return Obj(n, callee ? ObjectType.ROUTINE_CALL_PH : n.Ph != null && n.Kind == NodeKind.Label ? ObjectType.LABEL_STATEMENT : StatementType(n));
             }
-            if (n.Ph != null)
+            if (n.Ph != null || st != null && st.Kind == NodeKind.Connect)
             {
                 return Obj(n, ObjectType.PLACE_HOLDER);
             }
@@ -341,20 +343,27 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             return types.Select(t => new PreferableDataType { Name = t }).ToArray();
         }
 
-        /// <summary>"name <EXP>, <EXP>;" with a placeholder for each required parameter of the PROC.</summary>
+        /// <summary>
+        /// "name <EXP>, <EXP>;" with a placeholder for each required parameter of the PROC; no text
+        /// for a TRAP or FUNC (they are not called as instructions). pos may be null (module level).
+        /// </summary>
         public TextCollection GenerateInstructionTemplate(string routineName, TextPos pos)
         {
-            Node r = Ctl.P.Lookup(routineName, Node, pos.StartRow, pos.StartColumn, s => s.Kind == NodeKind.Proc);
+            Node r = Ctl.P.Lookup(routineName, Node, pos == null ? 0 : pos.StartRow, pos == null ? 0 : pos.StartColumn, s => s.IsRoutine);
             if (r == null)
             {
                 throw Ctl.Error("No procedure " + routineName);
+            }
+            var tc = new TextCollection();
+            if (r.Kind != NodeKind.Proc)
+            {
+                return tc;
             }
             if (r.Params.Count() > MaxTemplateParameters)
             {
                 throw Ctl.Error(routineName + " has too many parameters", E_DCL_MAXPARA);
             }
             string args = string.Join(", ", r.Params.Where(p => !p.Optional).Select(p => "<EXP>"));
-            var tc = new TextCollection();
             tc.Add(new TextItem(r.Name + (args == "" ? "" : " " + args) + ";"));
             return tc;
         }

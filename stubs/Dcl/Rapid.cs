@@ -56,7 +56,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         /// <summary>
         /// The symbols matching the search, closest first. scopeUrl: "RAPID" (system), a task, its
         /// "#SYS", a module or a routine URL, with or without controller prefix. With Line set the
-        /// symbols are those visible from that position of the module.
+        /// symbols are those visible from that position of the module. PatternMatching gives the
+        /// program's global symbols, ListAll all the symbols declared in the module (or routine),
+        /// SYM_LOCAL_ONLY the program's symbols visible at the position.
         /// </summary>
         internal static List<Node> Find(SearchPropertiesLimited p, string dataTypeUrl, string namePattern, string scopeUrl)
         {
@@ -84,16 +86,16 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     : routine != null ? routine.Descendants().Where(k => k.IsSymbol && k.Routine == routine)
                     : m != null ? m.Root.Kids.Where(k => k.IsSymbol) : prog.Sys.Root.Kids.Where(k => k.IsSymbol);
             }
-            else if (p.Method == SymbolSearchMethod.ListAll && row == 0)
+            else if (p.Method == SymbolSearchMethod.ListAll && m != null && p.Line == 0)
             {
-                c = prog.Symbols.Where(k => k.Module == m || prog.Visible(k, m, 0, 0));
+                c = routine != null ? routine.Descendants().Where(k => k.IsSymbol) : m.Symbols;
             }
             else
             {
                 c = prog.Search(m, row, col, null);
                 if (p.Method == SymbolSearchMethod.SYM_LOCAL_ONLY)
                 {
-                    c = c.Where(k => k.Scope != null);
+                    c = c.Where(k => !k.Module.IsSystem);
                 }
             }
             string type = string.IsNullOrEmpty(dataTypeUrl) || dataTypeUrl.Contains("ANYTYPE#") ? null : Ctl.Parts(dataTypeUrl).LastOrDefault();
@@ -114,7 +116,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 {
                     return false;
                 }
-                if (p.Method == SymbolSearchMethod.PatternMatching && local)
+                if (p.Method == SymbolSearchMethod.PatternMatching && (local || n.Module.IsSystem))
                 {
                     return false;
                 }

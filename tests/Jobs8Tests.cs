@@ -1,0 +1,131 @@
+using System.Linq;
+using System.Resources;
+using System.Windows.Forms;
+using DRAVEVIO.Robotics.Dcl.Rapid;
+using DRAVEVIO.Robotics.Tps.Controls;
+using DRAVEVIO.Robotics.Tps.Controls.TpsCtrlChangeInstrucution;
+using Xunit;
+using ListView = DRAVEVIO.Robotics.Tps.Windows.Forms.ListView;
+
+namespace DRAVEVIO.Robotics.Tps.Controls.Tests
+{
+    /// <summary>GOTO, CONNECT, procedure calls, trap routines and data object references on the sample module.</summary>
+    public class Jobs8Tests
+    {
+        private static string Msg(string name)
+        {
+            return new ResourceManager("DRAVEVIO.Robotics.Tps.Controls.Strings", typeof(TpsCtrlChangeInstruction).Assembly).GetString(name);
+        }
+
+        private static string[] Rows(ListView list)
+        {
+            return Enumerable.Range(0, list.Items.Count).Select(i => list.Items[i].Text).ToArray();
+        }
+
+        /// <summary>Activates the row with this text in the newest dialog's list.</summary>
+        private static void Pick(Control dialog, string text)
+        {
+            ListView list = Host.Find<ListView>(dialog);
+            list.ActivateItem(System.Array.IndexOf(Rows(list), text));
+        }
+
+        [Fact]
+        public void GotoTakesAnotherLabel()
+        {
+            Form form = Host.NewForm();
+            TpsCtrlChangeInstruction editor = Host.Open(form, Host.Load("demo", "JobsDemo"), 62, 5, 0);
+            TpsCtrlChangeGotoStatement dialog = Host.Find<TpsCtrlChangeGotoStatement>(form);
+            Host.Find<ListView>(dialog).ActivateItem(0);
+            TpsCtrlProcCallWizard wizard = Host.Find<TpsCtrlProcCallWizard>(form);
+            Assert.Equal(new[] { "lbl1", "lbl2" }, Rows(Host.Find<ListView>(wizard)));
+            Pick(wizard, "lbl2");
+            wizard.ActionItem.PerformClick();
+            dialog.ActionItem.PerformClick();
+            Assert.Equal(DialogResult.OK, editor.DialogResult);
+            Assert.Equal("GOTO lbl2;", editor.InstructionText);
+        }
+
+        [Fact]
+        public void GotoWithoutLabelsSaysSo()
+        {
+            Form form = Host.NewForm();
+            Host.Open(form, Host.Load("nolabel", "NoLabel"), 3, 5, 0);
+            Host.Find<ListView>(Host.Find<TpsCtrlChangeGotoStatement>(form)).ActivateItem(0);
+            Assert.Equal(Msg("CHANGEINSTR_TXT_NOLABELFOUNDMSG"), Host.Answer(DialogResult.OK));
+        }
+
+        [Fact]
+        public void ConnectTakesAnotherInterruptAndTrap()
+        {
+            Form form = Host.NewForm();
+            TpsCtrlChangeInstruction editor = Host.Open(form, Host.Load("demo", "JobsDemo"), 60, 5, 0);
+            TpsCtrlChangeConnectStatement dialog = Host.Find<TpsCtrlChangeConnectStatement>(form);
+            Host.Find<ListView>(dialog).ActivateItem(0);
+            TpsCtrlEditDataObjectReference data = Host.Find<TpsCtrlEditDataObjectReference>(form);
+            Assert.Equal(new[] { Msg("CINSTR_NEW"), "intno1", "intno2" }, Rows(Host.Find<ListView>(data)));
+            Pick(data, "intno2");
+            data.ActionItem.PerformClick();
+            Host.Find<ListView>(dialog).ActivateItem(1);
+            TpsCtrlProcCallWizard traps = Host.Find<TpsCtrlProcCallWizard>(form);
+            Assert.Equal(new[] { "myTrap", "otherTrap" }, Rows(Host.Find<ListView>(traps)));
+            Pick(traps, "otherTrap");
+            traps.ActionItem.PerformClick();
+            dialog.ActionItem.PerformClick();
+            Assert.Equal("CONNECT intno2 WITH otherTrap;", editor.InstructionText);
+        }
+
+        [Fact]
+        public void ConnectPartsOpenTheirPickerAlone()
+        {
+            ModuleInfo demo = Host.Load("demo", "JobsDemo");
+            Form form = Host.NewForm();
+            TpsCtrlChangeInstruction editor = Host.Open(form, demo, 60, 13, 0);
+            TpsCtrlEditDataObjectReference data = Host.Find<TpsCtrlEditDataObjectReference>(form);
+            Pick(data, "intno2");
+            data.ActionItem.PerformClick();
+            Assert.Equal("intno2", editor.InstructionText);
+
+            form = Host.NewForm();
+            editor = Host.Open(form, demo, 60, 25, 0);
+            Assert.Null(Host.Find<TpsCtrlEditDataObjectReference>(form));
+            TpsCtrlProcCallWizard traps = Host.Find<TpsCtrlProcCallWizard>(form);
+            Pick(traps, "otherTrap");
+            traps.ActionItem.PerformClick();
+            Assert.Equal("otherTrap", editor.InstructionText);
+        }
+
+        [Fact]
+        public void ProcedureCallTakesAnotherProcedure()
+        {
+            Form form = Host.NewForm();
+            TpsCtrlChangeInstruction editor = Host.Open(form, Host.Load("demo", "JobsDemo"), 26, 5, 0);
+            TpsCtrlProcCallWizard wizard = Host.Find<TpsCtrlProcCallWizard>(form);
+            Assert.Equal(new[] { "check", "main", "myProc", "otherProc" }, Rows(Host.Find<ListView>(wizard)));
+            Pick(wizard, "otherProc");
+            wizard.ActionItem.PerformClick();
+            Assert.Equal(DialogResult.OK, editor.DialogResult);
+            Assert.Equal("otherProc;", editor.InstructionText);
+        }
+
+        [Fact]
+        public void ProcedureWithTooManyParametersIsRefused()
+        {
+            Form form = Host.NewForm();
+            Host.Open(form, Host.Load("manyargs", "ManyArgs"), 3, 5, 0);
+            TpsCtrlProcCallWizard wizard = Host.Find<TpsCtrlProcCallWizard>(form);
+            Pick(wizard, "wide");
+            Assert.Equal(Msg("CHANGEINSTR_TXT_ADDPROCCALLWIZTOOMANYARGS"), Host.Answer(DialogResult.OK));
+            Assert.False(wizard.ActionItem.Enabled);
+        }
+
+        [Fact]
+        public void InsertModeListsTheSameProcedures()
+        {
+            ModuleInfo demo = Host.Load("demo", "JobsDemo");
+            TpsCtrlProcCallWizard wizard = new TpsCtrlProcCallWizard(new Rapid(), new Module(demo), new TextPos(demo, 26, 5, 26, 5));
+            wizard.ShowMe(Host.NewForm());
+            wizard.Init();
+            Assert.Equal(new[] { "check", "main", "myProc", "otherProc" }, Rows(Host.Find<ListView>(wizard)));
+        }
+    }
+}

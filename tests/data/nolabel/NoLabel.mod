@@ -1,0 +1,5 @@
+MODULE NoLabel
+  PROC main()
+    GOTO lbl1;
+  ENDPROC
+ENDMODULE
