@@ -127,5 +127,45 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             wizard.Init();
             Assert.Equal(new[] { "check", "main", "myProc", "otherProc" }, Rows(Host.Find<ListView>(wizard)));
         }
+
+        [Fact]
+        public void DataObjectReferenceTakesOtherOrNewData()
+        {
+            ModuleInfo module = Host.Load("dataref", "DataRef");
+            Form form = Host.NewForm();
+            TpsCtrlChangeInstruction editor = Host.Open(form, module, 8, 15, 0); // ITimer 1, <EXP>;
+            TpsCtrlEditDataObjectReference data = Host.Find<TpsCtrlEditDataObjectReference>(form);
+            Assert.Equal(new[] { Msg("CINSTR_NEW"), "intno1", "intno2" }, Rows(Host.Find<ListView>(data)));
+            Pick(data, "intno2");
+            data.ActionItem.PerformClick();
+            Assert.Equal("intno2", editor.InstructionText);
+
+            form = Host.NewForm();
+            editor = Host.Open(form, module, 7, 10, 0); // Incr <VAR>;
+            data = Host.Find<TpsCtrlEditDataObjectReference>(form);
+            Assert.Equal(new[] { Msg("CINSTR_NEW"), "cnt" }, Rows(Host.Find<ListView>(data)));
+        }
+
+        [Theory]
+        [InlineData(SymbolTransferMode.Var, "vr byVar")]
+        [InlineData(SymbolTransferMode.Pers, "prs byPers")]
+        [InlineData(SymbolTransferMode.InOut, "vr prs byInOut")]
+        [InlineData(SymbolTransferMode.ByValue, "cst vr prs byVal byVar byPers byInOut half")]
+        public void ScopeManagerOffersWhatTheParameterModeTakes(SymbolTransferMode mode, string expected)
+        {
+            string url = Host.Load("scope", "Scope").Url;
+            TextPos pos = new TextPos(7, 5, 7, 5); // inside main
+            ScopeManager scope = new ScopeManager(pos, url);
+            InstructionParameter param = new InstructionParameter("Value", true, "num", "", 1, "RAPID/num");
+            string type;
+            var offered = scope.GetArguments(new Rapid(), url, mode, param, pos, true, out type, "").AsEnumerable();
+            if (mode == SymbolTransferMode.ByValue)
+            {
+                offered = offered.Concat(scope.GetFunctionArguments(new Rapid(), url, type, ""));
+            }
+            string[] own = "cst vr prs byVal byVar byPers byInOut half x".Split(' ');
+            Assert.Equal(expected.Split(' '), offered.Select(s => s.Name).Where(own.Contains).ToArray());
+            Assert.EndsWith("/Scope/half", scope.FindRoutineFromTextPos(new TextPos(11, 5, 11, 5), url));
+        }
     }
 }

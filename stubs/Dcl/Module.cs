@@ -117,13 +117,14 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         }
 
         /// <summary>
-        /// THIS_LEVEL: the object at pos (a statement, or a part of one: placeholders and the two
-        /// names of a CONNECT are PLACE_HOLDER, a FOR variable EXPRESSION_PH, a call's routine name
-        /// ROUTINE_CALL_PH (with the whole call's span), parts of an assignment ASSIGN_STATEMENT,
-        /// other parts take their statement's type).
+        /// THIS_LEVEL: the object at pos (a statement, or a part of one: a <VAR> placeholder is
+        /// DATAREFERENCE_PH, other placeholders and the two names of a CONNECT are PLACE_HOLDER, a
+        /// FOR variable EXPRESSION_PH, a call's routine name ROUTINE_CALL_PH (with the whole call's
+        /// span), parts of an assignment ASSIGN_STATEMENT, other parts take their statement's type).
         /// NEXT_LEVEL: the first part of the statement at pos (a call's routine name, an
-        /// assignment's target). TARGET: the statement a part belongs to (null for a statement
-        /// outside a compound one). Definition: the declaration of the data referenced at pos.
+        /// assignment's target). TARGET: the statement a part belongs to (a call as INSTRUCTION;
+        /// null for a statement outside a compound one). Definition: the declaration of the data
+        /// referenced at pos.
         /// </summary>
         public ObjectInfo GetObject(TextPos pos, ObjectDestination destination)
         {
@@ -147,7 +148,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     return Obj(st.Kids[0], n.Ph != null ? ObjectType.PLACE_HOLDER : StatementType(st));
                 case ObjectDestination.TARGET:
                     Node t = n == st ? Statement(st.Parent) : st;
-                    return t == null ? null : Obj(t, StatementType(t));
+                    return t == null ? null : Obj(t, t.Kind == NodeKind.Call ? ObjectType.INSTRUCTION : StatementType(t));
                 case ObjectDestination.Definition:
                     Node e = n.Kind == NodeKind.Arg && n.Kids.Count > 0 ? n.Kids[0] : n;
                     Tok tok = e.TokAt(pos.StartRow, pos.StartColumn) ?? (e.Toks != null ? e.Toks[0] : null);
@@ -165,7 +166,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             }
             if (n.Ph != null || st != null && st.Kind == NodeKind.Connect)
             {
-                return Obj(n, ObjectType.PLACE_HOLDER);
+                return Obj(n, n.Ph == "<VAR>" ? ObjectType.DATAREFERENCE_PH : ObjectType.PLACE_HOLDER);
             }
             if (n.Kind == NodeKind.ForVar)
             {
