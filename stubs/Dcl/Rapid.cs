@@ -57,7 +57,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         /// The symbols matching the search, closest first. scopeUrl: "RAPID" (system), a task, its
         /// "#SYS", a module or a routine URL, with or without controller prefix. With Line set the
         /// symbols are those visible from that position of the module. PatternMatching gives the
-        /// program's global symbols, ListAll all the symbols declared in the module (or routine),
+        /// program's global symbols, ListAll the module's symbols and those visible in it,
         /// SYM_LOCAL_ONLY the program's symbols visible at the position.
         /// </summary>
         internal static List<Node> Find(SearchPropertiesLimited p, string dataTypeUrl, string namePattern, string scopeUrl)
@@ -86,9 +86,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     : routine != null ? routine.Descendants().Where(k => k.IsSymbol && k.Routine == routine)
                     : m != null ? m.Root.Kids.Where(k => k.IsSymbol) : prog.Sys.Root.Kids.Where(k => k.IsSymbol);
             }
-            else if (p.Method == SymbolSearchMethod.ListAll && m != null && p.Line == 0)
+            else if (p.Method == SymbolSearchMethod.ListAll && row == 0)
             {
-                c = routine != null ? routine.Descendants().Where(k => k.IsSymbol) : m.Symbols;
+                c = prog.Symbols.Where(k => k.Module == m || prog.Visible(k, m, 0, 0));
             }
             else
             {
@@ -111,7 +111,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 bool local = n.Local || n.Scope != null;
                 if ((Ctl.Kind(n) & p.Types) == 0 || n.Kind == NodeKind.ForVar && !p.LoopVariable
                     || n.Module.IsSystem && !p.Builtin && !p.Installed
-                    || local && !p.LocalVisibility || !local && !n.Module.IsSystem && !p.GlobalVisibility
+                    || local && !p.LocalVisibility || !local && !p.GlobalVisibility
                     || n.Storage == "CONST" && !p.ReadOnly || (n.Storage == "VAR" || n.Storage == "PERS" || n.Kind == NodeKind.Param || n.Kind == NodeKind.ForVar) && !p.ReadWrite)
                 {
                     return false;
