@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Resources;
 using System.Windows.Forms;
+using DRAVEVIO.Robotics.Dcl;
 using DRAVEVIO.Robotics.Dcl.Rapid;
 using DRAVEVIO.Robotics.Tps.Controls;
 using DRAVEVIO.Robotics.Tps.Controls.TpsCtrlChangeInstrucution;
@@ -144,6 +145,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             editor = Host.Open(form, module, 7, 10, 0); // Incr <VAR>;
             data = Host.Find<TpsCtrlEditDataObjectReference>(form);
             Assert.Equal(new[] { Msg("CINSTR_NEW"), "cnt" }, Rows(Host.Find<ListView>(data)));
+            Host.Find<ListView>(data).ActivateItem(0); // New...
+            TpsCtrlRapidDataAdd add = Host.Find<TpsCtrlRapidDataAdd>(form);
+            add.Controls.Find("RapidDataAddName", true)[0].Text = "total";
+            add.ActionItem.PerformClick();
+            data.ActionItem.PerformClick();
+            Assert.Equal("total", editor.InstructionText);
+            Assert.Contains("VAR num total;", VirtualController.GetModuleText("DataRef"));
         }
 
         [Theory]
