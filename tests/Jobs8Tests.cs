@@ -23,7 +23,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             return Enumerable.Range(0, list.Items.Count).Select(i => list.Items[i].Text).ToArray();
         }
 
-        /// <summary>Activates the row with this text in the newest dialog's list.</summary>
+        /// <summary>Activates the row with this text in the dialog's list.</summary>
         private static void Pick(Control dialog, string text)
         {
             ListView list = Host.Find<ListView>(dialog);

@@ -344,27 +344,20 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             return types.Select(t => new PreferableDataType { Name = t }).ToArray();
         }
 
-        /// <summary>
-        /// "name <EXP>, <EXP>;" with a placeholder for each required parameter of the PROC; no text
-        /// for a TRAP or FUNC (they are not called as instructions). pos may be null (module level).
-        /// </summary>
+        /// <summary>"name <EXP>, <EXP>;" with a placeholder for each required parameter of the PROC (pos may be null).</summary>
         public TextCollection GenerateInstructionTemplate(string routineName, TextPos pos)
         {
-            Node r = Ctl.P.Lookup(routineName, Node, pos == null ? 0 : pos.StartRow, pos == null ? 0 : pos.StartColumn, s => s.IsRoutine);
+            Node r = Ctl.P.Lookup(routineName, Node, pos == null ? 0 : pos.StartRow, pos == null ? 0 : pos.StartColumn, s => s.Kind == NodeKind.Proc);
             if (r == null)
             {
                 throw Ctl.Error("No procedure " + routineName);
-            }
-            var tc = new TextCollection();
-            if (r.Kind != NodeKind.Proc)
-            {
-                return tc;
             }
             if (r.Params.Count() > MaxTemplateParameters)
             {
                 throw Ctl.Error(routineName + " has too many parameters", E_DCL_MAXPARA);
             }
             string args = string.Join(", ", r.Params.Where(p => !p.Optional).Select(p => "<EXP>"));
+            var tc = new TextCollection();
             tc.Add(new TextItem(r.Name + (args == "" ? "" : " " + args) + ";"));
             return tc;
         }
