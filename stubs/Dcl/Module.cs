@@ -117,12 +117,14 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         }
 
         /// <summary>
-        /// THIS_LEVEL: the object at pos (a statement, or a part of one: placeholders are
-        /// PLACE_HOLDER, a FOR variable EXPRESSION_PH, a call's routine name ROUTINE_CALL_PH,
-        /// parts of an assignment ASSIGN_STATEMENT, other parts take their statement's type).
+        /// THIS_LEVEL: the object at pos (a statement, or a part of one: a <VAR> placeholder is
+        /// DATAREFERENCE_PH, other placeholders and the two names of a CONNECT are PLACE_HOLDER, a
+        /// FOR variable EXPRESSION_PH, a call's routine name ROUTINE_CALL_PH (with the whole call's
+        /// span), parts of an assignment ASSIGN_STATEMENT, other parts take their statement's type).
         /// NEXT_LEVEL: the first part of the statement at pos (a call's routine name, an
-        /// assignment's target). TARGET: the statement a part belongs to (null for a statement
-        /// outside a compound one). Definition: the declaration of the data referenced at pos.
+        /// assignment's target). TARGET: the statement a part belongs to (a call as INSTRUCTION;
+        /// null for a statement outside a compound one). Definition: the declaration of the data
+        /// referenced at pos.
         /// </summary>
         public ObjectInfo GetObject(TextPos pos, ObjectDestination destination)
         {
@@ -146,7 +148,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     return Obj(st.Kids[0], n.Ph != null ? ObjectType.PLACE_HOLDER : StatementType(st));
                 case ObjectDestination.TARGET:
                     Node t = n == st ? Statement(st.Parent) : st;
-                    return t == null ? null : Obj(t, StatementType(t));
+                    return t == null ? null : Obj(t, t.Kind == NodeKind.Call ? ObjectType.INSTRUCTION : StatementType(t));
                 case ObjectDestination.Definition:
                     Node e = n.Kind == NodeKind.Arg && n.Kids.Count > 0 ? n.Kids[0] : n;
                     Tok tok = e.TokAt(pos.StartRow, pos.StartColumn) ?? (e.Toks != null ? e.Toks[0] : null);
@@ -159,11 +161,12 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             }
             if (n == st)
             {
-                return Obj(n, n.Ph != null && n.Kind == NodeKind.Label ? ObjectType.LABEL_STATEMENT : StatementType(n));
+                bool callee = st.Kind == NodeKind.Call && st.NameSpan != null && st.NameSpan.Contains(pos.StartRow, pos.StartColumn);
+                return Obj(n, callee ? ObjectType.ROUTINE_CALL_PH : n.Ph != null && n.Kind == NodeKind.Label ? ObjectType.LABEL_STATEMENT : StatementType(n));
             }
-            if (n.Ph != null)
+            if (n.Ph != null || st != null && st.Kind == NodeKind.Connect)
             {
-                return Obj(n, ObjectType.PLACE_HOLDER);
+                return Obj(n, n.Ph == "<VAR>" ? ObjectType.DATAREFERENCE_PH : ObjectType.PLACE_HOLDER);
             }
             if (n.Kind == NodeKind.ForVar)
             {
@@ -341,10 +344,10 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             return types.Select(t => new PreferableDataType { Name = t }).ToArray();
         }
 
-        /// <summary>"name <EXP>, <EXP>;" with a placeholder for each required parameter of the PROC.</summary>
+        /// <summary>"name <EXP>, <EXP>;" with a placeholder for each required parameter of the PROC (pos may be null).</summary>
         public TextCollection GenerateInstructionTemplate(string routineName, TextPos pos)
         {
-            Node r = Ctl.P.Lookup(routineName, Node, pos.StartRow, pos.StartColumn, s => s.Kind == NodeKind.Proc);
+            Node r = Ctl.P.Lookup(routineName, Node, pos == null ? 0 : pos.StartRow, pos == null ? 0 : pos.StartColumn, s => s.Kind == NodeKind.Proc);
             if (r == null)
             {
                 throw Ctl.Error("No procedure " + routineName);

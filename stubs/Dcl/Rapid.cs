@@ -56,7 +56,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         /// <summary>
         /// The symbols matching the search, closest first. scopeUrl: "RAPID" (system), a task, its
         /// "#SYS", a module or a routine URL, with or without controller prefix. With Line set the
-        /// symbols are those visible from that position of the module. ClosestUsed/ClosestUnused
+        /// symbols are those visible from that position of the module. PatternMatching gives the
+        /// program's global symbols, ListAll the module's symbols and those visible in it,
+        /// SYM_LOCAL_ONLY the program's symbols visible at the position. ClosestUsed/ClosestUnused
         /// with a name give the one declaration closest (used) there; with a pattern, all matches.
         /// </summary>
         internal static List<Node> Find(SearchPropertiesLimited p, string dataTypeUrl, string namePattern, string scopeUrl)
@@ -92,6 +94,10 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             else
             {
                 c = prog.Search(m, row, col, null);
+                if (p.Method == SymbolSearchMethod.SYM_LOCAL_ONLY)
+                {
+                    c = c.Where(k => !k.Module.IsSystem);
+                }
             }
             string type = string.IsNullOrEmpty(dataTypeUrl) || dataTypeUrl.Contains("ANYTYPE#") ? null : Ctl.Parts(dataTypeUrl).LastOrDefault();
             Regex re = null;
@@ -106,12 +112,12 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 bool local = n.Local || n.Scope != null;
                 if ((Ctl.Kind(n) & p.Types) == 0 || n.Kind == NodeKind.ForVar && !p.LoopVariable
                     || n.Module.IsSystem && !p.Builtin && !p.Installed
-                    || local && !p.LocalVisibility || !local && !n.Module.IsSystem && !p.GlobalVisibility
+                    || local && !p.LocalVisibility || !local && !p.GlobalVisibility
                     || n.Storage == "CONST" && !p.ReadOnly || (n.Storage == "VAR" || n.Storage == "PERS" || n.Kind == NodeKind.Param || n.Kind == NodeKind.ForVar) && !p.ReadWrite)
                 {
                     return false;
                 }
-                if (p.Method == SymbolSearchMethod.PatternMatching && local)
+                if (p.Method == SymbolSearchMethod.PatternMatching && (local || n.Module.IsSystem))
                 {
                     return false;
                 }
