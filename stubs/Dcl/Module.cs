@@ -84,7 +84,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 case NodeKind.SmtPh:
                     return ObjectType.ROUTINE_CALL_PH;
                 case NodeKind.Assign:
-                    return ObjectType.ASSIGN_STATEMENT;
+                    return ObjectType.INSTRUCTION;
                 case NodeKind.If:
                     return ObjectType.IF_STATEMENT;
                 case NodeKind.ElseIf:
@@ -119,7 +119,8 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         /// <summary>
         /// THIS_LEVEL: the object at pos (a statement, or a part of one: placeholders are
         /// PLACE_HOLDER, a FOR variable EXPRESSION_PH, a call's routine name ROUTINE_CALL_PH, an
-        /// argument of a call INSTRUCTION_PH, other parts take their statement's type).
+        /// argument of a call INSTRUCTION_PH, a part of an assignment (an INSTRUCTION)
+        /// ASSIGN_STATEMENT, other parts take their statement's type).
         /// NEXT_LEVEL: the first part of the statement at pos (a call's routine name, an
         /// assignment's target). TARGET: the statement a part belongs to (null for a statement
         /// outside a compound one). Definition: the declaration of the data referenced at pos.
@@ -173,7 +174,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 return Obj(n, n.Span.Same(st.NameSpan) ? ObjectType.ROUTINE_CALL_PH : ObjectType.INSTRUCTION_PH);
             }
-            return Obj(n, st == null ? ObjectType.UNKNOWN : StatementType(st));
+            return Obj(n, st == null ? ObjectType.UNKNOWN : st.Kind == NodeKind.Assign ? ObjectType.ASSIGN_STATEMENT : StatementType(st));
         }
 
         public ObjectInfo GetStatement(TextPos pos)

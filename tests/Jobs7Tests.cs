@@ -1,0 +1,71 @@
+using System.Linq;
+using System.Resources;
+using System.Windows.Forms;
+using DRAVEVIO.Robotics.Dcl.Rapid;
+using DRAVEVIO.Robotics.Tps.Windows.Forms;
+using Xunit;
+using ListView = DRAVEVIO.Robotics.Tps.Windows.Forms.ListView;
+
+namespace DRAVEVIO.Robotics.Tps.Controls.Tests
+{
+    /// <summary>Expressions, assignments, RETURN, RAISE and text edits, driven as the host drives them.</summary>
+    public class Jobs7Tests
+    {
+        private static readonly ResourceManager Strings = new ResourceManager("DRAVEVIO.Robotics.Tps.Controls.Strings", typeof(ExpressionTextBox).Assembly);
+
+        private Form _form = Host.NewForm();
+
+        private TpsCtrlChangeInstruction Open(string folder, string module, int row, int column, int argNo = 0)
+        {
+            return Host.Open(_form, Host.Load(folder, module), row, column, argNo);
+        }
+
+        private TpsCtrlExpressionEditor Editor
+        {
+            get { return Host.Find<TpsCtrlExpressionEditor>(_form); }
+        }
+
+        private ExpressionTextBox Box
+        {
+            get { return Host.Find<ExpressionTextBox>(Editor); }
+        }
+
+        private static string[] Rows(ListView list)
+        {
+            return list.Items.Cast<Windows.Forms.ListViewItem>().Select(i => i.Text).ToArray();
+        }
+
+        private static void Pick(ListView list, string text)
+        {
+            list.ActivateItem(System.Array.IndexOf(Rows(list), text));
+        }
+
+        /// <summary>Taps a button of the expression editor: MovL, MovR, AddBtn, DelBtn, AddParBtn, DelPar.</summary>
+        private void Press(string button)
+        {
+            ((System.Windows.Forms.Button)Editor.Controls.Find("ChgInstExpEd" + button, true)[0]).PerformClick();
+        }
+
+        private static string Ok(TpsCtrlChangeInstruction dialog, GTPUMasterDialog editor)
+        {
+            editor.ActionItem.PerformClick();
+            Assert.Equal(DialogResult.OK, dialog.DialogResult);
+            return dialog.InstructionText;
+        }
+
+        [Fact]
+        public void AssignmentTakesDataPickedForTheValue()
+        {
+            TpsCtrlChangeInstruction dialog = Open("jobs7", "Jobs7", 7, 0);
+            Assert.Equal("reg1 := reg2 + 1;", Box.Text);
+            Assert.Equal("reg1", Box.SelectedItem.Text); // the target: writable data only
+            Assert.Contains("reg3", Rows(Editor.DataTypeListView));
+            Assert.DoesNotContain("limit", Rows(Editor.DataTypeListView));
+            Press("MovR");
+            Assert.Equal("reg2", Box.SelectedItem.Text);
+            Assert.Contains("limit", Rows(Editor.DataTypeListView));
+            Pick(Editor.DataTypeListView, "reg3");
+            Assert.Equal("reg1 := reg3 + 1;", Ok(dialog, Editor));
+        }
+    }
+}
