@@ -969,7 +969,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		{
 			try
 			{
-				this.Insert(index, Operator.CreateNew(exp.BaseDataType), exp);
+				this.Insert(index, Operator.CreateNew(this.BaseDataType), exp);
 			}
 			catch (Exception ex)
 			{

@@ -67,5 +67,37 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Pick(Editor.DataTypeListView, "reg3");
             Assert.Equal("reg1 := reg3 + 1;", Ok(dialog, Editor));
         }
+
+        [Fact]
+        public void ExpressionIsEditedWithTheButtonsAndTheOperatorList()
+        {
+            TpsCtrlChangeInstruction dialog = Open("jobs7", "Jobs7", 7, 0);
+            Press("MovR");
+            Press("MovR");
+            Assert.Equal("+", Box.SelectedItem.Text);
+            Pick(Editor.DataTypeListView, "*"); // the list offers operators for an operator
+            Assert.Equal("reg1 := reg2 * 1;", Box.Text);
+            Assert.Equal("1", Box.SelectedItem.Text);
+            Press("AddBtn");
+            Assert.Equal("reg1 := reg2 * 1 + <EXP>;", Box.Text);
+            Editor.ActionItem.PerformClick();
+            Assert.Equal(Strings.GetString("CINSTR_EXP_EMPTY_PLHOLDERS"), Host.Answer(DialogResult.OK));
+            Press("DelBtn");
+            Press("MovL");
+            Assert.Equal("*", Box.SelectedItem.Text);
+            Press("AddParBtn");
+            Assert.Equal("reg1 := (reg2 * 1);", Box.Text);
+            Press("DelPar");
+            Assert.Equal("reg1 := reg2 * 1;", Ok(dialog, Editor));
+
+            Open("jobs7", "Jobs7", 8, 0); // pp := pp;
+            Press("MovR");
+            Press("AddBtn");
+            Assert.Equal("pp := pp * <EXP>;", Box.Text);
+            Assert.Equal("*", Box.SelectedItem.Text);
+            Press("MovL");
+            Press("DelBtn");
+            Assert.Equal("pp := <EXP>;", Box.Text);
+        }
     }
 }
