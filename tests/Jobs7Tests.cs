@@ -46,6 +46,22 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             ((System.Windows.Forms.Button)Editor.Controls.Find("ChgInstExpEd" + button, true)[0]).PerformClick();
         }
 
+        /// <summary>Taps an item of the expression editor's Edit menu.</summary>
+        private void Edit(string textId)
+        {
+            Windows.Forms.MenuItem edit = Editor.Menu.MenuItems[1];
+            edit.PerformClick();
+            edit.MenuItems.Cast<Windows.Forms.MenuItem>().Single(i => i.Text == Strings.GetString(textId)).PerformClick();
+        }
+
+        /// <summary>Types text into the open AlphaPad and taps OK.</summary>
+        private void Type(string text)
+        {
+            AlphaPad pad = Host.Find<AlphaPad>(_form);
+            pad.SelectedText = text;
+            pad.ActionItem.PerformClick();
+        }
+
         private static string Ok(TpsCtrlChangeInstruction dialog, GTPUMasterDialog editor)
         {
             editor.ActionItem.PerformClick();
@@ -98,6 +114,21 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Press("MovL");
             Press("DelBtn");
             Assert.Equal("pp := <EXP>;", Box.Text);
+        }
+
+        [Fact]
+        public void ArgumentExpressionIsEditedInItsLine()
+        {
+            TpsCtrlChangeInstruction dialog = Open("demo", "JobsDemo", 21, 11, 2); // ToPoint: slot 2 after the optional Conc
+            Assert.Equal("Offs(p10,0,0,100)", Box.Text);
+            for (int i = 0; i < 4; i++)
+            {
+                Press("MovR");
+            }
+            Assert.Equal("100", Box.SelectedItem.Text);
+            Edit("CINSTR_EXP_ABC_SEL");
+            Type("200");
+            Assert.Equal("MoveJ Offs(p10,0,0,200), v1000 \\T:=2, z10, tool0;", Ok(dialog, Editor));
         }
     }
 }
