@@ -1530,11 +1530,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						int dimension = 0;
 						
 						// The dimension is in Prop4 for persistent arrays and in Prop3 for the
-						// other array kinds; any other symbol type gives 0.
+						// other array kinds; data whose Prop4 holds the sizes uses their count, as
+						// when it is picked from the list; any other symbol gives 0.
 						if (rd.Type == SymbolType.PersistentArray)
 							dimension = (int) rd.Prop4;
 						else if (rd.Type == SymbolType.InOutArray || rd.Type == SymbolType.VariableArray || rd.Type == SymbolType.LocalArray)
 							dimension = (int) rd.Prop3;
+						else if (rd.Prop4 is Array)
+							dimension = ((Array) rd.Prop4).Length;
 						
 						this._txtExp.Replace(rd, dimension);
 						this._miArrIndexer.Text = _tpsRM.GetString("CINSTR_EXP_ADDARRIND");

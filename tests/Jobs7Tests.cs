@@ -130,5 +130,29 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Type("200");
             Assert.Equal("MoveJ Offs(p10,0,0,200), v1000 \\T:=2, z10, tool0;", Ok(dialog, Editor));
         }
+
+        [Fact]
+        public void RecordComponentsAndArrayIndexesAreAddedAndRemoved()
+        {
+            Open("demo", "JobsDemo", 28, 0);
+            Press("MovR");
+            Assert.Equal("trans", Box.SelectedItem.Text);
+            Edit("CINSTR_EXP_REMRECCOMP");
+            Assert.Equal("p20 := p10.trans.x + 10;", Box.Text);
+            Edit("CINSTR_EXP_ADDRECCOMP");
+            Assert.Equal("p20.trans := p10.trans.x + 10;", Box.Text);
+
+            Open("demo", "JobsDemo", 27, 0);
+            Press("MovR");
+            Press("MovR");
+            Press("MovR");
+            Assert.Equal("regArr{2}", Box.SelectedItem.Text);
+            Edit("CINSTR_EXP_REMARRIND");
+            Assert.Equal("reg1 := reg2 + regArr * mat{1,2};", Box.Text);
+            Press("MovL"); // the selection had moved on to *
+            Assert.Equal("regArr", Box.SelectedItem.Text);
+            Edit("CINSTR_EXP_ADDARRIND");
+            Assert.Equal("reg1 := reg2 + regArr{<EXP>} * mat{1,2};", Box.Text);
+        }
     }
 }
