@@ -1670,16 +1670,17 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					StringBuilder optParExpression = new StringBuilder(function.Name);
 					optParExpression.Append("(");
 					bool first = true;
-					// Required arguments are separated by ", " and optional ones by " ". Optional
-					// arguments are written as "\name:=value", or as "\name" for a switch, e.g.
-					// "F(a, b \Opt:=c \Sw)".
+					// Required arguments are separated by "," and optional ones follow directly,
+					// as the parsed call prints itself. Optional arguments are written as
+					// "\name:=value", or as "\name" for a switch, e.g. "F(a,b\Opt:=c\Sw)". A
+					// space would make Replace quote the call as text when a string is expected.
 					foreach (InstructionParameter param in optParCtrl.InstructionInfo.Parameters)
 					{
 						if (param.Required)
 						{
 							if (first == false)
 							{
-								optParExpression.Append(", ");
+								optParExpression.Append(",");
 							}
 							else
 							{
@@ -1691,7 +1692,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						{
 							if (first == false)
 							{
-								optParExpression.Append(" ");
+								optParExpression.Append(string.Empty);
 							}
 							else
 							{

@@ -2,6 +2,7 @@ using System.Linq;
 using System.Resources;
 using System.Windows.Forms;
 using DRAVEVIO.Robotics.Dcl.Rapid;
+using DRAVEVIO.Robotics.Tps.Controls.TpsCtrlChangeInstrucution;
 using DRAVEVIO.Robotics.Tps.Windows.Forms;
 using Xunit;
 using ListView = DRAVEVIO.Robotics.Tps.Windows.Forms.ListView;
@@ -47,11 +48,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         }
 
         /// <summary>Taps an item of the expression editor's Edit menu.</summary>
-        private void Edit(string textId)
+        private void Edit(string text)
         {
             Windows.Forms.MenuItem edit = Editor.Menu.MenuItems[1];
             edit.PerformClick();
-            edit.MenuItems.Cast<Windows.Forms.MenuItem>().Single(i => i.Text == Strings.GetString(textId)).PerformClick();
+            edit.MenuItems.Cast<Windows.Forms.MenuItem>().Single(i => i.Text == text).PerformClick();
         }
 
         /// <summary>Types text into the open AlphaPad and taps OK.</summary>
@@ -126,7 +127,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
                 Press("MovR");
             }
             Assert.Equal("100", Box.SelectedItem.Text);
-            Edit("CINSTR_EXP_ABC_SEL");
+            Edit(Strings.GetString("CINSTR_EXP_ABC_SEL"));
             Type("200");
             Assert.Equal("MoveJ Offs(p10,0,0,200), v1000 \\T:=2, z10, tool0;", Ok(dialog, Editor));
         }
@@ -137,9 +138,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Open("demo", "JobsDemo", 28, 0);
             Press("MovR");
             Assert.Equal("trans", Box.SelectedItem.Text);
-            Edit("CINSTR_EXP_REMRECCOMP");
+            Edit(Strings.GetString("CINSTR_EXP_REMRECCOMP"));
             Assert.Equal("p20 := p10.trans.x + 10;", Box.Text);
-            Edit("CINSTR_EXP_ADDRECCOMP");
+            Edit(Strings.GetString("CINSTR_EXP_ADDRECCOMP"));
             Assert.Equal("p20.trans := p10.trans.x + 10;", Box.Text);
 
             Open("demo", "JobsDemo", 27, 0);
@@ -147,12 +148,26 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Press("MovR");
             Press("MovR");
             Assert.Equal("regArr{2}", Box.SelectedItem.Text);
-            Edit("CINSTR_EXP_REMARRIND");
+            Edit(Strings.GetString("CINSTR_EXP_REMARRIND"));
             Assert.Equal("reg1 := reg2 + regArr * mat{1,2};", Box.Text);
             Press("MovL"); // the selection had moved on to *
             Assert.Equal("regArr", Box.SelectedItem.Text);
-            Edit("CINSTR_EXP_ADDARRIND");
+            Edit(Strings.GetString("CINSTR_EXP_ADDARRIND"));
             Assert.Equal("reg1 := reg2 + regArr{<EXP>} * mat{1,2};", Box.Text);
+        }
+
+        [Fact]
+        public void FunctionOptionalArgumentIsHidden()
+        {
+            TpsCtrlChangeInstruction dialog = Open("demo", "JobsDemo", 31, 0);
+            Press("MovR");
+            Assert.Equal("NumToStr(reg1,2\\Exp)", Box.SelectedItem.Text);
+            Edit("Optional Arguments");
+            TpsCtrlOptionalParameters optional = Host.Find<TpsCtrlOptionalParameters>(_form);
+            Host.Find<ListView>(optional).ActivateItem(1); // \\Exp
+            Host.Click(optional, 1); // Hide
+            optional.ActionItem.PerformClick();
+            Assert.Equal("msg := NumToStr(reg1,2);", Ok(dialog, Editor));
         }
     }
 }
