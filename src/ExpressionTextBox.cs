@@ -2275,6 +2275,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     {
                         ExceptionHelp.ReThrowException(this, "set_Text", ex);
                     }
+                    catch (ArgumentException)
+                    {
+                        // The text errors above reach the caller, which tells them apart.
+                        throw;
+                    }
                     catch (Exception e)
                     {
                         ExceptionHelp.GenerateException(this, "set_Text", e);

@@ -169,5 +169,20 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             optional.ActionItem.PerformClick();
             Assert.Equal("msg := NumToStr(reg1,2);", Ok(dialog, Editor));
         }
+
+        [Fact]
+        public void AbcAllRefusesAnAssignmentWithoutSemicolonOrAssignmentSign()
+        {
+            TpsCtrlChangeInstruction dialog = Open("jobs7", "Jobs7", 7, 0);
+            Edit(Strings.GetString("CINSTR_EXP_ABC_ALL"));
+            Assert.Equal("reg1 := reg2 + 1;", Host.Find<AlphaPad>(_form).SelectedText);
+            Type("reg1 := reg2 + 2");
+            Assert.Equal(Strings.GetString("CINSTR_EXP_NOSEMICOLON"), Host.Answer(DialogResult.OK));
+            Type("reg1 = reg2 + 2;");
+            Assert.Equal(Strings.GetString("CINSTR_EXP_NOASSIGNMENT"), Host.Answer(DialogResult.OK));
+            Type("reg3 := reg2 + 2;");
+            Assert.Null(Host.Find<AlphaPad>(_form));
+            Assert.Equal("reg3 := reg2 + 2;", Ok(dialog, Editor));
+        }
     }
 }
