@@ -184,5 +184,19 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Assert.Null(Host.Find<AlphaPad>(_form));
             Assert.Equal("reg3 := reg2 + 2;", Ok(dialog, Editor));
         }
+
+        [Fact]
+        public void ChangeDataTypeChangesTheListedData()
+        {
+            Open("jobs7", "Jobs7", 7, 0);
+            Press("MovR");
+            Assert.Contains("reg3", Rows(Editor.DataTypeListView));
+            Host.Click(Editor, 2); // Change data type
+            TpsCtrlChangeDataType types = Host.Find<TpsCtrlChangeDataType>(_form);
+            Pick(Host.Find<ListView>(types), "pos");
+            types.ActionItem.PerformClick();
+            Assert.Contains("pp", Rows(Editor.DataTypeListView));
+            Assert.DoesNotContain("reg3", Rows(Editor.DataTypeListView));
+        }
     }
 }
