@@ -198,5 +198,21 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Assert.Contains("pp", Rows(Editor.DataTypeListView));
             Assert.DoesNotContain("reg3", Rows(Editor.DataTypeListView));
         }
+
+        [Fact]
+        public void ReturnIsTypedByItsFunctionAndRaiseOffersErrorNumbers()
+        {
+            TpsCtrlChangeInstruction dialog = Open("demo", "JobsDemo", 90, 0); // RETURN a; in FUNC num addUp
+            Assert.Equal("num", Editor.DataType);
+            Pick(Editor.DataTypeListView, "reg1");
+            Assert.Equal("RETURN reg1;", Ok(dialog, Editor));
+
+            dialog = Open("demo", "JobsDemo", 80, 0);
+            Assert.Equal("errnum", Editor.DataType);
+            Assert.Contains("ERR_MYERR", Rows(Editor.DataTypeListView));
+            Assert.DoesNotContain("reg1", Rows(Editor.DataTypeListView));
+            Pick(Editor.DataTypeListView, "ERR_MYERR");
+            Assert.Equal("RAISE ERR_MYERR;", Ok(dialog, Editor));
+        }
     }
 }
