@@ -214,5 +214,27 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Pick(Editor.DataTypeListView, "ERR_MYERR");
             Assert.Equal("RAISE ERR_MYERR;", Ok(dialog, Editor));
         }
+
+        [Fact]
+        public void LabelCommentAndLoopVariableAreEditedAsText()
+        {
+            TpsCtrlChangeInstruction dialog = Open("demo", "JobsDemo", 63, 0);
+            Assert.Equal("lbl1", Host.Find<AlphaPad>(_form).SelectedText);
+            Type("lbl3");
+            Assert.Equal("lbl3:", dialog.InstructionText);
+
+            dialog = Open("demo", "JobsDemo", 64, 0);
+            Type("! new comment");
+            Assert.Equal("! new comment", dialog.InstructionText);
+
+            dialog = Open("demo", "JobsDemo", 43, 9); // the loop variable i
+            Type("FOR");
+            Assert.Equal(string.Format(Strings.GetString("VIEWRDA_TXT_RESERVEDWORD"), "FOR"), Host.Answer(DialogResult.OK));
+            Type("1x");
+            Assert.Equal(string.Format(Strings.GetString("VIEWRCO_TXT_ERRPARAMNAME"), "1x"), Host.Answer(DialogResult.OK));
+            Type("k");
+            Assert.Equal(DialogResult.OK, dialog.DialogResult);
+            Assert.Equal("k", dialog.InstructionText);
+        }
     }
 }
