@@ -74,13 +74,13 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             };
         }
 
-        /// <summary>The object type of a statement; a call with placeholder arguments is INSTRUCTION_PH.</summary>
+        /// <summary>The object type of a statement; a call with /// <summary>The object type of a statement; a call with placeholder arguments is INSTRUCTION_PH.</summary>lt;EXP/// <summary>The object type of a statement; a call with placeholder arguments is INSTRUCTION_PH.</summary>gt;//// <summary>The object type of a statement; a call with placeholder arguments is INSTRUCTION_PH.</summary>lt;ARG/// <summary>The object type of a statement; a call with placeholder arguments is INSTRUCTION_PH.</summary>gt; placeholders is INSTRUCTION_PH.</summary>
         static ObjectType StatementType(Node s)
         {
             switch (s.Kind)
             {
                 case NodeKind.Call:
-                    return s.Ph != null ? ObjectType.ROUTINE_CALL_PH : s.Descendants().Any(d => d.Ph != null) ? ObjectType.INSTRUCTION_PH : ObjectType.INSTRUCTION;
+                    return s.Ph != null ? ObjectType.ROUTINE_CALL_PH : ObjectType.INSTRUCTION_PH;
                 case NodeKind.SmtPh:
                     return ObjectType.ROUTINE_CALL_PH;
                 case NodeKind.Assign:
@@ -117,13 +117,14 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         }
 
         /// <summary>
-        /// THIS_LEVEL: the object at pos (a statement, or a part of one: placeholders are
-        /// PLACE_HOLDER, a FOR variable EXPRESSION_PH, a call's routine name ROUTINE_CALL_PH, an
-        /// argument of a call INSTRUCTION_PH, a part of an assignment (an INSTRUCTION)
-        /// ASSIGN_STATEMENT, other parts take their statement's type).
+        /// THIS_LEVEL: the object at pos (a statement, or a part of one: a <VAR> placeholder is
+        /// DATAREFERENCE_PH, other placeholders and the two names of a CONNECT are PLACE_HOLDER, a
+        /// FOR variable EXPRESSION_PH, a call's routine name ROUTINE_CALL_PH (with the whole call's
+        /// span), parts of an assignment ASSIGN_STATEMENT, other parts take their statement's type).
         /// NEXT_LEVEL: the first part of the statement at pos (a call's routine name, an
-        /// assignment's target). TARGET: the statement a part belongs to (null for a statement
-        /// outside a compound one). Definition: the declaration of the data referenced at pos.
+        /// assignment's target). TARGET: the statement a part belongs to (a call as INSTRUCTION;
+        /// null for a statement outside a compound one). Definition: the declaration of the data
+        /// referenced at pos.
         /// </summary>
         public ObjectInfo GetObject(TextPos pos, ObjectDestination destination)
         {
@@ -147,7 +148,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     return Obj(st.Kids[0], n.Ph != null ? ObjectType.PLACE_HOLDER : StatementType(st));
                 case ObjectDestination.TARGET:
                     Node t = n == st ? Statement(st.Parent) : st;
-                    return t == null ? null : Obj(t, StatementType(t));
+                    return t == null ? null : Obj(t, t.Kind == NodeKind.Call ? ObjectType.INSTRUCTION : StatementType(t));
                 case ObjectDestination.Definition:
                     Node e = n.Kind == NodeKind.Arg && n.Kids.Count > 0 ? n.Kids[0] : n;
                     Tok tok = e.TokAt(pos.StartRow, pos.StartColumn) ?? (e.Toks != null ? e.Toks[0] : null);
@@ -160,19 +161,20 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             }
             if (n == st)
             {
-                return Obj(n, n.Ph != null && n.Kind == NodeKind.Label ? ObjectType.LABEL_STATEMENT : StatementType(n));
+                bool callee = st.Kind == NodeKind.Call && st.NameSpan != null && st.NameSpan.Contains(pos.StartRow, pos.StartColumn);
+                return Obj(n, callee ? ObjectType.ROUTINE_CALL_PH : n.Ph != null && n.Kind == NodeKind.Label ? ObjectType.LABEL_STATEMENT : StatementType(n));
             }
-            if (n.Ph != null)
+            if (n.Ph != null || st != null && st.Kind == NodeKind.Connect)
             {
-                return Obj(n, ObjectType.PLACE_HOLDER);
+                return Obj(n, n.Ph == "<VAR>" ? ObjectType.DATAREFERENCE_PH : ObjectType.PLACE_HOLDER);
             }
             if (n.Kind == NodeKind.ForVar)
             {
                 return Obj(n, ObjectType.EXPRESSION_PH);
             }
-            if (st != null && st.Kind == NodeKind.Call)
+            if (st != null && st.Kind == NodeKind.Call && n.Span.Same(st.NameSpan))
             {
-                return Obj(n, n.Span.Same(st.NameSpan) ? ObjectType.ROUTINE_CALL_PH : ObjectType.INSTRUCTION_PH);
+                return Obj(n, ObjectType.ROUTINE_CALL_PH);
             }
             return Obj(n, st == null ? ObjectType.UNKNOWN : st.Kind == NodeKind.Assign ? ObjectType.ASSIGN_STATEMENT : StatementType(st));
         }
@@ -197,11 +199,13 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             return st;
         }
 
+        /// <summary>The data object reference: an assignment's target, or a call's first argument passed by reference.</summary>
         public object GetObjectChildren(TextPos pos)
         {
-            Node call = Call(pos);
-            var refArg = Ctl.Match(call, Ctl.Callee(call)).FirstOrDefault(kv => kv.Value != null && kv.Value.Mode != "");
-            return new ObjectChildren { Reference = refArg.Key == null ? null : Ctl.Pos(refArg.Key.Span, Info) };
+            Node st = Statement(At(pos));
+            Node r = st == null ? null : st.Kind == NodeKind.Assign ? st.Kid("target")
+                : st.Kind == NodeKind.Call ? Ctl.Match(st, Ctl.Callee(st)).FirstOrDefault(kv => kv.Value != null && kv.Value.Mode != "").Key : null;
+            return new ObjectChildren { Reference = r == null ? null : Ctl.Pos((r.Kids.FirstOrDefault() ?? r).Span, Info) };
         }
 
         /// <summary>Statement: the rows of a routine's statements. Declarations: the rows of the module's data declarations.</summary>
@@ -340,10 +344,10 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             return types.Select(t => new PreferableDataType { Name = t }).ToArray();
         }
 
-        /// <summary>"name <EXP>, <EXP>;" with a placeholder for each required parameter of the PROC.</summary>
+        /// <summary>"name <EXP>, <EXP>;" with a placeholder for each required parameter of the PROC (pos may be null).</summary>
         public TextCollection GenerateInstructionTemplate(string routineName, TextPos pos)
         {
-            Node r = Ctl.P.Lookup(routineName, Node, pos.StartRow, pos.StartColumn, s => s.Kind == NodeKind.Proc);
+            Node r = Ctl.P.Lookup(routineName, Node, pos == null ? 0 : pos.StartRow, pos == null ? 0 : pos.StartColumn, s => s.Kind == NodeKind.Proc);
             if (r == null)
             {
                 throw Ctl.Error("No procedure " + routineName);

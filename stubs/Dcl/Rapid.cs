@@ -56,7 +56,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         /// <summary>
         /// The symbols matching the search, closest first. scopeUrl: "RAPID" (system), a task, its
         /// "#SYS", a module or a routine URL, with or without controller prefix. With Line set the
-        /// symbols are those visible from that position of the module.
+        /// symbols are those visible from that position of the module. PatternMatching gives the
+        /// program's global symbols, ListAll the module's symbols and those visible in it,
+        /// SYM_LOCAL_ONLY the program's symbols visible at the position.
         /// </summary>
         internal static List<Node> Find(SearchPropertiesLimited p, string dataTypeUrl, string namePattern, string scopeUrl)
         {
@@ -84,12 +86,16 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     : routine != null ? routine.Descendants().Where(k => k.IsSymbol && k.Routine == routine)
                     : m != null ? m.Root.Kids.Where(k => k.IsSymbol) : prog.Sys.Root.Kids.Where(k => k.IsSymbol);
             }
+            else if (p.Method == SymbolSearchMethod.ListAll && row == 0)
+            {
+                c = prog.Symbols.Where(k => k.Module == m || prog.Visible(k, m, 0, 0));
+            }
             else
             {
                 c = prog.Search(m, row, col, null);
                 if (p.Method == SymbolSearchMethod.SYM_LOCAL_ONLY)
                 {
-                    c = c.Where(k => k.Scope != null);
+                    c = c.Where(k => !k.Module.IsSystem);
                 }
             }
             string type = string.IsNullOrEmpty(dataTypeUrl) || dataTypeUrl.Contains("ANYTYPE#") ? null : Ctl.Parts(dataTypeUrl).LastOrDefault();
@@ -105,12 +111,12 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 bool local = n.Local || n.Scope != null;
                 if ((Ctl.Kind(n) & p.Types) == 0 || n.Kind == NodeKind.ForVar && !p.LoopVariable
                     || n.Module.IsSystem && !p.Builtin && !p.Installed
-                    || local && !p.LocalVisibility || !local && !n.Module.IsSystem && !p.GlobalVisibility
+                    || local && !p.LocalVisibility || !local && !p.GlobalVisibility
                     || n.Storage == "CONST" && !p.ReadOnly || (n.Storage == "VAR" || n.Storage == "PERS" || n.Kind == NodeKind.Param || n.Kind == NodeKind.ForVar) && !p.ReadWrite)
                 {
                     return false;
                 }
-                if (p.Method == SymbolSearchMethod.PatternMatching && local)
+                if (p.Method == SymbolSearchMethod.PatternMatching && (local || n.Module.IsSystem))
                 {
                     return false;
                 }
