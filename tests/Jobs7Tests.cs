@@ -236,5 +236,24 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Assert.Equal(DialogResult.OK, dialog.DialogResult);
             Assert.Equal("k", dialog.InstructionText);
         }
+
+        [Theory]
+        [InlineData("reg1 + cnt", "num", true)]
+        [InlineData("reg1 < cnt", "bool", true)]
+        [InlineData("flag AND NOT flag", "bool", true)]
+        [InlineData("msg + \"!\"", "string", true)]
+        [InlineData("Offs(p10,0,0)", "robtarget", false)] // ZOffset missing
+        [InlineData("mat{1}", "num", false)] // two dimensions, one index
+        [InlineData("1E300", "dnum", true)]
+        [InlineData("[[1,2,3],[1,0,0,0],[0,0,0,0],[9E9,9E9,9E9,9E9,9E9,9E9]]", "robtarget", true)]
+        public void ExpressionIsTypedAndValidated(string text, string type, bool valid)
+        {
+            ModuleInfo module = Host.Load("demo", "JobsDemo");
+            ExpressionParser parser = new ExpressionParser(string.Empty);
+            parser.SetContext(module.Url, new TextPos(module, 27, 5, 27, 5));
+            Expression expression = parser.Parse(text);
+            Assert.Equal(type, expression.DataType);
+            Assert.Equal(valid, expression.Valid);
+        }
     }
 }
