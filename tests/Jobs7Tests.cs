@@ -164,7 +164,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Assert.Equal("NumToStr(reg1,2\\Exp)", Box.SelectedItem.Text);
             Edit("Optional Arguments");
             TpsCtrlOptionalParameters optional = Host.Find<TpsCtrlOptionalParameters>(_form);
-            Host.Find<ListView>(optional).ActivateItem(1); // \\Exp
+            Host.Find<ListView>(optional).ActivateItem(1); // \Exp
             Host.Click(optional, 1); // Hide
             optional.ActionItem.PerformClick();
             Assert.Equal("msg := NumToStr(reg1,2);", Ok(dialog, Editor));
