@@ -1530,11 +1530,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						int dimension = 0;
 						
 						// The dimension is in Prop4 for persistent arrays and in Prop3 for the
-						// other array kinds; any other symbol type gives 0.
+						// other array kinds; data whose Prop4 holds the sizes uses their count, as
+						// when it is picked from the list; any other symbol gives 0.
 						if (rd.Type == SymbolType.PersistentArray)
 							dimension = (int) rd.Prop4;
 						else if (rd.Type == SymbolType.InOutArray || rd.Type == SymbolType.VariableArray || rd.Type == SymbolType.LocalArray)
 							dimension = (int) rd.Prop3;
+						else if (rd.Prop4 is Array)
+							dimension = ((Array) rd.Prop4).Length;
 						
 						this._txtExp.Replace(rd, dimension);
 						this._miArrIndexer.Text = _tpsRM.GetString("CINSTR_EXP_ADDARRIND");
@@ -1667,16 +1670,17 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					StringBuilder optParExpression = new StringBuilder(function.Name);
 					optParExpression.Append("(");
 					bool first = true;
-					// Required arguments are separated by ", " and optional ones by " ". Optional
-					// arguments are written as "\name:=value", or as "\name" for a switch, e.g.
-					// "F(a, b \Opt:=c \Sw)".
+					// Required arguments are separated by "," and optional ones follow directly,
+					// as the parsed call prints itself. Optional arguments are written as
+					// "\name:=value", or as "\name" for a switch, e.g. "F(a,b\Opt:=c\Sw)". A
+					// space would make Replace quote the call as text when a string is expected.
 					foreach (InstructionParameter param in optParCtrl.InstructionInfo.Parameters)
 					{
 						if (param.Required)
 						{
 							if (first == false)
 							{
-								optParExpression.Append(", ");
+								optParExpression.Append(",");
 							}
 							else
 							{
@@ -1688,7 +1692,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						{
 							if (first == false)
 							{
-								optParExpression.Append(" ");
+								optParExpression.Append(string.Empty);
 							}
 							else
 							{

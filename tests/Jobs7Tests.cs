@@ -1,0 +1,259 @@
+using System.Linq;
+using System.Resources;
+using System.Windows.Forms;
+using DRAVEVIO.Robotics.Dcl.Rapid;
+using DRAVEVIO.Robotics.Tps.Controls.TpsCtrlChangeInstrucution;
+using DRAVEVIO.Robotics.Tps.Windows.Forms;
+using Xunit;
+using ListView = DRAVEVIO.Robotics.Tps.Windows.Forms.ListView;
+
+namespace DRAVEVIO.Robotics.Tps.Controls.Tests
+{
+    /// <summary>Expressions, assignments, RETURN, RAISE and text edits, driven as the host drives them.</summary>
+    public class Jobs7Tests
+    {
+        private static readonly ResourceManager Strings = new ResourceManager("DRAVEVIO.Robotics.Tps.Controls.Strings", typeof(ExpressionTextBox).Assembly);
+
+        private Form _form = Host.NewForm();
+
+        private TpsCtrlChangeInstruction Open(string folder, string module, int row, int column, int argNo = 0)
+        {
+            return Host.Open(_form, Host.Load(folder, module), row, column, argNo);
+        }
+
+        private TpsCtrlExpressionEditor Editor
+        {
+            get { return Host.Find<TpsCtrlExpressionEditor>(_form); }
+        }
+
+        private ExpressionTextBox Box
+        {
+            get { return Host.Find<ExpressionTextBox>(Editor); }
+        }
+
+        private static string[] Rows(ListView list)
+        {
+            return list.Items.Cast<Windows.Forms.ListViewItem>().Select(i => i.Text).ToArray();
+        }
+
+        private static void Pick(ListView list, string text)
+        {
+            list.ActivateItem(System.Array.IndexOf(Rows(list), text));
+        }
+
+        /// <summary>Taps a button of the expression editor: MovL, MovR, AddBtn, DelBtn, AddParBtn, DelPar.</summary>
+        private void Press(string button)
+        {
+            ((System.Windows.Forms.Button)Editor.Controls.Find("ChgInstExpEd" + button, true)[0]).PerformClick();
+        }
+
+        /// <summary>Taps an item of the expression editor's Edit menu.</summary>
+        private void Edit(string text)
+        {
+            Windows.Forms.MenuItem edit = Editor.Menu.MenuItems[1];
+            edit.PerformClick();
+            edit.MenuItems.Cast<Windows.Forms.MenuItem>().Single(i => i.Text == text).PerformClick();
+        }
+
+        /// <summary>Types text into the open AlphaPad and taps OK.</summary>
+        private void Type(string text)
+        {
+            AlphaPad pad = Host.Find<AlphaPad>(_form);
+            pad.SelectedText = text;
+            pad.ActionItem.PerformClick();
+        }
+
+        private static string Ok(TpsCtrlChangeInstruction dialog, GTPUMasterDialog editor)
+        {
+            editor.ActionItem.PerformClick();
+            Assert.Equal(DialogResult.OK, dialog.DialogResult);
+            return dialog.InstructionText;
+        }
+
+        [Fact]
+        public void AssignmentTakesDataPickedForTheValue()
+        {
+            TpsCtrlChangeInstruction dialog = Open("jobs7", "Jobs7", 7, 0);
+            Assert.Equal("reg1 := reg2 + 1;", Box.Text);
+            Assert.Equal("reg1", Box.SelectedItem.Text); // the target: writable data only
+            Assert.Contains("reg3", Rows(Editor.DataTypeListView));
+            Assert.DoesNotContain("limit", Rows(Editor.DataTypeListView));
+            Press("MovR");
+            Assert.Equal("reg2", Box.SelectedItem.Text);
+            Assert.Contains("limit", Rows(Editor.DataTypeListView));
+            Pick(Editor.DataTypeListView, "reg3");
+            Assert.Equal("reg1 := reg3 + 1;", Ok(dialog, Editor));
+        }
+
+        [Fact]
+        public void ExpressionIsEditedWithTheButtonsAndTheOperatorList()
+        {
+            TpsCtrlChangeInstruction dialog = Open("jobs7", "Jobs7", 7, 0);
+            Press("MovR");
+            Press("MovR");
+            Assert.Equal("+", Box.SelectedItem.Text);
+            Pick(Editor.DataTypeListView, "*"); // the list offers operators for an operator
+            Assert.Equal("reg1 := reg2 * 1;", Box.Text);
+            Assert.Equal("1", Box.SelectedItem.Text);
+            Press("AddBtn");
+            Assert.Equal("reg1 := reg2 * 1 + <EXP>;", Box.Text);
+            Editor.ActionItem.PerformClick();
+            Assert.Equal(Strings.GetString("CINSTR_EXP_EMPTY_PLHOLDERS"), Host.Answer(DialogResult.OK));
+            Press("DelBtn");
+            Press("MovL");
+            Assert.Equal("*", Box.SelectedItem.Text);
+            Press("AddParBtn");
+            Assert.Equal("reg1 := (reg2 * 1);", Box.Text);
+            Press("DelPar");
+            Assert.Equal("reg1 := reg2 * 1;", Ok(dialog, Editor));
+
+            Open("jobs7", "Jobs7", 8, 0); // pp := pp;
+            Press("MovR");
+            Press("AddBtn");
+            Assert.Equal("pp := pp * <EXP>;", Box.Text);
+            Assert.Equal("*", Box.SelectedItem.Text);
+            Press("MovL");
+            Press("DelBtn");
+            Assert.Equal("pp := <EXP>;", Box.Text);
+        }
+
+        [Fact]
+        public void ArgumentExpressionIsEditedInItsLine()
+        {
+            TpsCtrlChangeInstruction dialog = Open("demo", "JobsDemo", 21, 11, 2); // ToPoint: slot 2 after the optional Conc
+            Assert.Equal("Offs(p10,0,0,100)", Box.Text);
+            for (int i = 0; i < 4; i++)
+            {
+                Press("MovR");
+            }
+            Assert.Equal("100", Box.SelectedItem.Text);
+            Edit(Strings.GetString("CINSTR_EXP_ABC_SEL"));
+            Type("200");
+            Assert.Equal("MoveJ Offs(p10,0,0,200), v1000 \\T:=2, z10, tool0;", Ok(dialog, Editor));
+        }
+
+        [Fact]
+        public void RecordComponentsAndArrayIndexesAreAddedAndRemoved()
+        {
+            Open("demo", "JobsDemo", 28, 0);
+            Press("MovR");
+            Assert.Equal("trans", Box.SelectedItem.Text);
+            Edit(Strings.GetString("CINSTR_EXP_REMRECCOMP"));
+            Assert.Equal("p20 := p10.trans.x + 10;", Box.Text);
+            Edit(Strings.GetString("CINSTR_EXP_ADDRECCOMP"));
+            Assert.Equal("p20.trans := p10.trans.x + 10;", Box.Text);
+
+            Open("demo", "JobsDemo", 27, 0);
+            Press("MovR");
+            Press("MovR");
+            Press("MovR");
+            Assert.Equal("regArr{2}", Box.SelectedItem.Text);
+            Edit(Strings.GetString("CINSTR_EXP_REMARRIND"));
+            Assert.Equal("reg1 := reg2 + regArr * mat{1,2};", Box.Text);
+            Press("MovL"); // the selection had moved on to *
+            Assert.Equal("regArr", Box.SelectedItem.Text);
+            Edit(Strings.GetString("CINSTR_EXP_ADDARRIND"));
+            Assert.Equal("reg1 := reg2 + regArr{<EXP>} * mat{1,2};", Box.Text);
+        }
+
+        [Fact]
+        public void FunctionOptionalArgumentIsHidden()
+        {
+            TpsCtrlChangeInstruction dialog = Open("demo", "JobsDemo", 31, 0);
+            Press("MovR");
+            Assert.Equal("NumToStr(reg1,2\\Exp)", Box.SelectedItem.Text);
+            Edit("Optional Arguments");
+            TpsCtrlOptionalParameters optional = Host.Find<TpsCtrlOptionalParameters>(_form);
+            Host.Find<ListView>(optional).ActivateItem(1); // \Exp
+            Host.Click(optional, 1); // Hide
+            optional.ActionItem.PerformClick();
+            Assert.Equal("msg := NumToStr(reg1,2);", Ok(dialog, Editor));
+        }
+
+        [Fact]
+        public void AbcAllRefusesAnAssignmentWithoutSemicolonOrAssignmentSign()
+        {
+            TpsCtrlChangeInstruction dialog = Open("jobs7", "Jobs7", 7, 0);
+            Edit(Strings.GetString("CINSTR_EXP_ABC_ALL"));
+            Assert.Equal("reg1 := reg2 + 1;", Host.Find<AlphaPad>(_form).SelectedText);
+            Type("reg1 := reg2 + 2");
+            Assert.Equal(Strings.GetString("CINSTR_EXP_NOSEMICOLON"), Host.Answer(DialogResult.OK));
+            Type("reg1 = reg2 + 2;");
+            Assert.Equal(Strings.GetString("CINSTR_EXP_NOASSIGNMENT"), Host.Answer(DialogResult.OK));
+            Type("reg3 := reg2 + 2;");
+            Assert.Null(Host.Find<AlphaPad>(_form));
+            Assert.Equal("reg3 := reg2 + 2;", Ok(dialog, Editor));
+        }
+
+        [Fact]
+        public void ChangeDataTypeChangesTheListedData()
+        {
+            Open("jobs7", "Jobs7", 7, 0);
+            Press("MovR");
+            Assert.Contains("reg3", Rows(Editor.DataTypeListView));
+            Host.Click(Editor, 2); // Change data type
+            TpsCtrlChangeDataType types = Host.Find<TpsCtrlChangeDataType>(_form);
+            Pick(Host.Find<ListView>(types), "pos");
+            types.ActionItem.PerformClick();
+            Assert.Contains("pp", Rows(Editor.DataTypeListView));
+            Assert.DoesNotContain("reg3", Rows(Editor.DataTypeListView));
+        }
+
+        [Fact]
+        public void ReturnIsTypedByItsFunctionAndRaiseOffersErrorNumbers()
+        {
+            TpsCtrlChangeInstruction dialog = Open("demo", "JobsDemo", 90, 0); // RETURN a; in FUNC num addUp
+            Assert.Equal("num", Editor.DataType);
+            Pick(Editor.DataTypeListView, "reg1");
+            Assert.Equal("RETURN reg1;", Ok(dialog, Editor));
+
+            dialog = Open("demo", "JobsDemo", 80, 0);
+            Assert.Equal("errnum", Editor.DataType);
+            Assert.Contains("ERR_MYERR", Rows(Editor.DataTypeListView));
+            Assert.DoesNotContain("reg1", Rows(Editor.DataTypeListView));
+            Pick(Editor.DataTypeListView, "ERR_MYERR");
+            Assert.Equal("RAISE ERR_MYERR;", Ok(dialog, Editor));
+        }
+
+        [Fact]
+        public void LabelCommentAndLoopVariableAreEditedAsText()
+        {
+            TpsCtrlChangeInstruction dialog = Open("demo", "JobsDemo", 63, 0);
+            Assert.Equal("lbl1", Host.Find<AlphaPad>(_form).SelectedText);
+            Type("lbl3");
+            Assert.Equal("lbl3:", dialog.InstructionText);
+
+            dialog = Open("demo", "JobsDemo", 64, 0);
+            Type("! new comment");
+            Assert.Equal("! new comment", dialog.InstructionText);
+
+            dialog = Open("demo", "JobsDemo", 43, 9); // the loop variable i
+            Type("FOR");
+            Assert.Equal(string.Format(Strings.GetString("VIEWRDA_TXT_RESERVEDWORD"), "FOR"), Host.Answer(DialogResult.OK));
+            Type("1x");
+            Assert.Equal(string.Format(Strings.GetString("VIEWRCO_TXT_ERRPARAMNAME"), "1x"), Host.Answer(DialogResult.OK));
+            Type("k");
+            Assert.Equal(DialogResult.OK, dialog.DialogResult);
+            Assert.Equal("k", dialog.InstructionText);
+        }
+
+        [Theory]
+        [InlineData("reg1 + cnt", "num", true)]
+        [InlineData("reg1 < cnt", "bool", true)]
+        [InlineData("flag AND NOT flag", "bool", true)]
+        [InlineData("msg + \"!\"", "string", true)]
+        [InlineData("Offs(p10,0,0)", "robtarget", false)] // ZOffset missing
+        [InlineData("mat{1}", "num", false)] // two dimensions, one index
+        [InlineData("1E300", "dnum", true)]
+        [InlineData("[[1,2,3],[1,0,0,0],[0,0,0,0],[9E9,9E9,9E9,9E9,9E9,9E9]]", "robtarget", true)]
+        public void ExpressionIsTypedAndValidated(string text, string type, bool valid)
+        {
+            ModuleInfo module = Host.Load("demo", "JobsDemo");
+            ExpressionParser parser = new ExpressionParser(string.Empty);
+            parser.SetContext(module.Url, new TextPos(module, 27, 5, 27, 5));
+            Expression expression = parser.Parse(text);
+            Assert.Equal(type, expression.DataType);
+            Assert.Equal(valid, expression.Valid);
+        }
+    }
+}
