@@ -44,6 +44,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             dialog.ActionItem.PerformClick();
             Assert.Equal(DialogResult.OK, editor.DialogResult);
             Assert.Equal("GOTO lbl2;", editor.InstructionText);
+
+            form = Host.NewForm();
+            editor = Host.Open(form, Host.Load("demo", "JobsDemo"), 62, 10, 0); // the label alone
+            Assert.Null(Host.Find<TpsCtrlChangeGotoStatement>(form));
+            wizard = Host.Find<TpsCtrlProcCallWizard>(form);
+            Pick(wizard, "lbl2");
+            wizard.ActionItem.PerformClick();
+            Assert.Equal("lbl2", editor.InstructionText);
         }
 
         [Fact]

@@ -74,7 +74,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             };
         }
 
-        /// <summary>The object type of a statement; a call with /// <summary>The object type of a statement; a call with placeholder arguments is INSTRUCTION_PH.</summary>lt;EXP/// <summary>The object type of a statement; a call with placeholder arguments is INSTRUCTION_PH.</summary>gt;//// <summary>The object type of a statement; a call with placeholder arguments is INSTRUCTION_PH.</summary>lt;ARG/// <summary>The object type of a statement; a call with placeholder arguments is INSTRUCTION_PH.</summary>gt; placeholders is INSTRUCTION_PH.</summary>
+        /// <summary>The object type of a statement; a call with placeholder arguments is INSTRUCTION_PH.</summary>
         static ObjectType StatementType(Node s)
         {
             switch (s.Kind)
@@ -118,7 +118,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
         /// <summary>
         /// THIS_LEVEL: the object at pos (a statement, or a part of one: a <VAR> placeholder is
-        /// DATAREFERENCE_PH, other placeholders and the two names of a CONNECT are PLACE_HOLDER, a
+        /// DATAREFERENCE_PH, other placeholders, the two names of a CONNECT and the label of a GOTO are PLACE_HOLDER, a
         /// FOR variable EXPRESSION_PH, a call's routine name ROUTINE_CALL_PH (with the whole call's
         /// span), parts of an assignment ASSIGN_STATEMENT, other parts take their statement's type).
         /// NEXT_LEVEL: the first part of the statement at pos (a call's routine name, an
@@ -164,7 +164,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 bool callee = st.Kind == NodeKind.Call && st.NameSpan != null && st.NameSpan.Contains(pos.StartRow, pos.StartColumn);
                 return Obj(n, callee ? ObjectType.ROUTINE_CALL_PH : n.Ph != null && n.Kind == NodeKind.Label ? ObjectType.LABEL_STATEMENT : StatementType(n));
             }
-            if (n.Ph != null || st != null && st.Kind == NodeKind.Connect)
+            if (n.Ph != null || st != null && (st.Kind == NodeKind.Connect || st.Kind == NodeKind.Goto))
             {
                 return Obj(n, n.Ph == "<VAR>" ? ObjectType.DATAREFERENCE_PH : ObjectType.PLACE_HOLDER);
             }
