@@ -133,6 +133,16 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         }
 
         [Fact]
+        public void ConditionIsEditedAsABoolExpression()
+        {
+            TpsCtrlChangeInstruction dialog = Open("demo", "JobsDemo", 36, 8); // IF reg1 > 5 THEN
+            Assert.Equal("reg1 > 5", Box.Text);
+            Assert.Equal("bool", Box.ReturnDataType);
+            Pick(Editor.DataTypeListView, "reg3");
+            Assert.Equal("reg3 > 5", Ok(dialog, Editor));
+        }
+
+        [Fact]
         public void RecordComponentsAndArrayIndexesAreAddedAndRemoved()
         {
             Open("demo", "JobsDemo", 28, 0);

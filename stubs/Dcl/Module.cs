@@ -119,7 +119,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         /// <summary>
         /// THIS_LEVEL: the object at pos (a statement, or a part of one: a <VAR> placeholder is
         /// DATAREFERENCE_PH, other placeholders, the two names of a CONNECT and the label of a GOTO are PLACE_HOLDER, a
-        /// FOR variable EXPRESSION_PH, a call's routine name ROUTINE_CALL_PH (with the whole call's
+        /// FOR variable EXPRESSION_PH, the expressions of IF, ELSEIF, WHILE, FOR, TEST and CASE PLACE_HOLDER, an ELSEIF or CASE line its whole block, a call's routine name ROUTINE_CALL_PH (with the whole call's
         /// span), parts of an assignment ASSIGN_STATEMENT, other parts take their statement's type).
         /// NEXT_LEVEL: the first part of the statement at pos (a call's routine name, an
         /// assignment's target). TARGET: the statement a part belongs to (a call as INSTRUCTION;
@@ -159,6 +159,10 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     }
                     return new ObjectInfo { Type = ObjectType.UNKNOWN, Position = Ctl.Pos(d.Span, Info), DataType = d.Type ?? "", ExpressionType = ObjectExpType.ID };
             }
+            if (n == st && (st.Kind == NodeKind.ElseIf || st.Kind == NodeKind.Case || st.Kind == NodeKind.Default))
+            {
+                return Obj(Statement(st.Parent), StatementType(st)); // the IF and TEST editors take the whole block
+            }
             if (n == st)
             {
                 bool callee = st.Kind == NodeKind.Call && st.NameSpan != null && st.NameSpan.Contains(pos.StartRow, pos.StartColumn);
@@ -171,6 +175,10 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             if (n.Kind == NodeKind.ForVar)
             {
                 return Obj(n, ObjectType.EXPRESSION_PH);
+            }
+            if (st != null && (st.Kind == NodeKind.If || st.Kind == NodeKind.ElseIf || st.Kind == NodeKind.While || st.Kind == NodeKind.For || st.Kind == NodeKind.Test || st.Kind == NodeKind.Case))
+            {
+                return Obj(n, ObjectType.PLACE_HOLDER); // a condition, range or test value
             }
             if (st != null && st.Kind == NodeKind.Call && n.Span.Same(st.NameSpan))
             {
