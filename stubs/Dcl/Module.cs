@@ -119,8 +119,8 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         /// <summary>
         /// THIS_LEVEL: the object at pos (a statement, or a part of one: a <VAR> placeholder is
         /// DATAREFERENCE_PH, other placeholders, the two names of a CONNECT and the label of a GOTO are PLACE_HOLDER, a
-        /// FOR variable EXPRESSION_PH, the expressions of IF, ELSEIF, WHILE, FOR, TEST and CASE PLACE_HOLDER, an ELSEIF or CASE line its whole block, a call's routine name ROUTINE_CALL_PH (with the whole call's
-        /// span), parts of an assignment ASSIGN_STATEMENT, other parts take their statement's type).
+        /// FOR variable EXPRESSION_PH, the expressions of IF, ELSEIF, WHILE, FOR, TEST and CASE PLACE_HOLDER, an ELSEIF or CASE line its whole block, a call's routine name ROUTINE_CALL_PH and a tap on its arguments INSTRUCTION_PH (both
+        /// with the whole call's span; an argument's exact span gives the argument), parts of an assignment ASSIGN_STATEMENT, other parts take their statement's type).
         /// NEXT_LEVEL: the first part of the statement at pos (a call's routine name, an
         /// assignment's target). TARGET: the statement a part belongs to (a call as INSTRUCTION;
         /// null for a statement outside a compound one). Definition: the declaration of the data
@@ -183,6 +183,10 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             if (st != null && st.Kind == NodeKind.Call && n.Span.Same(st.NameSpan))
             {
                 return Obj(n, ObjectType.ROUTINE_CALL_PH);
+            }
+            if (st != null && st.Kind == NodeKind.Call && pos.StartRow == pos.EndRow && pos.StartColumn == pos.EndColumn)
+            {
+                return Obj(st, StatementType(st)); // a tap on an argument: the editor gives back the whole call
             }
             return Obj(n, st == null ? ObjectType.UNKNOWN : st.Kind == NodeKind.Assign ? ObjectType.ASSIGN_STATEMENT : StatementType(st));
         }
