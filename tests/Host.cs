@@ -11,6 +11,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
     /// <summary>Test helper: does the host program editor's part and finds open dialogs.</summary>
     internal static class Host
     {
+        static Host()
+        {
+            // Each run starts from empty pendant settings (stored filters, last assignment type).
+            string settings = Path.Combine(Path.GetTempPath(), "tps-settings-" + System.Guid.NewGuid().ToString("N"));
+            System.Environment.SetEnvironmentVariable("TPS_SETTINGS_DIR", settings);
+        }
+
         public static Form NewForm()
         {
             Form form = new Form();
