@@ -33,6 +33,17 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             return ModuleInfo.CreateFromUrl(DclBase.ControllerUrl + "/RAPID/T_ROB1/" + module);
         }
 
+        /// <summary>Writes and loads tests/data/FOLDER/Many.mod: VAR num n1..n501, then PROC main with the statements from row 504.</summary>
+        public static ModuleInfo LoadMany(string folder, params string[] statements)
+        {
+            string path = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "data", folder);
+            Directory.CreateDirectory(path);
+            File.WriteAllLines(Path.Combine(path, "Many.mod"), new[] { "MODULE Many" }
+                .Concat(Enumerable.Range(1, 501).Select(i => "  VAR num n" + i + " := " + i + ";"))
+                .Concat(new[] { "  PROC main()" }).Concat(statements.Select(s => "    " + s)).Concat(new[] { "  ENDPROC", "ENDMODULE" }));
+            return Load(folder, "Many");
+        }
+
         /// <summary>Opens the change-instruction editor on the object at row/column, as the host does.</summary>
         public static TpsCtrlChangeInstruction Open(Form host, ModuleInfo moduleInfo, int row, int column, int argNo)
         {

@@ -207,12 +207,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         [Fact]
         public void ManyMatchingDataAskFirst()
         {
-            string folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "many6");
-            Directory.CreateDirectory(folder);
-            File.WriteAllLines(Path.Combine(folder, "Many.mod"), new[] { "MODULE Many" }
-                .Concat(Enumerable.Range(1, 501).Select(i => "  VAR num n" + i + " := " + i + ";"))
-                .Concat(new[] { "  PROC main()", "    WaitTime 0.5;", "  ENDPROC", "ENDMODULE" }));
-            TpsCtrlChangeInstruction editor = Host.Open(_form, Host.Load("many6", "Many"), 504, 14, 0);
+            TpsCtrlChangeInstruction editor = Host.Open(_form, Host.LoadMany("many6", "WaitTime 0.5;"), 504, 14, 0);
             ListView list = Host.Find<ListView>(editor);
             list.ActivateItem(0);
             TpsCtrlChangeArgument argument = Host.Find<TpsCtrlChangeArgument>(_form);

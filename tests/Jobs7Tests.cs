@@ -1,6 +1,8 @@
 using System.Linq;
 using System.Resources;
 using System.Windows.Forms;
+using DRAVEVIO.Robotics.Controllers.RapidDomain;
+using DRAVEVIO.Robotics.Dcl;
 using DRAVEVIO.Robotics.Dcl.Rapid;
 using DRAVEVIO.Robotics.Tps.Controls.TpsCtrlChangeInstrucution;
 using DRAVEVIO.Robotics.Tps.Windows.Forms;
@@ -245,6 +247,128 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Type("k");
             Assert.Equal(DialogResult.OK, dialog.DialogResult);
             Assert.Equal("k", dialog.InstructionText);
+        }
+
+        [Fact]
+        public void StarTakesTheRobotPositionUnlessTheUnitIsNotCalibrated()
+        {
+            Open("demo", "JobsDemo", 21, 11, 2);
+            Press("MovR"); // p10, a robtarget record
+            Pick(Editor.DataTypeListView, "*");
+            RobTarget position = new RobTarget();
+            position.FillFromString(VirtualController.CurrentRobTarget);
+            Assert.Equal("Offs(" + position + ",0,0,100)", Box.Text);
+
+            TpsCtrlChangeInstruction dialog = Open("demo", "JobsDemo", 35, 0); // jt1 := CJointT();
+            Press("MovR");
+            VirtualController.Calibrated = false;
+            try
+            {
+                Pick(Editor.DataTypeListView, "*");
+                Assert.Equal(Strings.GetString("VIEWJOG_TXT_MECHUNITNOTCALIBRATED"), Host.Answer(DialogResult.OK));
+                Assert.Equal("jt1 := CJointT();", Box.Text);
+            }
+            finally
+            {
+                VirtualController.Calibrated = true;
+            }
+            Pick(Editor.DataTypeListView, "*");
+            JointTarget joints = new JointTarget();
+            joints.FillFromString(VirtualController.CurrentJointTarget);
+            Assert.Equal("jt1 := " + joints + ";", Ok(dialog, Editor));
+        }
+
+        [Fact]
+        public void NewDataIsTakenAndANewPersistentIsWarnedOf()
+        {
+            Open("demo", "JobsDemo", 27, 0);
+            Press("MovR");
+            Pick(Editor.DataTypeListView, "New...");
+            TpsCtrlRapidDataAdd add = Host.Find<TpsCtrlRapidDataAdd>(_form);
+            ((ComboBox)add.Controls.Find("RapidDataAddStorage", true)[0]).SelectedIndex = 1; // PERS
+            add.ActionItem.PerformClick();
+            Assert.Equal(Strings.GetString("VIEWMOD_TXT_MSG"), Host.Answer(DialogResult.OK));
+            Assert.Equal("reg1 := reg6 + regArr{2} * mat{1,2};", Box.Text);
+            Assert.Contains("PERS num reg6;", VirtualController.GetModuleText("JobsDemo"));
+        }
+
+        [Fact]
+        public void ListsOfferTypeRowsFunctionsWithPlaceholdersAndRecordComponents()
+        {
+            Open("x2", "X2", 9, 0); // sig := <EXP>;
+            Press("MovR");
+            Assert.Equal(new[] { "New...", "0", "1", "sig" }, Rows(Editor.DataTypeListView));
+            Open("x2", "X2", 10, 0); // done := <EXP>;
+            Press("MovR");
+            Pick(Editor.DataTypeListView, "TRUE");
+            Assert.Equal("done := TRUE;", Box.Text);
+
+            Open("demo", "JobsDemo", 21, 11, 2);
+            Assert.Equal(Strings.GetString("CINSTR_EXP_HINT") + ":Offs([Point:=]robtarget,[XOffset:=]num,[YOffset:=]num,[ZOffset:=]num)", Host.Find<TpsLabel>(Editor).Text);
+            Press("MovR");
+            Press("DelBtn"); // p10 gives way to <EXP> (a record inside a call is not replaced by a call)
+            Pick(((ListViewTabPage)Host.Find<System.Windows.Forms.TabControl>(Editor).TabPages[1]).ListView, "Offs()");
+            Assert.Equal("Offs(Offs(<EXP>,<EXP>,<EXP>,<EXP>),0,0,100)", Box.Text);
+            Assert.Equal("<EXP>", Box.SelectedItem.Text); // the first placeholder, where robtargets are listed
+            Assert.Contains("p20", Rows(Editor.DataTypeListView));
+
+            Open("demo", "JobsDemo", 28, 0); // p20.trans.x := p10.trans.x + 10;
+            Press("MovR");
+            Press("MovR");
+            Assert.Equal(new[] { "x", "y", "z" }, Rows(Editor.DataTypeListView));
+            Pick(Editor.DataTypeListView, "y");
+            Assert.Equal("p20.trans.y := p10.trans.x + 10;", Box.Text);
+        }
+
+        [Fact]
+        public void AnytypePlaceholderOpensTheChoiceOfPreferredTypes()
+        {
+            TpsCtrlChangeInstruction dialog = Open("x2", "X2", 8, 18); // MoveL <EXP>, v1000, z50, tool0;
+            Host.Find<ListView>(dialog).ActivateItem(0);
+            Assert.Null(Host.Find<TpsCtrlChangeDataType>(_form)); // a typed argument has no choice
+            Host.Find<TpsCtrlChangeArgument>(_form).CancelItem.PerformClick();
+
+            dialog = Open("x2", "X2", 7, 17); // SetDataVal "total", <EXP>;
+            Host.Find<ListView>(dialog).ActivateItem(1);
+            TpsCtrlChangeDataType types = Host.Find<TpsCtrlChangeDataType>(_form);
+            ListView list = Host.Find<ListView>(types);
+            Assert.Equal(new[] { "bool", "dionum", "num" }, Rows(list)); // the types of the program's data
+            types.Menu.MenuItems[0].MenuItems[0].PerformClick(); // View: all types
+            Assert.Contains("robtarget", Rows(list));
+            Pick(list, "bool");
+            types.ActionItem.PerformClick();
+            TpsCtrlChangeArgument argument = Host.Find<TpsCtrlChangeArgument>(_form);
+            Pick(Host.Find<TpsCtrlArgumentBrowser>(argument), "done");
+            argument.ActionItem.PerformClick();
+            dialog.ActionItem.PerformClick();
+            Assert.Equal("SetDataVal \"total\", done;", dialog.InstructionText);
+        }
+
+        [Fact]
+        public void ManyDataAskFirstAndTheFilterIsKeptForTheDataType()
+        {
+            ModuleInfo many = Host.LoadMany("many7", "n1 := n2;");
+            TpsCtrlChangeInstruction dialog = Host.Open(_form, many, 504, 0, 0);
+            Host.Answer(DialogResult.No);
+            Assert.Null(Editor);
+            Assert.Equal(DialogResult.Cancel, dialog.DialogResult);
+
+            Host.Open(_form, many, 504, 0, 0);
+            Host.Answer(DialogResult.Yes);
+            Host.Click(Editor, 0); // Filter
+            TpsCtrlFilterPanel pad = Host.Find<TpsCtrlFilterPanel>(Editor);
+            pad.FilterString = string.Empty;
+            ((System.Windows.Forms.Button)pad.Controls.Find("FilterApply", true)[0]).PerformClick();
+            Host.Answer(DialogResult.No);
+            Assert.Equal(502, Editor.DataTypeListView.Items.Count); // the old list stays
+            pad.FilterString = "N1";
+            pad.ActiveScopeFilter = ScopeFilter.USER;
+            ((System.Windows.Forms.Button)pad.Controls.Find("FilterApply", true)[0]).PerformClick();
+            Assert.Equal(112, Editor.DataTypeListView.Items.Count); // New... and n1, n10..n19, n100..n199
+            Editor.CancelItem.PerformClick();
+
+            Host.Open(_form, many, 504, 0, 0);
+            Assert.Equal(112, Editor.DataTypeListView.Items.Count);
         }
 
         [Theory]
