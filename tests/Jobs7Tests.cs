@@ -265,6 +265,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             try
             {
                 Pick(Editor.DataTypeListView, "*");
+                Assert.Equal(Strings.GetString("VIEWJOG_TXT_POSERROR"), GTPUMessageBox.OpenBoxes.Last().Text);
                 Assert.Equal(Strings.GetString("VIEWJOG_TXT_MECHUNITNOTCALIBRATED"), Host.Answer(DialogResult.OK));
                 Assert.Equal("jt1 := CJointT();", Box.Text);
             }
