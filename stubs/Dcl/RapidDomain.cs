@@ -42,9 +42,10 @@ namespace DRAVEVIO.Robotics.Controllers.RapidDomain
             return v;
         }
 
+        /// <summary>Large values as RAPID writes them: 9E+09 for an unused external axis.</summary>
         public static string Print(double[][] v)
         {
-            return v == null ? "" : "[" + string.Join(",", v.Select(g => "[" + string.Join(",", g.Select(d => d.ToString("G", CultureInfo.InvariantCulture))) + "]")) + "]";
+            return v == null ? "" : "[" + string.Join(",", v.Select(g => "[" + string.Join(",", g.Select(d => d.ToString(Math.Abs(d) >= 1E9 ? "0.########E+00" : "G", CultureInfo.InvariantCulture))) + "]")) + "]";
         }
     }
 

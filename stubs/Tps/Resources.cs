@@ -53,11 +53,15 @@ namespace DRAVEVIO.Robotics.Tps.Resources
 
 namespace DRAVEVIO.Robotics.Tps.Settings
 {
-    /// <summary>Settings kept as "id|name=value" lines in a file of TPS_SETTINGS_DIR (default: temp/tps-settings).</summary>
+    /// <summary>
+    /// Settings kept as "id|name=value" lines in a file of TPS_SETTINGS_DIR (default: temp/tps-settings).
+    /// Instances of one file share their values, so one that stores does not undo another's changes.
+    /// </summary>
     public class TpsFPSystemSettings
     {
+        private static readonly Dictionary<string, Dictionary<string, string>> Stores = new Dictionary<string, Dictionary<string, string>>();
         private readonly string _file;
-        private readonly Dictionary<string, string> _values = new Dictionary<string, string>();
+        private readonly Dictionary<string, string> _values;
 
         public TpsFPSystemSettings(string name)
         {
@@ -67,6 +71,11 @@ namespace DRAVEVIO.Robotics.Tps.Settings
                 dir = Path.Combine(Path.GetTempPath(), "tps-settings");
             }
             _file = Path.Combine(dir, (string.IsNullOrEmpty(name) ? "system" : name) + ".txt");
+            if (Stores.TryGetValue(_file, out _values))
+            {
+                return;
+            }
+            Stores[_file] = _values = new Dictionary<string, string>();
             if (File.Exists(_file))
             {
                 foreach (string line in File.ReadAllLines(_file))
