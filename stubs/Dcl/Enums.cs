@@ -97,10 +97,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
     public enum SymbolDataType
     {
-        Constant,
-        Variable,
-        Persistent,
-        InOut
+        InOut = 3
     }
 
     public enum ObjectScope
@@ -111,13 +108,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         RAPID_OBJ_PAR
     }
 
-    /// <summary>Scope code carried in RobSymbolDynamic.Prop3 of a data hit.</summary>
+    /// <summary>Scope code carried in RobSymbolDynamic.Prop3 of a data hit (an ObjectScope value).</summary>
     public enum Prop3
     {
-        Global = ObjectScope.RAPID_OBJ_GLOBAL,
-        Local = ObjectScope.RAPID_OBJ_LOCAL,
-        Routine = ObjectScope.RAPID_OBJ_ROUTINE,
-        Parameter = ObjectScope.RAPID_OBJ_PAR
     }
 
     public enum SymbolSearchMethod
@@ -210,10 +203,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
     public enum CoordinateSystemType
     {
-        World,
-        Base,
-        Tool,
-        WorkObject
+        World
     }
 
     /// <summary>Scope choice of the filter panel's view tab.</summary>

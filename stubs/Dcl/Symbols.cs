@@ -87,11 +87,6 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             return new ModuleInfo { Url = Ctl.Full("RAPID/" + p[1] + "/" + p[2]), TaskInfo = TaskInfo.CreateFromUrl(url) };
         }
 
-        public string Name
-        {
-            get { return Ctl.Parts(Url)[2]; }
-        }
-
         public string Url { get; set; }
         public TaskInfo TaskInfo { get; set; }
     }

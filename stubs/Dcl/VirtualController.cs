@@ -2,7 +2,6 @@
 // folder, file-system folders, robot position) and program edits made by new dialogs.
 using System;
 using System.IO;
-using System.Linq;
 using DRAVEVIO.Robotics.Dcl.Model;
 
 namespace DRAVEVIO.Robotics.Dcl
@@ -49,12 +48,6 @@ namespace DRAVEVIO.Robotics.Dcl
         static string Sub(string name)
         {
             return Path.Combine(string.IsNullOrEmpty(ProgramDirectory) ? Path.Combine(Path.GetTempPath(), "dcl") : ProgramDirectory, name);
-        }
-
-        /// <summary>The names of the loaded modules.</summary>
-        public static string[] Modules
-        {
-            get { return RapidProgram.Current.Modules.Select(m => m.Name).ToArray(); }
         }
 
         /// <summary>The module's current text (edits included; the files are not written).</summary>

@@ -37,8 +37,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
     public enum SortOrder
     {
         None,
-        Ascending,
-        Descending
+        Ascending
     }
 
     public static class TpsFont

@@ -12,10 +12,9 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
     {
         public int Width { get; set; }
         public string Text { get; set; }
-        public HorizontalAlignment TextAlign { get; set; }
     }
 
-    public class ColumnHeaderCollection : IEnumerable
+    public class ColumnHeaderCollection
     {
         private readonly ListView _owner;
         private readonly List<ColumnHeader> _columns = new List<ColumnHeader>();
@@ -47,14 +46,8 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
             ColumnHeader column = new ColumnHeader();
             column.Text = text;
             column.Width = width;
-            column.TextAlign = textAlign;
             Add(column);
             return column;
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return _columns.GetEnumerator();
         }
     }
 
@@ -69,7 +62,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
     }
 
     /// <summary>Sub-items; [0] is the item's own text.</summary>
-    public class ListViewSubItemCollection : IEnumerable
+    public class ListViewSubItemCollection
     {
         private readonly ListViewItem _owner;
         private readonly List<ListViewSubItem> _more = new List<ListViewSubItem>();
@@ -94,14 +87,6 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
             ListViewSubItem item = new ListViewSubItem(text);
             _more.Add(item);
             return item;
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            for (int i = 0; i < Count; i++)
-            {
-                yield return this[i];
-            }
         }
     }
 
@@ -162,11 +147,6 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
         {
             get { return _subItems ?? (_subItems = new ListViewSubItemCollection(this)); }
         }
-
-        public override string ToString()
-        {
-            return Text;
-        }
     }
 
     public class ListViewItemCollection : IEnumerable
@@ -200,11 +180,6 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
             return item;
         }
 
-        public ListViewItem Add(string text)
-        {
-            return Add(new ListViewItem(text));
-        }
-
         public ListViewItem Insert(int index, ListViewItem item)
         {
             item.Owner = _owner;
@@ -223,15 +198,6 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
             _items[index].Owner = null;
             _items.RemoveAt(index);
             _owner.ItemRemoved(index);
-        }
-
-        public void Remove(ListViewItem item)
-        {
-            int index = _items.IndexOf(item);
-            if (index >= 0)
-            {
-                RemoveAt(index);
-            }
         }
 
         public void Clear()
@@ -343,15 +309,14 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
             Invalidate();
         }
 
-        /// <summary>Sorts the rows by Text (descending only when Sorting says so).</summary>
+        /// <summary>Sorts the rows by Text.</summary>
         public void Sort()
         {
             ListViewItem selected = SelectedItem;
             List<ListViewItem> sorted = new List<ListViewItem>(_items.List);
-            int sign = Sorting == SortOrder.Descending ? -1 : 1;
             sorted.Sort(delegate(ListViewItem a, ListViewItem b)
             {
-                int c = sign * string.Compare(a.Text, b.Text, StringComparison.CurrentCultureIgnoreCase);
+                int c = string.Compare(a.Text, b.Text, StringComparison.CurrentCultureIgnoreCase);
                 return c != 0 ? c : _items.List.IndexOf(a) - _items.List.IndexOf(b);
             });
             _items.List.Clear();

@@ -45,11 +45,6 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
                     AddButton("Yes", DialogResult.Yes);
                     AddButton("No", DialogResult.No);
                     break;
-                case MessageBoxButtons.YesNoCancel:
-                    AddButton("Yes", DialogResult.Yes);
-                    AddButton("No", DialogResult.No);
-                    AddButton("Cancel", DialogResult.Cancel);
-                    break;
                 default:
                     AddButton("OK", DialogResult.OK);
                     break;
