@@ -2016,7 +2016,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					this._txtExp.Replace(rd, dim);
 					this._updateAssignResultLabel();
 				}
-				else if (this._txtExp.SelectedItem is RapidRecordComponent)
+				else if (this._txtExp.SelectedItem is RapidRecordComponent && lvItem.Tag is RapidDataDefinition)
 				{
 					// Handles selection of record components (name.timestamp etc)
 					RapidRecordComponent selectedRecComp = this._txtExp.SelectedItem as RapidRecordComponent;

@@ -1,9 +1,11 @@
 using System.Linq;
 using System.Windows.Forms;
+using DRAVEVIO.Robotics.Dcl;
 using DRAVEVIO.Robotics.Tps.Windows.Forms;
 using Xunit;
 using ListView = DRAVEVIO.Robotics.Tps.Windows.Forms.ListView;
 using ListViewItem = DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem;
+using TabControl = System.Windows.Forms.TabControl;
 
 namespace DRAVEVIO.Robotics.Tps.Controls.Tests
 {
@@ -23,6 +25,33 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             editor = Host.Open(form, Host.Load("audit", "Audit"), 6, 16, 0); // SetDataVal "reg1", <EXP>
             Host.Find<ListView>(editor).ActivateItem(1); // Value, ANYTYPE#
             Assert.Equal("TpsCtrlChangeDataType", Host.Find<GTPUMasterDialog>(form).GetType().Name);
+        }
+
+        [Fact]
+        public void StarInTheExpressionEditorReplacesRecordDataByTheCurrentPosition()
+        {
+            Form form = Host.NewForm();
+            TpsCtrlChangeInstruction editor = Host.Open(form, Host.Load("demo", "JobsDemo"), 19, 11, 0); // MoveL p10, ...
+            Host.Find<ListView>(editor).ActivateItem(0);
+            TpsCtrlChangeArgument argument = Host.Find<TpsCtrlChangeArgument>(form);
+            argument.Menu.MenuItems[2].PerformClick(); // Insert expression
+            GTPUMasterDialog expressionEditor = Host.Find<GTPUMasterDialog>(form);
+            ListView data = Host.Find<ListView>(Host.Find<TabControl>(expressionEditor).TabPages[0]);
+            VirtualController.Calibrated = false;
+            try
+            {
+                data.ActivateItem(1); // "*"
+                Assert.Equal("The mechanical unit is not calibrated.", Host.Answer(DialogResult.OK));
+            }
+            finally
+            {
+                VirtualController.Calibrated = true;
+            }
+            data.ActivateItem(1);
+            expressionEditor.ActionItem.PerformClick();
+            argument.ActionItem.PerformClick();
+            editor.ActionItem.PerformClick();
+            Assert.Equal("MoveL [[500,0,500],[0,0,1,0],[0,0,0,0],[9E+09,9E+09,9E+09,9E+09,9E+09,9E+09]], v1000, z50, tool0;", editor.InstructionText);
         }
     }
 }
