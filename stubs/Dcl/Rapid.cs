@@ -113,7 +113,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 if ((Ctl.Kind(n) & p.Types) == 0 || n.Kind == NodeKind.ForVar && !p.LoopVariable
                     || n.Module.IsSystem && !p.Builtin && !p.Installed
                     || local && !p.LocalVisibility || !local && !p.GlobalVisibility
-                    || n.Storage == "CONST" && !p.ReadOnly || (n.Storage == "VAR" || n.Storage == "PERS" || n.Kind == NodeKind.Param || n.Kind == NodeKind.ForVar) && !p.ReadWrite
+                    || (n.Storage == "CONST" || n.Kind == NodeKind.ForVar) && !p.ReadOnly || (n.Storage == "VAR" || n.Storage == "PERS" || n.Kind == NodeKind.Param) && !p.ReadWrite
                     || p.OnlyUsed && !Used(n))
                 {
                     return false;
