@@ -107,6 +107,10 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
         public RapidDataInfo GetRapidData(string taskName, string name)
         {
+            if (!Ctl.Eq(taskName, RapidProgram.TaskName))
+            {
+                throw Ctl.Error("No task " + taskName);
+            }
             return GetRapidData(name);
         }
 

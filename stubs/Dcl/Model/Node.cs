@@ -47,19 +47,9 @@ namespace DRAVEVIO.Robotics.Dcl.Model
             return (r > Row || r == Row && c >= Col) && (r < EndRow || r == EndRow && c <= EndCol);
         }
 
-        public bool Contains(Span s)
-        {
-            return Contains(s.Row, s.Col) && Contains(s.EndRow, s.EndCol);
-        }
-
         public bool Same(Span s)
         {
             return s != null && Row == s.Row && Col == s.Col && EndRow == s.EndRow && EndCol == s.EndCol;
-        }
-
-        public override string ToString()
-        {
-            return Row + "," + Col + "-" + EndRow + "," + EndCol;
         }
     }
 
@@ -188,11 +178,6 @@ namespace DRAVEVIO.Robotics.Dcl.Model
         public Tok TokAt(int row, int col)
         {
             return Toks == null ? null : Toks.Find(t => t.Row == row && t.Col <= col && col <= t.EndCol);
-        }
-
-        public override string ToString()
-        {
-            return Kind + " " + Name + " " + Span;
         }
     }
 }
