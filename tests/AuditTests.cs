@@ -53,5 +53,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             editor.ActionItem.PerformClick();
             Assert.Equal("MoveL [[500,0,500],[0,0,1,0],[0,0,0,0],[9E+09,9E+09,9E+09,9E+09,9E+09,9E+09]], v1000, z50, tool0;", editor.InstructionText);
         }
+
+        [Fact]
+        public void AssignmentTargetsAreTheWritableDataAndParametersOfTheRoutine()
+        {
+            Form form = Host.NewForm();
+            Host.Open(form, Host.Load("demo", "JobsDemo"), 71, 0, 0); // c := c + n; in myProc(num n, INOUT num c \switch sw)
+            string[] targets = Host.Find<TpsCtrlExpressionEditor>(form).DataTypeListView.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
+            Assert.Equal(new[] { "New...", "c", "cnt", "mat", "n", "reg1", "reg2", "reg3", "reg4", "reg5", "regArr" }, targets);
+        }
     }
 }

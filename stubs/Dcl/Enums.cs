@@ -1,7 +1,7 @@
 // Stand-in for the controller data layer: the enumerations the library uses.
 //
 // SymbolType value choices (src compares names from several vocabularies, see the notes Q4):
-//   data kinds:     Constant = Typ = 1, Variable = Bool = VariableType = 2, Persistent = Num = 4,
+//   data kinds:     Constant = Typ = 1, Variable = Bool = 2, Persistent = Num = 4,
 //                   Parameter = Dnum = 8 (the parser's four "data" kinds are the four data-object
 //                   kinds); UserTypes = RAPID_SYM_RAPID_DATA = 15 (all data kinds).
 //   Array = 16:     search modifier "array data too" (left-hand side search).
@@ -18,7 +18,9 @@
 //   LABEL = Label = 16384, Module = 32768, Reference = 65536,
 //   Declaration = RAPIDVariable = 131072 (synthetic browser rows: New..., TRUE, *, ...),
 //   PersistentArray = 1<<18, VariableArray = 1<<19, InOutArray = 1<<20, LocalArray = 1<<21,
-//   Undefined = 1<<22 (ProcCallWizard's "no filter" mode), None = 0.
+//   Undefined = 1<<22 (ProcCallWizard's "no filter" mode), None = 0,
+//   VariableType = 1<<23: search for what an assignment can write: VAR data and the routine's
+//   parameters (a hit keeps its own kind).
 //
 // SymbolTransferMode: None = 0, IN = Input = ByValue = 1, Var = ByReference = 2,
 //   Pers = ByReferenceImplicit = 3, InOut = 4. RobSymbolDynamic.Prop3 of a parameter hit holds
@@ -39,7 +41,6 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         Bool = Variable,
         Num = Persistent,
         Dnum = Parameter,
-        VariableType = Variable,
         UserTypes = Constant | Variable | Persistent | Parameter,
         RAPID_SYM_RAPID_DATA = UserTypes,
         Array = 16,
@@ -70,7 +71,8 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         VariableArray = 1 << 19,
         InOutArray = 1 << 20,
         LocalArray = 1 << 21,
-        Undefined = 1 << 22
+        Undefined = 1 << 22,
+        VariableType = 1 << 23
     }
 
     /// <summary>Kind numbers of symbol definitions.</summary>

@@ -110,7 +110,8 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             var res = c.Where(n =>
             {
                 bool local = n.Local || n.Scope != null;
-                if ((Ctl.Kind(n) & p.Types) == 0 || n.Kind == NodeKind.ForVar && !p.LoopVariable
+                bool writable = (p.Types & SymbolType.VariableType) != 0 && (n.Storage == "VAR" || n.Kind == NodeKind.Param);
+                if ((Ctl.Kind(n) & p.Types) == 0 && !writable || n.Kind == NodeKind.ForVar && !p.LoopVariable
                     || n.Module.IsSystem && !p.Builtin && !p.Installed
                     || local && !p.LocalVisibility || !local && !p.GlobalVisibility
                     || (n.Storage == "CONST" || n.Kind == NodeKind.ForVar) && !p.ReadOnly || (n.Storage == "VAR" || n.Storage == "PERS" || n.Kind == NodeKind.Param) && !p.ReadWrite
