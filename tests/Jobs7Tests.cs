@@ -88,6 +88,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         }
 
         [Fact]
+        public void AssignmentTargetsAreTheWritableDataAndParametersOfTheRoutine()
+        {
+            Open("demo", "JobsDemo", 71, 0); // c := c + n; in myProc(num n, INOUT num c \switch sw)
+            Assert.Equal(new[] { "New...", "c", "cnt", "mat", "n", "reg1", "reg2", "reg3", "reg4", "reg5", "regArr" }, Rows(Editor.DataTypeListView));
+        }
+
+        [Fact]
         public void ExpressionIsEditedWithTheButtonsAndTheOperatorList()
         {
             TpsCtrlChangeInstruction dialog = Open("jobs7", "Jobs7", 7, 0);
