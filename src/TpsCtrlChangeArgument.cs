@@ -980,6 +980,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             try
             {
                 _argumentViewer.SelectedIndex = _previousSelectionIndex;
+                // The tapped switch or optional-argument name made its parameter current: the
+                // selected argument's parameter, limits, filter and menus come back with it.
+                _parameter = GetArgument(((TpsCtrlArgumentViewerItem)_argumentViewer.Arguments[_previousSelectionIndex]).ArgumentNumber - 1);
+                UpdateXMLMetaDataInfo(_parameter.Name);
+                _updateFilter();
+                _miChangeDataType.Enabled = _parameter.DataType == "ANYTYPE#";
                 _argumentViewer.Invalidate();
             }
             catch ( Exception error )

@@ -57,7 +57,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             list.ActivateItem(0);
             TpsCtrlChangeArgument argument = Host.Find<TpsCtrlChangeArgument>(_form);
             TpsCtrlArgumentBrowser data = Host.Find<TpsCtrlArgumentBrowser>(argument);
-            Assert.Equal(new[] { "New...", "*", "p10", "p20" }, Rows(data));
+            Assert.Equal(new[] { "New", "*", "p10", "p20" }, Rows(data));
             Pick(data, "p20");
             argument.ActionItem.PerformClick();
             Assert.Equal("MoveL p20, v1000, z50, tool0;", Ok(editor));
@@ -158,7 +158,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Assert.Equal("TpsCtrlChangeDataType", types.GetType().Name);
             Pick(Host.Find<ListView>(types), "bool");
             types.ActionItem.PerformClick();
-            Assert.Equal(new[] { "New...", "TRUE", "FALSE", "flag" }, Rows(data));
+            Assert.Equal(new[] { "New", "TRUE", "FALSE", "flag" }, Rows(data));
             Pick(data, "flag");
             argument.ActionItem.PerformClick();
             Assert.Equal("SetDataVal \"reg1\", flag;", Ok(editor));
