@@ -1792,6 +1792,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
 	            string filter = string.Empty;
 	            int nOfItems = 0;
+                // The items are counted for the tapped argument: its parameter is current from here.
+                _parameter = this._tmpParam;
+                UpdateXMLMetaDataInfo( _parameter.Name );
                 ProcessFilterMetaData( ref filter, ref nOfItems );
 				if( nOfItems > _FILTERBREAKPOINT )
                 {
@@ -1818,8 +1821,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				}
 				else
                 {
-					// Declining keeps the previous argument selected and leaves _parameter
-					// unchanged.
+					// Declining keeps the previous argument selected and brings its parameter
+					// back.
 					this.SetAVSelectionToPreviousIndex();
 				}
 			}
@@ -1837,8 +1840,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 TpsCtrlArgumentViewerItem avItem;
                 int selectedIndex = _argumentViewer.SelectedIndex;
                 avItem = (TpsCtrlArgumentViewerItem) _argumentViewer.Arguments[selectedIndex];
-                // _tmpParam was set in ArgumentViewer_argumentClicked. It becomes current only
-                // after any many-items confirmation.
+                // _tmpParam was set in ArgumentViewer_argumentClicked, which made it current for
+                // the many-items count.
                 _parameter = this._tmpParam;
                 
                 this.UpdateXMLMetaDataInfo (this._parameter.Name);

@@ -188,5 +188,27 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Pick(data, "reg2");
             Assert.Equal("myProc reg2, reg3\\sw;", Ok(editor, argument));
         }
+
+        [Fact]
+        public void ManyDataOfTheTappedArgumentAskFirst()
+        {
+            string folder = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "manyx1");
+            System.IO.Directory.CreateDirectory(folder);
+            System.IO.File.WriteAllLines(System.IO.Path.Combine(folder, "Many.mod"), new[] { "MODULE Many" }
+                .Concat(Enumerable.Range(1, 501).Select(i => "  VAR num n" + i + ";"))
+                .Concat(new[] { "  PROC main()", "    TPWrite \"x\" \\Num:=n1;", "  ENDPROC", "ENDMODULE" }));
+            TpsCtrlChangeInstruction editor;
+            TpsCtrlChangeArgument argument = Open("manyx1", "Many", 504, 13, 0, out editor); // String
+            TpsCtrlArgumentViewser viewer = Host.Find<TpsCtrlArgumentViewser>(argument);
+            Tap(viewer, 3); // the num after \Num:=
+            Host.Answer(DialogResult.No);
+            Assert.Equal(1, viewer.SelectedIndex);
+            Assert.Equal(new[] { "New" }, Rows(Host.Find<TpsCtrlArgumentBrowser>(argument)));
+            Assert.False(argument.Menu.MenuItems[1].Enabled); // no number pad for the string
+            Tap(viewer, 3);
+            Host.Answer(DialogResult.Yes);
+            Assert.Equal("Num", argument.LabelItem.Text);
+            Assert.Equal(502, Host.Find<TpsCtrlArgumentBrowser>(argument).Items.Count); // narrowed to the first letter of n1
+        }
     }
 }
