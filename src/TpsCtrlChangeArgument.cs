@@ -1846,7 +1846,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 
                 this.UpdateXMLMetaDataInfo (this._parameter.Name);
                 this._updateFilter ();
-                _miChangeDataType.Enabled = _parameter.DataType == "ANYTYPE#";
+                // The declared type decides: the viewer item may hold a copy typed by its value.
+                _miChangeDataType.Enabled = GetArgument(avItem.ArgumentNumber - 1).DataType == "ANYTYPE#";
                 // A switch has no value to choose, so the selection goes back to the previous
                 // item.
                 if ( _parameter.DataType.IndexOf( "switch" ) > -1 )

@@ -187,6 +187,19 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Assert.Equal("reg1", data.SelectedItem.Text);
             Pick(data, "reg2");
             Assert.Equal("myProc reg2, reg3\\sw;", Ok(editor, argument));
+
+            argument = Open("demo", "JobsDemo", 25, 24, 1, out editor); // SetDataVal "reg1", reg2; Value: ANYTYPE# browsed as num
+            viewer = Host.Find<TpsCtrlArgumentViewser>(argument);
+            Tap(viewer, 1);
+            Tap(viewer, 2);
+            MenuItem changeDataType = argument.Menu.MenuItems[3].MenuItems[0];
+            Assert.True(changeDataType.Enabled); // still an ANYTYPE# argument
+            changeDataType.PerformClick();
+            GTPUMasterDialog types = Host.Find<GTPUMasterDialog>(_form);
+            Pick(Host.Find<ListView>(types), "bool");
+            types.ActionItem.PerformClick();
+            Pick(Host.Find<TpsCtrlArgumentBrowser>(argument), "flag");
+            Assert.Equal("SetDataVal \"reg1\", flag;", Ok(editor, argument));
         }
 
         [Fact]
