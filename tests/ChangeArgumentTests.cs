@@ -1,8 +1,9 @@
 using System;
 using System.Linq;
-using System.Reflection;
+using BindingFlags = System.Reflection.BindingFlags;
 using System.Windows.Forms;
 using DRAVEVIO.Robotics.Dcl;
+using DRAVEVIO.Robotics.Dcl.Rapid;
 using DRAVEVIO.Robotics.Tps.Windows.Forms;
 using Xunit;
 using ListView = DRAVEVIO.Robotics.Tps.Windows.Forms.ListView;
@@ -222,6 +223,31 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Host.Answer(DialogResult.Yes);
             Assert.Equal("Num", argument.LabelItem.Text);
             Assert.Equal(502, Host.Find<TpsCtrlArgumentBrowser>(argument).Items.Count); // narrowed to the first letter of n1
+        }
+
+        [Fact]
+        public void PlaceholderAsksForADataTypeOnlyForAnAnytypeArgument()
+        {
+            ModuleInfo moduleInfo = Host.Load("demo", "JobsDemo");
+            VirtualController.AddRoutine("JobsDemo", "PROC callIt()\n  myProc <EXP>, <EXP>;\n  SetDataVal \"a\", <EXP>;\nENDPROC");
+            int row = Array.FindIndex(VirtualController.GetModuleText("JobsDemo").Split('\n'), l => l.Contains("myProc <EXP>")) + 1;
+            Module module = new Module(moduleInfo);
+            foreach (int line in new[] { row, row + 1 })
+            {
+                TextPos pos = module.GetStatement(new TextPos(moduleInfo, line, 5, line, 5)).Position;
+                new TpsCtrlChangeInstruction(new Instruction(moduleInfo.Url, pos, module).InstructionInformation, pos, moduleInfo, "<EXP>").ShowMe(_form);
+            }
+            GTPUMasterDialog types = Host.Find<GTPUMasterDialog>(_form); // over SetDataVal's Value; none over myProc's n
+            Assert.Equal("TpsCtrlChangeDataType", types.GetType().Name);
+            Pick(Host.Find<ListView>(types), "bool");
+            types.ActionItem.PerformClick();
+            TpsCtrlChangeArgument argument = Host.Find<TpsCtrlChangeArgument>(_form);
+            Assert.Equal("Value", argument.LabelItem.Text);
+            Pick(Host.Find<TpsCtrlArgumentBrowser>(argument), "TRUE");
+            argument.ActionItem.PerformClick();
+            argument = Host.Find<TpsCtrlChangeArgument>(_form);
+            Assert.Equal("n", argument.LabelItem.Text);
+            Assert.Null(Host.Find<TpsCtrlChangeDataType>(_form));
         }
     }
 }

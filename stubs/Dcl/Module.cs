@@ -340,19 +340,18 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
         /// <summary>
         /// For an ANYTYPE# parameter, the data types of the data declared in the program, the most
-        /// used first; for a typed parameter, its type.
+        /// used first; none for a typed parameter (there is no type to choose).
         /// </summary>
         public PreferableDataType[] GetPreferableDataTypes(string instructionName, string parameterName)
         {
             Node r = Ctl.P.Lookup(instructionName, Node, 0, 0, s => s.IsRoutine);
             Node p = r == null ? null : r.Params.FirstOrDefault(k => Ctl.Eq(k.Name, parameterName));
-            if (p == null)
+            if (p == null || p.Type != "ANYTYPE#")
             {
                 return new PreferableDataType[0];
             }
-            IEnumerable<string> types = p.Type != "ANYTYPE#" ? new[] { p.Type }
-                : Ctl.P.Modules.SelectMany(m => m.Symbols).Where(s => s.Kind == NodeKind.Data).GroupBy(s => s.Type, StringComparer.OrdinalIgnoreCase)
-                    .OrderByDescending(g => g.Count()).Select(g => g.Key);
+            IEnumerable<string> types = Ctl.P.Modules.SelectMany(m => m.Symbols).Where(s => s.Kind == NodeKind.Data).GroupBy(s => s.Type, StringComparer.OrdinalIgnoreCase)
+                .OrderByDescending(g => g.Count()).Select(g => g.Key);
             return types.Select(t => new PreferableDataType { Name = t }).ToArray();
         }
 
