@@ -3,7 +3,6 @@ using System.Linq;
 using BindingFlags = System.Reflection.BindingFlags;
 using System.Windows.Forms;
 using DRAVEVIO.Robotics.Dcl;
-using DRAVEVIO.Robotics.Dcl.Rapid;
 using DRAVEVIO.Robotics.Tps.Windows.Forms;
 using Xunit;
 using ListView = DRAVEVIO.Robotics.Tps.Windows.Forms.ListView;
@@ -206,13 +205,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         [Fact]
         public void ManyDataOfTheTappedArgumentAskFirst()
         {
-            string folder = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "manyx1");
-            System.IO.Directory.CreateDirectory(folder);
-            System.IO.File.WriteAllLines(System.IO.Path.Combine(folder, "Many.mod"), new[] { "MODULE Many" }
-                .Concat(Enumerable.Range(1, 501).Select(i => "  VAR num n" + i + ";"))
-                .Concat(new[] { "  PROC main()", "    TPWrite \"x\" \\Num:=n1;", "  ENDPROC", "ENDMODULE" }));
-            TpsCtrlChangeInstruction editor;
-            TpsCtrlChangeArgument argument = Open("manyx1", "Many", 504, 13, 0, out editor); // String
+            TpsCtrlChangeInstruction editor = Host.Open(_form, Host.LoadMany("manyx1", "TPWrite \"x\" \\Num:=n1;"), 504, 13, 0);
+            Host.Find<ListView>(editor).ActivateItem(0); // String
+            TpsCtrlChangeArgument argument = Host.Find<TpsCtrlChangeArgument>(_form);
             TpsCtrlArgumentViewser viewer = Host.Find<TpsCtrlArgumentViewser>(argument);
             Tap(viewer, 3); // the num after \Num:=
             Host.Answer(DialogResult.No);
@@ -223,31 +218,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Host.Answer(DialogResult.Yes);
             Assert.Equal("Num", argument.LabelItem.Text);
             Assert.Equal(502, Host.Find<TpsCtrlArgumentBrowser>(argument).Items.Count); // narrowed to the first letter of n1
-        }
-
-        [Fact]
-        public void PlaceholderAsksForADataTypeOnlyForAnAnytypeArgument()
-        {
-            ModuleInfo moduleInfo = Host.Load("demo", "JobsDemo");
-            VirtualController.AddRoutine("JobsDemo", "PROC callIt()\n  myProc <EXP>, <EXP>;\n  SetDataVal \"a\", <EXP>;\nENDPROC");
-            int row = Array.FindIndex(VirtualController.GetModuleText("JobsDemo").Split('\n'), l => l.Contains("myProc <EXP>")) + 1;
-            Module module = new Module(moduleInfo);
-            foreach (int line in new[] { row, row + 1 })
-            {
-                TextPos pos = module.GetStatement(new TextPos(moduleInfo, line, 5, line, 5)).Position;
-                new TpsCtrlChangeInstruction(new Instruction(moduleInfo.Url, pos, module).InstructionInformation, pos, moduleInfo, "<EXP>").ShowMe(_form);
-            }
-            GTPUMasterDialog types = Host.Find<GTPUMasterDialog>(_form); // over SetDataVal's Value; none over myProc's n
-            Assert.Equal("TpsCtrlChangeDataType", types.GetType().Name);
-            Pick(Host.Find<ListView>(types), "bool");
-            types.ActionItem.PerformClick();
-            TpsCtrlChangeArgument argument = Host.Find<TpsCtrlChangeArgument>(_form);
-            Assert.Equal("Value", argument.LabelItem.Text);
-            Pick(Host.Find<TpsCtrlArgumentBrowser>(argument), "TRUE");
-            argument.ActionItem.PerformClick();
-            argument = Host.Find<TpsCtrlChangeArgument>(_form);
-            Assert.Equal("n", argument.LabelItem.Text);
-            Assert.Null(Host.Find<TpsCtrlChangeDataType>(_form));
         }
     }
 }

@@ -340,7 +340,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
         /// <summary>
         /// For an ANYTYPE# parameter, the data types of the data declared in the program, the most
-        /// used first; none for a typed parameter (there is no type to choose).
+        /// used first; none for a typed parameter (its type cannot be changed).
         /// </summary>
         public PreferableDataType[] GetPreferableDataTypes(string instructionName, string parameterName)
         {
@@ -350,9 +350,8 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 return new PreferableDataType[0];
             }
-            IEnumerable<string> types = Ctl.P.Modules.SelectMany(m => m.Symbols).Where(s => s.Kind == NodeKind.Data).GroupBy(s => s.Type, StringComparer.OrdinalIgnoreCase)
-                .OrderByDescending(g => g.Count()).Select(g => g.Key);
-            return types.Select(t => new PreferableDataType { Name = t }).ToArray();
+            return Ctl.P.Modules.SelectMany(m => m.Symbols).Where(s => s.Kind == NodeKind.Data).GroupBy(s => s.Type, StringComparer.OrdinalIgnoreCase)
+                .OrderByDescending(g => g.Count()).Select(g => new PreferableDataType { Name = g.Key }).ToArray();
         }
 
         /// <summary>"name <EXP>, <EXP>;" with a placeholder for each required parameter of the PROC (pos may be null).</summary>
