@@ -980,6 +980,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             try
             {
                 _argumentViewer.SelectedIndex = _previousSelectionIndex;
+                // The tapped switch or optional-argument name made its parameter current: the
+                // selected argument's parameter, limits, filter and menus come back with it.
+                _parameter = GetArgument(((TpsCtrlArgumentViewerItem)_argumentViewer.Arguments[_previousSelectionIndex]).ArgumentNumber - 1);
+                UpdateXMLMetaDataInfo(_parameter.Name);
+                _updateFilter();
+                _miChangeDataType.Enabled = _parameter.DataType == "ANYTYPE#";
                 _argumentViewer.Invalidate();
             }
             catch ( Exception error )
@@ -1786,6 +1792,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
 	            string filter = string.Empty;
 	            int nOfItems = 0;
+                // The items are counted for the tapped argument: its parameter is current from here.
+                _parameter = this._tmpParam;
+                UpdateXMLMetaDataInfo( _parameter.Name );
                 ProcessFilterMetaData( ref filter, ref nOfItems );
 				if( nOfItems > _FILTERBREAKPOINT )
                 {
@@ -1812,8 +1821,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				}
 				else
                 {
-					// Declining keeps the previous argument selected and leaves _parameter
-					// unchanged.
+					// Declining keeps the previous argument selected and brings its parameter
+					// back.
 					this.SetAVSelectionToPreviousIndex();
 				}
 			}
@@ -1831,13 +1840,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 TpsCtrlArgumentViewerItem avItem;
                 int selectedIndex = _argumentViewer.SelectedIndex;
                 avItem = (TpsCtrlArgumentViewerItem) _argumentViewer.Arguments[selectedIndex];
-                // _tmpParam was set in ArgumentViewer_argumentClicked. It becomes current only
-                // after any many-items confirmation.
+                // _tmpParam was set in ArgumentViewer_argumentClicked, which made it current for
+                // the many-items count.
                 _parameter = this._tmpParam;
                 
                 this.UpdateXMLMetaDataInfo (this._parameter.Name);
                 this._updateFilter ();
-                _miChangeDataType.Enabled = _parameter.DataType == "ANYTYPE#";
+                // The declared type decides: the viewer item may hold a copy typed by its value.
+                _miChangeDataType.Enabled = GetArgument(avItem.ArgumentNumber - 1).DataType == "ANYTYPE#";
                 // A switch has no value to choose, so the selection goes back to the previous
                 // item.
                 if ( _parameter.DataType.IndexOf( "switch" ) > -1 )

@@ -291,7 +291,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         {
             Open("demo", "JobsDemo", 27, 0);
             Press("MovR");
-            Pick(Editor.DataTypeListView, "New...");
+            Pick(Editor.DataTypeListView, "New");
             TpsCtrlRapidDataAdd add = Host.Find<TpsCtrlRapidDataAdd>(_form);
             ((ComboBox)add.Controls.Find("RapidDataAddStorage", true)[0]).SelectedIndex = 1; // PERS
             add.ActionItem.PerformClick();
@@ -305,7 +305,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         {
             Open("x2", "X2", 9, 0); // sig := <EXP>;
             Press("MovR");
-            Assert.Equal(new[] { "New...", "0", "1", "sig" }, Rows(Editor.DataTypeListView));
+            Assert.Equal(new[] { "New", "0", "1", "sig" }, Rows(Editor.DataTypeListView));
             Open("x2", "X2", 10, 0); // done := <EXP>;
             Press("MovR");
             Pick(Editor.DataTypeListView, "TRUE");
@@ -372,7 +372,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             pad.FilterString = "N1";
             pad.ActiveScopeFilter = ScopeFilter.USER;
             ((System.Windows.Forms.Button)pad.Controls.Find("FilterApply", true)[0]).PerformClick();
-            Assert.Equal(112, Editor.DataTypeListView.Items.Count); // New... and n1, n10..n19, n100..n199
+            Assert.Equal(112, Editor.DataTypeListView.Items.Count); // New and n1, n10..n19, n100..n199
             Editor.CancelItem.PerformClick();
 
             Host.Open(_form, many, 504, 0, 0);
