@@ -91,7 +91,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         public void AssignmentTargetsAreTheWritableDataAndParametersOfTheRoutine()
         {
             Open("demo", "JobsDemo", 71, 0); // c := c + n; in myProc(num n, INOUT num c \switch sw)
-            Assert.Equal(new[] { "New...", "c", "cnt", "mat", "n", "reg1", "reg2", "reg3", "reg4", "reg5", "regArr" }, Rows(Editor.DataTypeListView));
+            Assert.Equal(new[] { "New", "c", "cnt", "mat", "n", "reg1", "reg2", "reg3", "reg4", "reg5", "regArr" }, Rows(Editor.DataTypeListView));
         }
 
         [Fact]
