@@ -28,16 +28,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             return Host.Find<TpsCtrlChangeArgument>(_form);
         }
 
-        private static string[] Rows(ListView list)
-        {
-            return list.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
-        }
-
-        private static void Pick(ListView list, string text)
-        {
-            list.ActivateItem(Array.IndexOf(Rows(list), text));
-        }
-
         private static string Ok(TpsCtrlChangeInstruction editor, TpsCtrlChangeArgument argument)
         {
             argument.ActionItem.PerformClick();
@@ -79,14 +69,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             TpsCtrlChangeInstruction editor;
             TpsCtrlChangeArgument argument = Open("x1", "X1", 18, 10, 0, out editor); // Incr c; first line of twice(INOUT num c)
             TpsCtrlArgumentBrowser data = Host.Find<TpsCtrlArgumentBrowser>(argument);
-            Assert.Contains("c", Rows(data));
+            Assert.Contains("c", Host.Rows(data));
             data.ActivateItem(0); // New
             TpsCtrlRapidDataAdd add = Host.Find<TpsCtrlRapidDataAdd>(_form);
             add.Controls.Find("RapidDataAddName", true)[0].Text = "total";
             add.ActionItem.PerformClick();
             Assert.Contains("VAR num total;", VirtualController.GetModuleText("X1")); // a line above the routine
             Assert.Equal("total", data.SelectedItem.Text);
-            Assert.Contains("c", Rows(data)); // still searched inside the routine, which moved down a line
+            Assert.Contains("c", Host.Rows(data)); // still searched inside the routine, which moved down a line
             Assert.Equal("Incr total;", Ok(editor, argument));
         }
 
@@ -98,7 +88,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Host.Click(argument, 2); // Expression...
             TpsCtrlExpressionEditor expression = Host.Find<TpsCtrlExpressionEditor>(_form);
             Assert.Equal("0.5", Host.Find<ExpressionTextBox>(expression).Text);
-            Pick(expression.DataTypeListView, "reg1");
+            Host.Pick(expression.DataTypeListView, "reg1");
             expression.ActionItem.PerformClick();
             Assert.Equal("WaitTime reg1;", Ok(editor, argument));
 
@@ -118,12 +108,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         {
             TpsCtrlChangeInstruction editor;
             TpsCtrlChangeArgument argument = Open("x1", "X1", 11, 11, 0, out editor); // setOut dv, 0;
-            Assert.Equal(new[] { "New", "0", "1", "dv" }, Rows(Host.Find<TpsCtrlArgumentBrowser>(argument)));
-            Pick(Host.Find<TpsCtrlArgumentBrowser>(argument), "1");
+            Assert.Equal(new[] { "New", "0", "1", "dv" }, Host.Rows(Host.Find<TpsCtrlArgumentBrowser>(argument)));
+            Host.Pick(Host.Find<TpsCtrlArgumentBrowser>(argument), "1");
             Assert.Equal("setOut 1, 0;", Ok(editor, argument));
 
             argument = Open("x1", "X1", 12, 10, 0, out editor); // Incr cnt; INOUT: variables and persistents, no functions
-            string[] rows = Rows(Host.Find<TpsCtrlArgumentBrowser>(argument));
+            string[] rows = Host.Rows(Host.Find<TpsCtrlArgumentBrowser>(argument));
             Assert.Contains("cnt", rows);
             Assert.Contains("keep", rows);
             Assert.DoesNotContain("lim", rows);
@@ -131,7 +121,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             argument.CancelItem.PerformClick();
 
             argument = Open("x1", "X1", 13, 15, 1, out editor); // ITimer 1, intno1; VAR Interrupt: variables only
-            Assert.Equal(new[] { "New", "intno1", "intno2" }, Rows(Host.Find<TpsCtrlArgumentBrowser>(argument)));
+            Assert.Equal(new[] { "New", "intno1", "intno2" }, Host.Rows(Host.Find<TpsCtrlArgumentBrowser>(argument)));
             argument.CancelItem.PerformClick();
 
             argument = Open("x1", "X1", 14, 14, 2, out editor); // UIMsgBox \Buttons: no new buttondata
@@ -148,23 +138,23 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             TpsCtrlChangeArgument argument = Open("x1", "X1", 11, 11, 1, out editor); // secs of setOut dv, 0;
             Host.Click(argument, 0); // Filter
             Filter(argument, "L");
-            Assert.Equal(new[] { "New", "lim" }, Rows(Host.Find<TpsCtrlArgumentBrowser>(argument)));
+            Assert.Equal(new[] { "New", "lim" }, Host.Rows(Host.Find<TpsCtrlArgumentBrowser>(argument)));
             Host.Click(argument, 0);
             Assert.Null(Host.Find<TpsCtrlFilterPanel>(argument));
             argument.CancelItem.PerformClick();
             Host.Find<ListView>(editor).ActivateItem(1);
             argument = Host.Find<TpsCtrlChangeArgument>(_form);
-            Assert.Equal(new[] { "New", "lim" }, Rows(Host.Find<TpsCtrlArgumentBrowser>(argument)));
+            Assert.Equal(new[] { "New", "lim" }, Host.Rows(Host.Find<TpsCtrlArgumentBrowser>(argument)));
             argument.CancelItem.PerformClick();
             Host.Find<ListView>(editor).ActivateItem(0); // value: its own filter, none
-            Assert.Contains("dv", Rows(Host.Find<TpsCtrlArgumentBrowser>(Host.Find<TpsCtrlChangeArgument>(_form))));
+            Assert.Contains("dv", Host.Rows(Host.Find<TpsCtrlArgumentBrowser>(Host.Find<TpsCtrlChangeArgument>(_form))));
 
             Form form = Host.NewForm();
             Host.Open(form, Host.Load("dataref", "DataRef"), 8, 15, 0); // ITimer 1, <EXP>;
             TpsCtrlEditDataObjectReference reference = Host.Find<TpsCtrlEditDataObjectReference>(form);
             Host.Click(reference, 0);
             Filter(reference, "INTNO2");
-            Assert.Equal(new[] { "New", "intno2" }, Rows(Host.Find<ListView>(reference)));
+            Assert.Equal(new[] { "New", "intno2" }, Host.Rows(Host.Find<ListView>(reference)));
         }
 
         [Fact]
@@ -181,11 +171,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Tap(viewer, 3); // a switch cannot be chosen: c stays, with its number pad
             Assert.Equal(2, viewer.SelectedIndex);
             Assert.True(argument.Menu.MenuItems[1].Enabled);
-            Pick(data, "reg3");
+            Host.Pick(data, "reg3");
             Tap(viewer, 1);
             Assert.Equal("n", argument.LabelItem.Text);
             Assert.Equal("reg1", data.SelectedItem.Text);
-            Pick(data, "reg2");
+            Host.Pick(data, "reg2");
             Assert.Equal("myProc reg2, reg3\\sw;", Ok(editor, argument));
 
             argument = Open("demo", "JobsDemo", 25, 24, 1, out editor); // SetDataVal "reg1", reg2; Value: ANYTYPE# browsed as num
@@ -196,9 +186,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Assert.True(changeDataType.Enabled); // still an ANYTYPE# argument
             changeDataType.PerformClick();
             GTPUMasterDialog types = Host.Find<GTPUMasterDialog>(_form);
-            Pick(Host.Find<ListView>(types), "bool");
+            Host.Pick(Host.Find<ListView>(types), "bool");
             types.ActionItem.PerformClick();
-            Pick(Host.Find<TpsCtrlArgumentBrowser>(argument), "flag");
+            Host.Pick(Host.Find<TpsCtrlArgumentBrowser>(argument), "flag");
             Assert.Equal("SetDataVal \"reg1\", flag;", Ok(editor, argument));
         }
 
@@ -212,7 +202,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Tap(viewer, 3); // the num after \Num:=
             Host.Answer(DialogResult.No);
             Assert.Equal(1, viewer.SelectedIndex);
-            Assert.Equal(new[] { "New" }, Rows(Host.Find<TpsCtrlArgumentBrowser>(argument)));
+            Assert.Equal(new[] { "New" }, Host.Rows(Host.Find<TpsCtrlArgumentBrowser>(argument)));
             Assert.False(argument.Menu.MenuItems[1].Enabled); // no number pad for the string
             Tap(viewer, 3);
             Host.Answer(DialogResult.Yes);

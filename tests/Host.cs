@@ -5,6 +5,8 @@ using DRAVEVIO.Robotics.Dcl;
 using DRAVEVIO.Robotics.Dcl.Rapid;
 using DRAVEVIO.Robotics.Tps.Controls;
 using DRAVEVIO.Robotics.Tps.Windows.Forms;
+using ListView = DRAVEVIO.Robotics.Tps.Windows.Forms.ListView;
+using ListViewItem = DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem;
 
 namespace DRAVEVIO.Robotics.Tps.Controls.Tests
 {
@@ -17,6 +19,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             string settings = Path.Combine(Path.GetTempPath(), "tps-settings-" + System.Guid.NewGuid().ToString("N"));
             System.Environment.SetEnvironmentVariable("TPS_SETTINGS_DIR", settings);
         }
+
+        /// <summary>The library's string table.</summary>
+        public static readonly System.Resources.ResourceManager Strings = new System.Resources.ResourceManager("DRAVEVIO.Robotics.Tps.Controls.Strings", typeof(TpsCtrlChangeInstruction).Assembly);
 
         public static Form NewForm()
         {
@@ -71,6 +76,18 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
                 }
             }
             return null;
+        }
+
+        /// <summary>The texts of a list's rows.</summary>
+        public static string[] Rows(ListView list)
+        {
+            return list.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
+        }
+
+        /// <summary>Activates (taps) the row with this text.</summary>
+        public static void Pick(ListView list, string text)
+        {
+            list.ActivateItem(System.Array.IndexOf(Rows(list), text));
         }
 
         /// <summary>Answers the newest open message box and returns its text.</summary>

@@ -31,16 +31,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             return editor;
         }
 
-        private static string[] Rows(ListView list)
-        {
-            return list.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
-        }
-
-        private static void Pick(ListView list, string text)
-        {
-            list.ActivateItem(Array.IndexOf(Rows(list), text));
-        }
-
         private static string Ok(TpsCtrlChangeInstruction editor)
         {
             editor.ActionItem.PerformClick();
@@ -53,18 +43,18 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         {
             TpsCtrlChangeInstruction editor = Host.Open(_form, Host.Load("demo", "JobsDemo"), 19, 11, 0);
             ListView list = Host.Find<ListView>(editor);
-            Assert.Equal(new[] { "ToPoint", "Speed", "Zone", "Tool" }, Rows(list));
+            Assert.Equal(new[] { "ToPoint", "Speed", "Zone", "Tool" }, Host.Rows(list));
             list.ActivateItem(0);
             TpsCtrlChangeArgument argument = Host.Find<TpsCtrlChangeArgument>(_form);
             TpsCtrlArgumentBrowser data = Host.Find<TpsCtrlArgumentBrowser>(argument);
-            Assert.Equal(new[] { "New", "*", "p10", "p20" }, Rows(data));
-            Pick(data, "p20");
+            Assert.Equal(new[] { "New", "*", "p10", "p20" }, Host.Rows(data));
+            Host.Pick(data, "p20");
             argument.ActionItem.PerformClick();
             Assert.Equal("MoveL p20, v1000, z50, tool0;", Ok(editor));
 
             editor = Host.Open(_form, Host.Load("demo", "JobsDemo"), 19, 11, 2); // a tap on p10 (argument 2, after \Conc): its editor opens at once
             argument = Host.Find<TpsCtrlChangeArgument>(_form);
-            Pick(Host.Find<TpsCtrlArgumentBrowser>(argument), "p20");
+            Host.Pick(Host.Find<TpsCtrlArgumentBrowser>(argument), "p20");
             argument.CancelItem.PerformClick();
             Assert.Equal(DialogResult.Cancel, editor.DialogResult);
             Assert.Equal("MoveL p10, v1000, z50, tool0;", editor.InstructionText);
@@ -75,7 +65,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         {
             TpsCtrlChangeArgument argument;
             TpsCtrlChangeInstruction editor = Open(19, 11, out argument, 0);
-            Pick(Host.Find<TpsCtrlArgumentBrowser>(argument), "*");
+            Host.Pick(Host.Find<TpsCtrlArgumentBrowser>(argument), "*");
             Assert.Equal("* ,", Host.Find<TpsCtrlArgumentViewser>(argument).Arguments[1].FormatedText);
             argument.ActionItem.PerformClick();
             RobTarget position = new RobTarget();
@@ -91,15 +81,15 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             TabControl tabs = Host.Find<TabControl>(argument);
             tabs.SelectedIndex = 1;
             ListView functions = Host.Find<ListView>(tabs.TabPages[1]);
-            Assert.Contains("Abs", Rows(functions));
-            Assert.Contains("addUp", Rows(functions));
-            Assert.DoesNotContain("NumToStr", Rows(functions));
-            Pick(functions, "Abs");
+            Assert.Contains("Abs", Host.Rows(functions));
+            Assert.Contains("addUp", Host.Rows(functions));
+            Assert.DoesNotContain("NumToStr", Host.Rows(functions));
+            Host.Pick(functions, "Abs");
             Assert.Equal("Abs(<EXP>)", argument.InstructionInfo.Parameters.Single(p => p.Name == "Time").Value);
 
             GTPUMasterDialog expressionEditor = Host.Find<GTPUMasterDialog>(_form);
             Assert.Equal("TpsCtrlExpressionEditor", expressionEditor.GetType().Name);
-            Pick(Host.Find<ListView>(Host.Find<TabControl>(expressionEditor).TabPages[0]), "reg1");
+            Host.Pick(Host.Find<ListView>(Host.Find<TabControl>(expressionEditor).TabPages[0]), "reg1");
             expressionEditor.ActionItem.PerformClick();
             argument.ActionItem.PerformClick();
             Assert.Equal("WaitTime Abs(reg1);", Ok(editor));
@@ -120,12 +110,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Host.Answer(DialogResult.Yes);
             Toggle(optional, rows, "\\T", -1); // the \V || \T group opens the alternatives
             GTPUMasterDialog alternatives = Host.Find<GTPUMasterDialog>(_form);
-            Assert.Equal(new[] { "\\V", "\\T" }, Rows(Host.Find<ListView>(alternatives)));
+            Assert.Equal(new[] { "\\V", "\\T" }, Host.Rows(Host.Find<ListView>(alternatives)));
             Toggle(alternatives, Host.Find<ListView>(alternatives), "\\T", 0);
             alternatives.ActionItem.PerformClick();
             Assert.Equal("   [\\V]   ||   \\T", rows.Items[3].Text);
             optional.ActionItem.PerformClick();
-            Assert.Equal(new[] { "Conc", "ToPoint", "Speed", "T", "Zone", "Tool", "WObj" }, Rows(Host.Find<ListView>(editor)));
+            Assert.Equal(new[] { "Conc", "ToPoint", "Speed", "T", "Zone", "Tool", "WObj" }, Host.Rows(Host.Find<ListView>(editor)));
             Assert.Equal("MoveL\\Conc, p10, v1000\\T:=<EXP>, z50, tool0\\WObj:=<EXP>;", editor.InstructionText);
 
             Host.Click(editor, 0);
@@ -152,14 +142,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             TpsCtrlChangeArgument argument;
             TpsCtrlChangeInstruction editor = Open(25, 16, out argument, 1);
             TpsCtrlArgumentBrowser data = Host.Find<TpsCtrlArgumentBrowser>(argument);
-            Assert.Contains("reg1", Rows(data)); // reg2 is a num
+            Assert.Contains("reg1", Host.Rows(data)); // reg2 is a num
             argument.Menu.MenuItems[3].MenuItems[0].PerformClick(); // Edit > Change data type
             GTPUMasterDialog types = Host.Find<GTPUMasterDialog>(_form);
             Assert.Equal("TpsCtrlChangeDataType", types.GetType().Name);
-            Pick(Host.Find<ListView>(types), "bool");
+            Host.Pick(Host.Find<ListView>(types), "bool");
             types.ActionItem.PerformClick();
-            Assert.Equal(new[] { "New", "TRUE", "FALSE", "flag" }, Rows(data));
-            Pick(data, "flag");
+            Assert.Equal(new[] { "New", "TRUE", "FALSE", "flag" }, Host.Rows(data));
+            Host.Pick(data, "flag");
             argument.ActionItem.PerformClick();
             Assert.Equal("SetDataVal \"reg1\", flag;", Ok(editor));
         }
@@ -174,10 +164,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             try
             {
                 TpsCtrlChangeInstruction editor = Host.Open(_form, Host.Load("demo", "JobsDemo"), 20, 11, 0);
-                Assert.Equal(new[] { "ToPoint", "Speed", "Zone", "Tool" }, Rows(Host.Find<ListView>(editor))); // no WObj
+                Assert.Equal(new[] { "ToPoint", "Speed", "Zone", "Tool" }, Host.Rows(Host.Find<ListView>(editor))); // no WObj
                 Host.Click(editor, 0);
                 GTPUMasterDialog optional = Host.Find<TpsCtrlChangeInstrucution.TpsCtrlOptionalParameters>(_form);
-                Assert.DoesNotContain(Rows(Host.Find<ListView>(optional)), r => r.Contains("WObj"));
+                Assert.DoesNotContain(Host.Rows(Host.Find<ListView>(optional)), r => r.Contains("WObj"));
                 optional.ActionItem.PerformClick();
                 editor.CancelItem.PerformClick();
 
@@ -185,8 +175,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
                 editor = Open(23, 14, out argument, 0);
                 TypeNumber(argument, "20");
                 argument.ActionItem.PerformClick();
-                Assert.Equal(new ResourceManager("DRAVEVIO.Robotics.Tps.Controls.Strings", typeof(TpsCtrlChangeInstruction).Assembly)
-                    .GetString("NPWRPR_TXT_VALOOR"), Host.Answer(DialogResult.OK));
+                Assert.Equal(Host.Strings.GetString("NPWRPR_TXT_VALOOR"), Host.Answer(DialogResult.OK));
                 Assert.True(argument.Visible);
                 TypeNumber(argument, "5");
                 argument.ActionItem.PerformClick();
@@ -235,7 +224,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             editor.ShowMe(_form);
             TpsCtrlChangeArgument argument = Host.Find<TpsCtrlChangeArgument>(_form);
             Assert.Equal("n", argument.LabelItem.Text);
-            Pick(Host.Find<TpsCtrlArgumentBrowser>(argument), "reg1");
+            Host.Pick(Host.Find<TpsCtrlArgumentBrowser>(argument), "reg1");
             argument.ActionItem.PerformClick();
             Assert.Equal("myProc reg1, <EXP>;", editor.InstructionText);
             Assert.Equal(DialogResult.OK, editor.DialogResult);
@@ -246,7 +235,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             editor.ShowMe(_form);
             GTPUMasterDialog expressionEditor = Host.Find<GTPUMasterDialog>(_form);
             Assert.Equal("TpsCtrlExpressionEditor", expressionEditor.GetType().Name);
-            Pick(Host.Find<ListView>(Host.Find<TabControl>(expressionEditor).TabPages[0]), "v500");
+            Host.Pick(Host.Find<ListView>(Host.Find<TabControl>(expressionEditor).TabPages[0]), "v500");
             expressionEditor.ActionItem.PerformClick();
             Assert.Equal("v500", editor.InstructionText);
             Assert.Equal(DialogResult.OK, editor.DialogResult);
@@ -272,7 +261,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         /// <summary>Activates the row containing the text, then taps the menu item (if any).</summary>
         private static void Toggle(GTPUMasterDialog dialog, ListView rows, string text, int menuIndex)
         {
-            rows.ActivateItem(Array.FindIndex(Rows(rows), r => r.Contains(text)));
+            rows.ActivateItem(Array.FindIndex(Host.Rows(rows), r => r.Contains(text)));
             if (menuIndex >= 0)
             {
                 Host.Click(dialog, menuIndex);

@@ -14,8 +14,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
     /// <summary>Expressions, assignments, RETURN, RAISE and text edits, driven as the host drives them.</summary>
     public class Jobs7Tests
     {
-        private static readonly ResourceManager Strings = new ResourceManager("DRAVEVIO.Robotics.Tps.Controls.Strings", typeof(ExpressionTextBox).Assembly);
-
         private Form _form = Host.NewForm();
 
         private TpsCtrlChangeInstruction Open(string folder, string module, int row, int column, int argNo = 0)
@@ -31,16 +29,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         private ExpressionTextBox Box
         {
             get { return Host.Find<ExpressionTextBox>(Editor); }
-        }
-
-        private static string[] Rows(ListView list)
-        {
-            return list.Items.Cast<Windows.Forms.ListViewItem>().Select(i => i.Text).ToArray();
-        }
-
-        private static void Pick(ListView list, string text)
-        {
-            list.ActivateItem(System.Array.IndexOf(Rows(list), text));
         }
 
         /// <summary>Taps a button of the expression editor: MovL, MovR, AddBtn, DelBtn, AddParBtn, DelPar.</summary>
@@ -78,12 +66,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             TpsCtrlChangeInstruction dialog = Open("jobs7", "Jobs7", 7, 0);
             Assert.Equal("reg1 := reg2 + 1;", Box.Text);
             Assert.Equal("reg1", Box.SelectedItem.Text); // the target: writable data only
-            Assert.Contains("reg3", Rows(Editor.DataTypeListView));
-            Assert.DoesNotContain("limit", Rows(Editor.DataTypeListView));
+            Assert.Contains("reg3", Host.Rows(Editor.DataTypeListView));
+            Assert.DoesNotContain("limit", Host.Rows(Editor.DataTypeListView));
             Press("MovR");
             Assert.Equal("reg2", Box.SelectedItem.Text);
-            Assert.Contains("limit", Rows(Editor.DataTypeListView));
-            Pick(Editor.DataTypeListView, "reg3");
+            Assert.Contains("limit", Host.Rows(Editor.DataTypeListView));
+            Host.Pick(Editor.DataTypeListView, "reg3");
             Assert.Equal("reg1 := reg3 + 1;", Ok(dialog, Editor));
         }
 
@@ -91,7 +79,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         public void AssignmentTargetsAreTheWritableDataAndParametersOfTheRoutine()
         {
             Open("demo", "JobsDemo", 71, 0); // c := c + n; in myProc(num n, INOUT num c \switch sw)
-            Assert.Equal(new[] { "New", "c", "cnt", "mat", "n", "reg1", "reg2", "reg3", "reg4", "reg5", "regArr" }, Rows(Editor.DataTypeListView));
+            Assert.Equal(new[] { "New", "c", "cnt", "mat", "n", "reg1", "reg2", "reg3", "reg4", "reg5", "regArr" }, Host.Rows(Editor.DataTypeListView));
         }
 
         [Fact]
@@ -101,13 +89,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Press("MovR");
             Press("MovR");
             Assert.Equal("+", Box.SelectedItem.Text);
-            Pick(Editor.DataTypeListView, "*"); // the list offers operators for an operator
+            Host.Pick(Editor.DataTypeListView, "*"); // the list offers operators for an operator
             Assert.Equal("reg1 := reg2 * 1;", Box.Text);
             Assert.Equal("1", Box.SelectedItem.Text);
             Press("AddBtn");
             Assert.Equal("reg1 := reg2 * 1 + <EXP>;", Box.Text);
             Editor.ActionItem.PerformClick();
-            Assert.Equal(Strings.GetString("CINSTR_EXP_EMPTY_PLHOLDERS"), Host.Answer(DialogResult.OK));
+            Assert.Equal(Host.Strings.GetString("CINSTR_EXP_EMPTY_PLHOLDERS"), Host.Answer(DialogResult.OK));
             Press("DelBtn");
             Press("MovL");
             Assert.Equal("*", Box.SelectedItem.Text);
@@ -136,7 +124,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
                 Press("MovR");
             }
             Assert.Equal("100", Box.SelectedItem.Text);
-            Edit(Strings.GetString("CINSTR_EXP_ABC_SEL"));
+            Edit(Host.Strings.GetString("CINSTR_EXP_ABC_SEL"));
             Type("200");
             Assert.Equal("MoveJ Offs(p10,0,0,200), v1000 \\T:=2, z10, tool0;", Ok(dialog, Editor));
         }
@@ -147,7 +135,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             TpsCtrlChangeInstruction dialog = Open("demo", "JobsDemo", 36, 8); // IF reg1 > 5 THEN
             Assert.Equal("reg1 > 5", Box.Text);
             Assert.Equal("bool", Box.ReturnDataType);
-            Pick(Editor.DataTypeListView, "reg3");
+            Host.Pick(Editor.DataTypeListView, "reg3");
             Assert.Equal("reg3 > 5", Ok(dialog, Editor));
         }
 
@@ -157,9 +145,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Open("demo", "JobsDemo", 28, 0);
             Press("MovR");
             Assert.Equal("trans", Box.SelectedItem.Text);
-            Edit(Strings.GetString("CINSTR_EXP_REMRECCOMP"));
+            Edit(Host.Strings.GetString("CINSTR_EXP_REMRECCOMP"));
             Assert.Equal("p20 := p10.trans.x + 10;", Box.Text);
-            Edit(Strings.GetString("CINSTR_EXP_ADDRECCOMP"));
+            Edit(Host.Strings.GetString("CINSTR_EXP_ADDRECCOMP"));
             Assert.Equal("p20.trans := p10.trans.x + 10;", Box.Text);
 
             Open("demo", "JobsDemo", 27, 0);
@@ -167,11 +155,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Press("MovR");
             Press("MovR");
             Assert.Equal("regArr{2}", Box.SelectedItem.Text);
-            Edit(Strings.GetString("CINSTR_EXP_REMARRIND"));
+            Edit(Host.Strings.GetString("CINSTR_EXP_REMARRIND"));
             Assert.Equal("reg1 := reg2 + regArr * mat{1,2};", Box.Text);
             Press("MovL"); // the selection had moved on to *
             Assert.Equal("regArr", Box.SelectedItem.Text);
-            Edit(Strings.GetString("CINSTR_EXP_ADDARRIND"));
+            Edit(Host.Strings.GetString("CINSTR_EXP_ADDARRIND"));
             Assert.Equal("reg1 := reg2 + regArr{<EXP>} * mat{1,2};", Box.Text);
         }
 
@@ -193,12 +181,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         public void AbcAllRefusesAnAssignmentWithoutSemicolonOrAssignmentSign()
         {
             TpsCtrlChangeInstruction dialog = Open("jobs7", "Jobs7", 7, 0);
-            Edit(Strings.GetString("CINSTR_EXP_ABC_ALL"));
+            Edit(Host.Strings.GetString("CINSTR_EXP_ABC_ALL"));
             Assert.Equal("reg1 := reg2 + 1;", Host.Find<AlphaPad>(_form).SelectedText);
             Type("reg1 := reg2 + 2");
-            Assert.Equal(Strings.GetString("CINSTR_EXP_NOSEMICOLON"), Host.Answer(DialogResult.OK));
+            Assert.Equal(Host.Strings.GetString("CINSTR_EXP_NOSEMICOLON"), Host.Answer(DialogResult.OK));
             Type("reg1 = reg2 + 2;");
-            Assert.Equal(Strings.GetString("CINSTR_EXP_NOASSIGNMENT"), Host.Answer(DialogResult.OK));
+            Assert.Equal(Host.Strings.GetString("CINSTR_EXP_NOASSIGNMENT"), Host.Answer(DialogResult.OK));
             Type("reg3 := reg2 + 2;");
             Assert.Null(Host.Find<AlphaPad>(_form));
             Assert.Equal("reg3 := reg2 + 2;", Ok(dialog, Editor));
@@ -209,13 +197,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         {
             Open("jobs7", "Jobs7", 7, 0);
             Press("MovR");
-            Assert.Contains("reg3", Rows(Editor.DataTypeListView));
+            Assert.Contains("reg3", Host.Rows(Editor.DataTypeListView));
             Host.Click(Editor, 2); // Change data type
             TpsCtrlChangeDataType types = Host.Find<TpsCtrlChangeDataType>(_form);
-            Pick(Host.Find<ListView>(types), "pos");
+            Host.Pick(Host.Find<ListView>(types), "pos");
             types.ActionItem.PerformClick();
-            Assert.Contains("pp", Rows(Editor.DataTypeListView));
-            Assert.DoesNotContain("reg3", Rows(Editor.DataTypeListView));
+            Assert.Contains("pp", Host.Rows(Editor.DataTypeListView));
+            Assert.DoesNotContain("reg3", Host.Rows(Editor.DataTypeListView));
         }
 
         [Fact]
@@ -223,14 +211,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         {
             TpsCtrlChangeInstruction dialog = Open("demo", "JobsDemo", 90, 0); // RETURN a; in FUNC num addUp
             Assert.Equal("num", Editor.DataType);
-            Pick(Editor.DataTypeListView, "reg1");
+            Host.Pick(Editor.DataTypeListView, "reg1");
             Assert.Equal("RETURN reg1;", Ok(dialog, Editor));
 
             dialog = Open("demo", "JobsDemo", 80, 0);
             Assert.Equal("errnum", Editor.DataType);
-            Assert.Contains("ERR_MYERR", Rows(Editor.DataTypeListView));
-            Assert.DoesNotContain("reg1", Rows(Editor.DataTypeListView));
-            Pick(Editor.DataTypeListView, "ERR_MYERR");
+            Assert.Contains("ERR_MYERR", Host.Rows(Editor.DataTypeListView));
+            Assert.DoesNotContain("reg1", Host.Rows(Editor.DataTypeListView));
+            Host.Pick(Editor.DataTypeListView, "ERR_MYERR");
             Assert.Equal("RAISE ERR_MYERR;", Ok(dialog, Editor));
         }
 
@@ -248,9 +236,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
 
             dialog = Open("demo", "JobsDemo", 43, 9); // the loop variable i
             Type("FOR");
-            Assert.Equal(string.Format(Strings.GetString("VIEWRDA_TXT_RESERVEDWORD"), "FOR"), Host.Answer(DialogResult.OK));
+            Assert.Equal(string.Format(Host.Strings.GetString("VIEWRDA_TXT_RESERVEDWORD"), "FOR"), Host.Answer(DialogResult.OK));
             Type("1x");
-            Assert.Equal(string.Format(Strings.GetString("VIEWRCO_TXT_ERRPARAMNAME"), "1x"), Host.Answer(DialogResult.OK));
+            Assert.Equal(string.Format(Host.Strings.GetString("VIEWRCO_TXT_ERRPARAMNAME"), "1x"), Host.Answer(DialogResult.OK));
             Type("k");
             Assert.Equal(DialogResult.OK, dialog.DialogResult);
             Assert.Equal("k", dialog.InstructionText);
@@ -261,7 +249,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         {
             Open("demo", "JobsDemo", 21, 11, 2);
             Press("MovR"); // p10, a robtarget record
-            Pick(Editor.DataTypeListView, "*");
+            Host.Pick(Editor.DataTypeListView, "*");
             RobTarget position = new RobTarget();
             position.FillFromString(VirtualController.CurrentRobTarget);
             Assert.Equal("Offs(" + position + ",0,0,100)", Box.Text);
@@ -271,16 +259,16 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             VirtualController.Calibrated = false;
             try
             {
-                Pick(Editor.DataTypeListView, "*");
-                Assert.Equal(Strings.GetString("VIEWJOG_TXT_POSERROR"), GTPUMessageBox.OpenBoxes.Last().Text);
-                Assert.Equal(Strings.GetString("VIEWJOG_TXT_MECHUNITNOTCALIBRATED"), Host.Answer(DialogResult.OK));
+                Host.Pick(Editor.DataTypeListView, "*");
+                Assert.Equal(Host.Strings.GetString("VIEWJOG_TXT_POSERROR"), GTPUMessageBox.OpenBoxes.Last().Text);
+                Assert.Equal(Host.Strings.GetString("VIEWJOG_TXT_MECHUNITNOTCALIBRATED"), Host.Answer(DialogResult.OK));
                 Assert.Equal("jt1 := CJointT();", Box.Text);
             }
             finally
             {
                 VirtualController.Calibrated = true;
             }
-            Pick(Editor.DataTypeListView, "*");
+            Host.Pick(Editor.DataTypeListView, "*");
             JointTarget joints = new JointTarget();
             joints.FillFromString(VirtualController.CurrentJointTarget);
             Assert.Equal("jt1 := " + joints + ";", Ok(dialog, Editor));
@@ -291,11 +279,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         {
             Open("demo", "JobsDemo", 27, 0);
             Press("MovR");
-            Pick(Editor.DataTypeListView, "New");
+            Host.Pick(Editor.DataTypeListView, "New");
             TpsCtrlRapidDataAdd add = Host.Find<TpsCtrlRapidDataAdd>(_form);
             ((ComboBox)add.Controls.Find("RapidDataAddStorage", true)[0]).SelectedIndex = 1; // PERS
             add.ActionItem.PerformClick();
-            Assert.Equal(Strings.GetString("VIEWMOD_TXT_MSG"), Host.Answer(DialogResult.OK));
+            Assert.Equal(Host.Strings.GetString("VIEWMOD_TXT_MSG"), Host.Answer(DialogResult.OK));
             Assert.Equal("reg1 := reg6 + regArr{2} * mat{1,2};", Box.Text);
             Assert.Contains("PERS num reg6;", VirtualController.GetModuleText("JobsDemo"));
         }
@@ -305,26 +293,26 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         {
             Open("x2", "X2", 9, 0); // sig := <EXP>;
             Press("MovR");
-            Assert.Equal(new[] { "New", "0", "1", "sig" }, Rows(Editor.DataTypeListView));
+            Assert.Equal(new[] { "New", "0", "1", "sig" }, Host.Rows(Editor.DataTypeListView));
             Open("x2", "X2", 10, 0); // done := <EXP>;
             Press("MovR");
-            Pick(Editor.DataTypeListView, "TRUE");
+            Host.Pick(Editor.DataTypeListView, "TRUE");
             Assert.Equal("done := TRUE;", Box.Text);
 
             Open("demo", "JobsDemo", 21, 11, 2);
-            Assert.Equal(Strings.GetString("CINSTR_EXP_HINT") + ":Offs([Point:=]robtarget,[XOffset:=]num,[YOffset:=]num,[ZOffset:=]num)", Host.Find<TpsLabel>(Editor).Text);
+            Assert.Equal(Host.Strings.GetString("CINSTR_EXP_HINT") + ":Offs([Point:=]robtarget,[XOffset:=]num,[YOffset:=]num,[ZOffset:=]num)", Host.Find<TpsLabel>(Editor).Text);
             Press("MovR");
             Press("DelBtn"); // p10 gives way to <EXP> (a record inside a call is not replaced by a call)
-            Pick(((ListViewTabPage)Host.Find<System.Windows.Forms.TabControl>(Editor).TabPages[1]).ListView, "Offs()");
+            Host.Pick(((ListViewTabPage)Host.Find<System.Windows.Forms.TabControl>(Editor).TabPages[1]).ListView, "Offs()");
             Assert.Equal("Offs(Offs(<EXP>,<EXP>,<EXP>,<EXP>),0,0,100)", Box.Text);
             Assert.Equal("<EXP>", Box.SelectedItem.Text); // the first placeholder, where robtargets are listed
-            Assert.Contains("p20", Rows(Editor.DataTypeListView));
+            Assert.Contains("p20", Host.Rows(Editor.DataTypeListView));
 
             Open("demo", "JobsDemo", 28, 0); // p20.trans.x := p10.trans.x + 10;
             Press("MovR");
             Press("MovR");
-            Assert.Equal(new[] { "x", "y", "z" }, Rows(Editor.DataTypeListView));
-            Pick(Editor.DataTypeListView, "y");
+            Assert.Equal(new[] { "x", "y", "z" }, Host.Rows(Editor.DataTypeListView));
+            Host.Pick(Editor.DataTypeListView, "y");
             Assert.Equal("p20.trans.y := p10.trans.x + 10;", Box.Text);
         }
 
@@ -340,13 +328,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Host.Find<ListView>(dialog).ActivateItem(1);
             TpsCtrlChangeDataType types = Host.Find<TpsCtrlChangeDataType>(_form);
             ListView list = Host.Find<ListView>(types);
-            Assert.Equal(new[] { "bool", "dionum", "num" }, Rows(list)); // the types of the program's data
+            Assert.Equal(new[] { "bool", "dionum", "num" }, Host.Rows(list)); // the types of the program's data
             types.Menu.MenuItems[0].MenuItems[0].PerformClick(); // View: all types
-            Assert.Contains("robtarget", Rows(list));
-            Pick(list, "bool");
+            Assert.Contains("robtarget", Host.Rows(list));
+            Host.Pick(list, "bool");
             types.ActionItem.PerformClick();
             TpsCtrlChangeArgument argument = Host.Find<TpsCtrlChangeArgument>(_form);
-            Pick(Host.Find<TpsCtrlArgumentBrowser>(argument), "done");
+            Host.Pick(Host.Find<TpsCtrlArgumentBrowser>(argument), "done");
             argument.ActionItem.PerformClick();
             dialog.ActionItem.PerformClick();
             Assert.Equal("SetDataVal \"total\", done;", dialog.InstructionText);

@@ -13,21 +13,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
     /// <summary>GOTO, CONNECT, procedure calls, trap routines and data object references on the sample module.</summary>
     public class Jobs8Tests
     {
-        private static string Msg(string name)
-        {
-            return new ResourceManager("DRAVEVIO.Robotics.Tps.Controls.Strings", typeof(TpsCtrlChangeInstruction).Assembly).GetString(name);
-        }
-
-        private static string[] Rows(ListView list)
-        {
-            return Enumerable.Range(0, list.Items.Count).Select(i => list.Items[i].Text).ToArray();
-        }
-
         /// <summary>Activates the row with this text in the dialog's list.</summary>
         private static void Pick(Control dialog, string text)
         {
-            ListView list = Host.Find<ListView>(dialog);
-            list.ActivateItem(System.Array.IndexOf(Rows(list), text));
+            Host.Pick(Host.Find<ListView>(dialog), text);
         }
 
         [Fact]
@@ -38,7 +27,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             TpsCtrlChangeGotoStatement dialog = Host.Find<TpsCtrlChangeGotoStatement>(form);
             Host.Find<ListView>(dialog).ActivateItem(0);
             TpsCtrlProcCallWizard wizard = Host.Find<TpsCtrlProcCallWizard>(form);
-            Assert.Equal(new[] { "lbl1", "lbl2" }, Rows(Host.Find<ListView>(wizard)));
+            Assert.Equal(new[] { "lbl1", "lbl2" }, Host.Rows(Host.Find<ListView>(wizard)));
             Pick(wizard, "lbl2");
             wizard.ActionItem.PerformClick();
             dialog.ActionItem.PerformClick();
@@ -60,7 +49,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Form form = Host.NewForm();
             Host.Open(form, Host.Load("nolabel", "NoLabel"), 3, 5, 0);
             Host.Find<ListView>(Host.Find<TpsCtrlChangeGotoStatement>(form)).ActivateItem(0);
-            Assert.Equal(Msg("CHANGEINSTR_TXT_NOLABELFOUNDMSG"), Host.Answer(DialogResult.OK));
+            Assert.Equal(Host.Strings.GetString("CHANGEINSTR_TXT_NOLABELFOUNDMSG"), Host.Answer(DialogResult.OK));
         }
 
         [Fact]
@@ -71,12 +60,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             TpsCtrlChangeConnectStatement dialog = Host.Find<TpsCtrlChangeConnectStatement>(form);
             Host.Find<ListView>(dialog).ActivateItem(0);
             TpsCtrlEditDataObjectReference data = Host.Find<TpsCtrlEditDataObjectReference>(form);
-            Assert.Equal(new[] { Msg("CINSTR_NEW"), "intno1", "intno2" }, Rows(Host.Find<ListView>(data)));
+            Assert.Equal(new[] { Host.Strings.GetString("CINSTR_NEW"), "intno1", "intno2" }, Host.Rows(Host.Find<ListView>(data)));
             Pick(data, "intno2");
             data.ActionItem.PerformClick();
             Host.Find<ListView>(dialog).ActivateItem(1);
             TpsCtrlProcCallWizard traps = Host.Find<TpsCtrlProcCallWizard>(form);
-            Assert.Equal(new[] { "myTrap", "otherTrap" }, Rows(Host.Find<ListView>(traps)));
+            Assert.Equal(new[] { "myTrap", "otherTrap" }, Host.Rows(Host.Find<ListView>(traps)));
             Pick(traps, "otherTrap");
             traps.ActionItem.PerformClick();
             dialog.ActionItem.PerformClick();
@@ -109,7 +98,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Form form = Host.NewForm();
             TpsCtrlChangeInstruction editor = Host.Open(form, Host.Load("demo", "JobsDemo"), 26, 5, 0);
             TpsCtrlProcCallWizard wizard = Host.Find<TpsCtrlProcCallWizard>(form);
-            Assert.Equal(new[] { "check", "main", "myProc", "otherProc" }, Rows(Host.Find<ListView>(wizard)));
+            Assert.Equal(new[] { "check", "main", "myProc", "otherProc" }, Host.Rows(Host.Find<ListView>(wizard)));
             Pick(wizard, "otherProc");
             wizard.ActionItem.PerformClick();
             Assert.Equal(DialogResult.OK, editor.DialogResult);
@@ -123,7 +112,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Host.Open(form, Host.Load("manyargs", "ManyArgs"), 3, 5, 0);
             TpsCtrlProcCallWizard wizard = Host.Find<TpsCtrlProcCallWizard>(form);
             Pick(wizard, "wide");
-            Assert.Equal(Msg("CHANGEINSTR_TXT_ADDPROCCALLWIZTOOMANYARGS"), Host.Answer(DialogResult.OK));
+            Assert.Equal(Host.Strings.GetString("CHANGEINSTR_TXT_ADDPROCCALLWIZTOOMANYARGS"), Host.Answer(DialogResult.OK));
             Assert.False(wizard.ActionItem.Enabled);
         }
 
@@ -134,7 +123,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             TpsCtrlProcCallWizard wizard = new TpsCtrlProcCallWizard(new Rapid(), new Module(demo), new TextPos(demo, 26, 5, 26, 5));
             wizard.ShowMe(Host.NewForm());
             wizard.Init();
-            Assert.Equal(new[] { "check", "main", "myProc", "otherProc" }, Rows(Host.Find<ListView>(wizard)));
+            Assert.Equal(new[] { "check", "main", "myProc", "otherProc" }, Host.Rows(Host.Find<ListView>(wizard)));
         }
 
         [Fact]
@@ -144,7 +133,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Form form = Host.NewForm();
             TpsCtrlChangeInstruction editor = Host.Open(form, module, 8, 15, 0); // ITimer 1, <EXP>;
             TpsCtrlEditDataObjectReference data = Host.Find<TpsCtrlEditDataObjectReference>(form);
-            Assert.Equal(new[] { Msg("CINSTR_NEW"), "intno1", "intno2" }, Rows(Host.Find<ListView>(data)));
+            Assert.Equal(new[] { Host.Strings.GetString("CINSTR_NEW"), "intno1", "intno2" }, Host.Rows(Host.Find<ListView>(data)));
             Pick(data, "intno2");
             data.ActionItem.PerformClick();
             Assert.Equal("intno2", editor.InstructionText);
@@ -152,7 +141,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             form = Host.NewForm();
             editor = Host.Open(form, module, 7, 10, 0); // Incr <VAR>;
             data = Host.Find<TpsCtrlEditDataObjectReference>(form);
-            Assert.Equal(new[] { Msg("CINSTR_NEW"), "cnt" }, Rows(Host.Find<ListView>(data)));
+            Assert.Equal(new[] { Host.Strings.GetString("CINSTR_NEW"), "cnt" }, Host.Rows(Host.Find<ListView>(data)));
             Host.Find<ListView>(data).ActivateItem(0); // New...
             TpsCtrlRapidDataAdd add = Host.Find<TpsCtrlRapidDataAdd>(form);
             add.Controls.Find("RapidDataAddName", true)[0].Text = "total";
