@@ -1668,10 +1668,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					string text = _module.GetText(oInfo.Position);
 					// For an assignment whose value starts with the text of the object at the
 					// cursor, the editor is told to select from that length onward. For "reg1 :=
-					// 5;" with "reg1" at the cursor, the index is 4.
+					// 5;" with "reg1" at the cursor, the index is 4. When the object at the cursor
+					// is the whole statement, the search for ":=" starts at 0.
 					if(pInfo.Value.StartsWith(text))
 					{
-						argIndexToSelect = text.Length;
+						argIndexToSelect = text == pInfo.Value ? 0 : text.Length;
 					}
 				}
 

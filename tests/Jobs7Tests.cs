@@ -189,7 +189,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Assert.Equal(Host.Strings.GetString("CINSTR_EXP_NOASSIGNMENT"), Host.Answer(DialogResult.OK));
             Type("reg3 := reg2 + 2;");
             Assert.Null(Host.Find<AlphaPad>(_form));
-            Assert.Equal("reg3 := reg2 + 2;", Ok(dialog, Editor));
+            Edit(Host.Strings.GetString("CINSTR_EXP_ABC_ALL"));
+            Type("reg3 := reg2 + regArr{2} * 3;"); // longer than the original statement
+            Assert.Null(Host.Find<AlphaPad>(_form));
+            Assert.Equal("reg3 := reg2 + regArr{2} * 3;", Ok(dialog, Editor));
         }
 
         [Fact]
