@@ -969,7 +969,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		{
 			try
 			{
-				this.Insert(index, Operator.CreateNew(this.BaseDataType), exp);
+				this.Insert(index, Operator.CreateNew((index > 0 ? this.GetExpression(index - 1) : this).BaseDataType), exp);
 			}
 			catch (Exception ex)
 			{

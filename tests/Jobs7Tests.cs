@@ -112,6 +112,16 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Press("MovL");
             Press("DelBtn");
             Assert.Equal("pp := <EXP>;", Box.Text);
+
+            dialog = Open("demo", "JobsDemo", 36, 8); // IF reg1 > 5: + after the num operand 5
+            Press("MovR");
+            Press("MovR");
+            Assert.Equal("5", Box.SelectedItem.Text);
+            Press("AddBtn");
+            Assert.Equal("reg1 > 5 + <EXP>", Box.Text);
+            Press("MovR");
+            Host.Pick(Editor.DataTypeListView, "reg3");
+            Assert.Equal("reg1 > 5 + reg3", Ok(dialog, Editor));
         }
 
         [Fact]
