@@ -150,6 +150,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
         private void Ok_Click(object sender, EventArgs e)
         {
+            // OK gives back only a number: while the text is not one, the pad stays open.
+            double number;
+            if (_target != null && !double.TryParse(_target.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
+                return;
             Close(DialogResult.OK);
         }
 

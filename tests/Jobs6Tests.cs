@@ -130,10 +130,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         {
             TpsCtrlChangeArgument argument;
             TpsCtrlChangeInstruction editor = Open(23, 14, out argument, 0);
-            TypeNumber(argument, "2");
+            TypeNumber(argument, "");
+            Assert.NotNull(Host.Find<TpsCtrlNumPadWrapper>(argument)); // OK takes no empty text
+            TypeNumber(argument, "2.5");
             Assert.Null(Host.Find<TpsCtrlNumPadWrapper>(argument));
             argument.ActionItem.PerformClick();
-            Assert.Equal("WaitTime 2;", Ok(editor));
+            Assert.Equal("WaitTime 2.5;", Ok(editor));
         }
 
         [Fact]
