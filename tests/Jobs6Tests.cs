@@ -241,6 +241,19 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             expressionEditor.ActionItem.PerformClick();
             Assert.Equal("v500", editor.InstructionText);
             Assert.Equal(DialogResult.OK, editor.DialogResult);
+
+            // RETURN a; in FUNC num addUp, then RAISE ERR_MYERR; in PROC check
+            foreach (var statement in new[] { new { Row = 90, Type = "num", Pick = "reg1", Text = "RETURN reg1;" }, new { Row = 80, Type = "errnum", Pick = "ERR_MYERR", Text = "RAISE ERR_MYERR;" } })
+            {
+                pos = module.GetStatement(new TextPos(moduleInfo, statement.Row, 7, statement.Row, 7)).Position;
+                editor = new TpsCtrlChangeInstruction(new Instruction(moduleInfo.Url, pos, module).InstructionInformation, pos, moduleInfo, 0);
+                editor.ShowMe(_form);
+                TpsCtrlExpressionEditor valueEditor = Host.Find<TpsCtrlExpressionEditor>(_form);
+                Assert.Equal(statement.Type, valueEditor.DataType);
+                Host.Pick(valueEditor.DataTypeListView, statement.Pick);
+                valueEditor.ActionItem.PerformClick();
+                Assert.Equal(statement.Text, editor.InstructionText);
+            }
         }
 
         /// <summary>The optional-arguments dialog looks for the rules file once per process: start afresh.</summary>

@@ -69,11 +69,18 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         /// <summary>
         /// Parses the call at pos: every declared parameter, in declaration order, with the
         /// argument given for it (Value; "&lt;EXP&gt;" for a missing one but a switch) and Visible
-        /// for optional ones that are present.
+        /// for optional ones that are present. RETURN and RAISE get one parameter: the statement's
+        /// text, typed by the enclosing FUNC or errnum.
         /// </summary>
         public Instruction(string moduleUrl, TextPos pos, Module module)
         {
             Node call = module.Call(pos);
+            if (call.Kind != NodeKind.Call)
+            {
+                _info = new InstructionInfo { Name = call.Kind.ToString().ToUpperInvariant() };
+                _info.Parameters = new[] { new InstructionParameter { Value = call.Text, DataType = call.Kind == NodeKind.Raise ? "errnum" : call.Routine.Type ?? "" } };
+                return;
+            }
             Node routine = Ctl.Callee(call);
             if (routine == null)
             {

@@ -201,10 +201,11 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             return Obj(st, StatementType(st));
         }
 
+        /// <summary>The instruction statement at pos: a call, a RETURN or a RAISE.</summary>
         internal Node Call(TextPos pos)
         {
             Node st = Statement(At(pos));
-            if (st == null || st.Kind != NodeKind.Call)
+            if (st == null || st.Kind != NodeKind.Call && st.Kind != NodeKind.Return && st.Kind != NodeKind.Raise)
             {
                 throw Ctl.Error("No instruction at " + pos);
             }
