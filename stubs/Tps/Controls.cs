@@ -42,9 +42,9 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 
     public static class TpsFont
     {
-        public static readonly Font Font10b = new Font(FontFamily.GenericSansSerif, 10f, FontStyle.Bold);
-        public static readonly Font Font12b = new Font(FontFamily.GenericSansSerif, 12f, FontStyle.Bold);
-        public static readonly Font Font16b = new Font(FontFamily.GenericSansSerif, 16f, FontStyle.Bold);
+        public static readonly Font Font10b = new Font(FontFamily.GenericSansSerif, 10f, FontStyle.Bold, GraphicsUnit.Pixel);
+        public static readonly Font Font12b = new Font(FontFamily.GenericSansSerif, 12f, FontStyle.Bold, GraphicsUnit.Pixel);
+        public static readonly Font Font16b = new Font(FontFamily.GenericSansSerif, 16f, FontStyle.Bold, GraphicsUnit.Pixel);
         public static readonly Font RapidFont = new Font(FontFamily.GenericMonospace, 10f, FontStyle.Regular);
     }
 }
