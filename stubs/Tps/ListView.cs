@@ -109,7 +109,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
         public string Text
         {
             get { return TextItem.Text; }
-            set { TextItem.Text = value; }
+            set { TextItem.Text = value; Owner?.Invalidate(); }
         }
 
         public object Tag { get; set; }
