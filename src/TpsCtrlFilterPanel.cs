@@ -92,10 +92,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             _txtFilter.Size = new Size(300, 24);
             this.Controls.Add(_txtFilter);
 
-            // One key per character, twelve to a row.
+            // One key per character, thirteen to a row.
             for (int i = 0; i < _KEYS.Length; i++)
             {
-                AddButton(_KEYS[i].ToString(), new Point(8 + (i % 12) * 42, 40 + (i / 12) * 42), 40, new EventHandler(Key_Click));
+                AddButton(_KEYS[i].ToString(), new Point(8 + (i % 13) * 39, 44 + (i / 13) * 42), 37, new EventHandler(Key_Click));
             }
             AddButton(_tpsRM.GetString("FILTPNL_TXT_BACKSPACE"), new Point(320, 4), 90, new EventHandler(Backspace_Click));
             AddButton(_tpsRM.GetString("FILTPNL_TXT_APPLY"), new Point(530, 144), 100, new EventHandler(Apply_Click)).Name = "FilterApply";
