@@ -6,7 +6,8 @@ using DRAVEVIO.Robotics.Dcl.Rapid;
 using DRAVEVIO.Robotics.Tps.Controls;
 
 // The host program editor's part: open the change-instruction editor on the object at a row and
-// column of JobsDemo.mod, then print the result and the module with the new text in place.
+// column of JobsDemo.mod, then print the result, the module with the new text in place and the
+// lines that the dialogs added to the module.
 static class Program
 {
     [STAThread]
@@ -41,7 +42,21 @@ static class Program
             }
             if (editor.DialogResult == DialogResult.OK)
             {
-                PrintModule(File.ReadAllLines(Path.Combine(folder, "JobsDemo.mod")), objectInfo.Position, editor.InstructionText);
+                string[] rows = File.ReadAllLines(Path.Combine(folder, "JobsDemo.mod"));
+                PrintModule(rows, objectInfo.Position, editor.InstructionText);
+                // The lines the dialogs added (new data, new routines) to the module the controller stand-in holds.
+                int next = 0;
+                foreach (string line in VirtualController.GetModuleText("JobsDemo").TrimEnd('\n').Split('\n'))
+                {
+                    if (next < rows.Length && line == rows[next])
+                    {
+                        next++;
+                    }
+                    else
+                    {
+                        Console.WriteLine("Added: " + line);
+                    }
+                }
             }
             host.Close();
         };
