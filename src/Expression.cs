@@ -894,6 +894,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					oldValue._parent = null;
 					newValue._parent = this;
 					_exps[oldIndex] = newValue;
+					_dataTypeCash = string.Empty;
 				}
 			}
 			catch (Exception ex)
@@ -917,6 +918,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					oldValue._parent = null;
 					newValue._parent = this;
 					_ops[oldIndex] = newValue;
+					_dataTypeCash = string.Empty;
 				}
 			}
 			catch (Exception ex)
@@ -1117,14 +1119,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					}
 					sb.Append(_exps[i]);
 				}
-				// Brackets are written only in the large form.
-				if (largeText)
+				// Brackets are written in both forms, so a sign or an enclosing operator still
+				// applies to the whole group.
+				if (_parenthesis)
 				{
-					if (_parenthesis)
-					{
-						sb.Insert(0, @"(");
-						sb.Append(@")");
-					}
+					sb.Insert(0, @"(");
+					sb.Append(@")");
 				}
 				this.FormatText(sb);
 				return sb.ToString();
@@ -1153,6 +1153,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				this._exps.Clear();
 				this._ops.Clear();
 				this._parenthesis = false;
+				this._dataTypeCash = string.Empty;
 				base.Clear();
 			}
 			catch (Exception ex)

@@ -389,6 +389,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         [InlineData("mat{1}", "num", false)] // two dimensions, one index
         [InlineData("1E300", "dnum", true)]
         [InlineData("[[1,2,3],[1,0,0,0],[0,0,0,0],[9E9,9E9,9E9,9E9,9E9,9E9]]", "robtarget", true)]
+        [InlineData("-(reg1 + cnt)", "num", true)]
         public void ExpressionIsTypedAndValidated(string text, string type, bool valid)
         {
             ModuleInfo module = Host.Load("demo", "JobsDemo");
@@ -397,6 +398,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Expression expression = parser.Parse(text);
             Assert.Equal(type, expression.DataType);
             Assert.Equal(valid, expression.Valid);
+            Assert.Equal(expression is StarExpression ? "*" : text, expression.ToString(false)); // the short form: only a position is cut to *
+            expression.Clear();
+            Assert.Equal(string.Empty, expression.DataType);
         }
     }
 }
