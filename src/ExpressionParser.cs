@@ -409,9 +409,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                 }
                                 else
                                 {
-                                    funcParams = funcParams.Substring(1);
-                                    param = FindExpression(ref funcParams, true, true);
-                                    param = Expression.CreateInvalidExp("\\" + param);
+                                    param = Expression.CreateInvalidExp("\\" + paramName);
                                     funcInfo.AddUnexpectedArgument(string.Empty, param, false);
                                 }
                             }
@@ -1228,12 +1226,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         }
                     }
 
-                    // When parsing a parameter, a comma ends the argument and is left in source
-                    // for the caller to split on.
+                    // When parsing a parameter, a comma or a '\' naming an optional argument ends
+                    // the argument and is left in source for the caller to split on.
                     if (paramLimit == true)
                     {
                         source = source.Trim();
-                        if ((source.Length > 0) && source[0] == ',')
+                        if ((source.Length > 0) && (source[0] == ',' || source[0] == '\\'))
                         {
                             break;
                         }

@@ -390,6 +390,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         [InlineData("1E300", "dnum", true)]
         [InlineData("[[1,2,3],[1,0,0,0],[0,0,0,0],[9E9,9E9,9E9,9E9,9E9,9E9]]", "robtarget", true)]
         [InlineData("-(reg1 + cnt)", "num", true)]
+        [InlineData("addUp(reg1 + 1\\b:=2)", "num", true)] // the optional b after an operator
+        [InlineData("addUp(\\c)", "num", false)] // an unknown switch as the last argument
         public void ExpressionIsTypedAndValidated(string text, string type, bool valid)
         {
             ModuleInfo module = Host.Load("demo", "JobsDemo");
@@ -398,6 +400,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Expression expression = parser.Parse(text);
             Assert.Equal(type, expression.DataType);
             Assert.Equal(valid, expression.Valid);
+            Assert.Equal(text, expression.Text);
             Assert.Equal(expression is StarExpression ? "*" : text, expression.ToString(false)); // the short form: only a position is cut to *
             expression.Clear();
             Assert.Equal(string.Empty, expression.DataType);
