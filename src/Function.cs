@@ -825,7 +825,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					RapidRecordComponent parComp = this;
 					if (parComp != null)
 					{
-						while (rExp == null && parComp._parent != null)
+						while (rExp == null && parComp != null && parComp._parent != null)
 						{
 							parent = parComp._parent;
 							rExp = parent as RapidRecordExpression;
@@ -952,7 +952,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				this.FormatText(sb);
 				for(int i = 1; i < Count; i++)
 				{
-					sb.Append(GetOperatorOfExpression(1));
+					sb.Append(GetOperatorOfExpression(i));
 					sb.Append(GetExpression(i).Text);
 				}			
 			}
