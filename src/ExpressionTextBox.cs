@@ -517,15 +517,16 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                 if (-1 != numIndex)
                                 {
                                     // Switch parameters are drawn as "\name" with no value marker.
-                                    // Other optional arguments are drawn as "\name:=".
-                                    if (param.DataType != DATATYPE_SWITCH)
+                                    // Other optional arguments, and those with no definition, are
+                                    // drawn as "\name:=".
+                                    if ((param == null) || (param.DataType != DATATYPE_SWITCH))
                                         DrawString(g, String.Format("\\{0}:=", name.Substring(numIndex + 1)), ref offset, argBrush, f._selected, false);
                                     else
                                         DrawString(g, String.Format("\\{0}", name.Substring(numIndex + 1)), ref offset, argBrush, f._selected, false);
                                 }
                                 else
                                 {
-                                    if (param.DataType != DATATYPE_SWITCH)
+                                    if ((param == null) || (param.DataType != DATATYPE_SWITCH))
                                         DrawString(g, String.Format("\\{0}:=", name), ref offset, argBrush, f._selected, false);
                                     else
                                         DrawString(g, String.Format("\\{0}", name), ref offset, argBrush, f._selected, false);

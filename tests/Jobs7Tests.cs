@@ -185,6 +185,21 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Host.Click(optional, 1); // Hide
             optional.ActionItem.PerformClick();
             Assert.Equal("msg := NumToStr(reg1,2);", Ok(dialog, Editor));
+
+            Open("demo", "JobsDemo", 31, 0);
+            Edit(Host.Strings.GetString("CINSTR_EXP_ABC_ALL"));
+            Type("msg := NumToStr(reg1,2\\Foo:=3);"); // NumToStr has no Foo
+            Press("MovR");
+            Press("MovR");
+            Press("MovR");
+            Box.Refresh();
+            int x = Box.SelectedItem._area.Right; // the 2; a tap after "\Foo:=" selects the 3
+            using (System.Drawing.Graphics g = Box.CreateGraphics())
+            {
+                x += (int)g.MeasureString("\\Foo:=", Box.Font).Width + 3;
+            }
+            typeof(Control).GetMethod("OnMouseDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(Box, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, 1, 0) });
+            Assert.Equal("3", Box.SelectedItem.Text);
         }
 
         [Fact]
