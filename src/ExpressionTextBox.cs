@@ -2047,6 +2047,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     {
                         _leftOffset = _DEAULT_OFFSET;
                         _expression.Clear();
+                        // The old atoms are detached, so none of them stays selected.
+                        foreach (Atom atom in _selectedExps)
+                            atom._selected = false;
+
+                        _selectedExps.Clear();
                         if (value.Trim() == string.Empty)
                             _expression = new Expression();
                         else
@@ -2056,10 +2061,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             if (_expression is RapidArrayExpression)
                                 (_expression as RapidArrayExpression).ExpectedDimension =
                                     ExpectedDimension;
-                            foreach (Atom atom in _selectedExps)
-                                atom._selected = false;
-
-                            _selectedExps.Clear();
                             bool selectNext = true;
                             // After parsing, the first selectable item is selected.
                             this.MoveSelect(_expression, true, false, ref selectNext);

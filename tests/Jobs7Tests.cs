@@ -147,6 +147,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Assert.Equal("bool", Box.ReturnDataType);
             Host.Pick(Editor.DataTypeListView, "reg3");
             Assert.Equal("reg3 > 5", Ok(dialog, Editor));
+
+            dialog = Open("demo", "JobsDemo", 36, 8);
+            Edit(Host.Strings.GetString("CINSTR_EXP_ABC_ALL"));
+            Type(" "); // a blank text: nothing of the old text stays selected
+            Press("AddBtn");
+            Host.Pick(Editor.DataTypeListView, "reg3");
+            Assert.Equal("reg3", Ok(dialog, Editor));
         }
 
         [Fact]
