@@ -1006,7 +1006,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             int i = recExp.IndexOf(recComp._parent);
                             Expression exp = recExp.GetExpression(i);
                             _selectedExps.Clear();
-                            _selectedExps.Add(exp);
                             Select(exp, true);
                             recComp._selected = false;
                             this.CalcRegions();
@@ -1828,7 +1827,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     recExp.Remove(recComp);
 
                     _selectedExps.Clear();
-                    _selectedExps.Add(parent);
                     Select(parent, true);
                     CalcRegions();
                     this.Invalidate();
@@ -1878,7 +1876,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     }
                 }
                 _selectedExps.Clear();
-                _selectedExps.Add(recComp);
                 Select(recComp, true);
                 this.CalcRegions();
                 this.Invalidate();
