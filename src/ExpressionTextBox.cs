@@ -1522,6 +1522,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         _brushNoContext.Dispose();
                         _expParser.Dispose();
                         _pen.Dispose();
+                        _fontBigger.Dispose();
                     }
                     base.Dispose(disposing);
                 }
