@@ -2341,9 +2341,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						if (this._txtExp.SelectedItem is RapidRecordComponent || (this._txtExp.SelectedItem is RapidRecordExpression))
 						{
 							this._miRemRecComponent.Enabled = !((this._txtExp.SelectedItem._parent is RapidRecordExpression) || (this._txtExp.SelectedItem._parent == null));
-							// The cast assumes a component; a selected RapidRecordExpression that
-							// is not a component makes this throw.
-							this._miAddRecComponent.Enabled = (((RapidRecordComponent)this._txtExp.SelectedItem)._rdd.Components != null) && (((RapidRecordComponent)this._txtExp.SelectedItem)._selectedComponent == null);
+							// A selected record expression is judged by its first component; a
+							// component with no definition offers no components to add.
+							RapidRecordComponent recComp = this._txtExp.SelectedItem as RapidRecordComponent;
+							if (recComp == null)
+								recComp = ((RapidRecordExpression)this._txtExp.SelectedItem).GetExpression(0) as RapidRecordComponent;
+							this._miAddRecComponent.Enabled = (recComp != null) && (recComp._rdd != null) && (recComp._rdd.Components != null) && (recComp._selectedComponent == null);
 							this._miChangeDT.Enabled = !this._miRemRecComponent.Enabled;
 						}
 						this.FilterData(true);
