@@ -895,10 +895,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						this._filterPnl.ActiveScopeFilter = ScopeFilter.ALL;
 					} // else do nothing
 				}
-				else
+				else if (!storeFilterSettings)
 				{
-					// With few enough items, no filter is needed, so both the filter and its label
-					// are cleared.
+					// With few enough items and no stored settings, no filter is needed, so both
+					// the filter and its label are cleared.
 					this._filterPnl.FilterString = string.Empty;
 					this._lbFilterExpr.Text = string.Empty;
 

@@ -400,6 +400,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
 
             Host.Open(_form, many, 504, 0, 0);
             Assert.Equal(112, Editor.DataTypeListView.Items.Count);
+            Host.Click(Editor, 0); // the stored num filter holds for small lists too: store an empty one for the other tests
+            pad = Host.Find<TpsCtrlFilterPanel>(Editor);
+            pad.FilterString = string.Empty;
+            pad.ActiveScopeFilter = ScopeFilter.ALL;
+            ((System.Windows.Forms.Button)pad.Controls.Find("FilterApply", true)[0]).PerformClick();
+            Host.Answer(DialogResult.Yes);
         }
 
         [Theory]
