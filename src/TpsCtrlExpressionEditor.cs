@@ -2062,9 +2062,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 							{
 								errorMsg = _tpsRM.GetString("VIEWJOG_TXT_POSERROR");
 								ExceptionHelp.TraceUnhandledSystemExceptions(this, "_lvData_ItemActivate", se);
-								// Returns without a message; the error text set just before is not
-								// shown.
-								return;
 							}
 
 							if (errorMsg != string.Empty)
