@@ -517,15 +517,16 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                 if (-1 != numIndex)
                                 {
                                     // Switch parameters are drawn as "\name" with no value marker.
-                                    // Other optional arguments are drawn as "\name:=".
-                                    if (param.DataType != DATATYPE_SWITCH)
+                                    // Other optional arguments, and those with no definition, are
+                                    // drawn as "\name:=".
+                                    if ((param == null) || (param.DataType != DATATYPE_SWITCH))
                                         DrawString(g, String.Format("\\{0}:=", name.Substring(numIndex + 1)), ref offset, argBrush, f._selected, false);
                                     else
                                         DrawString(g, String.Format("\\{0}", name.Substring(numIndex + 1)), ref offset, argBrush, f._selected, false);
                                 }
                                 else
                                 {
-                                    if (param.DataType != DATATYPE_SWITCH)
+                                    if ((param == null) || (param.DataType != DATATYPE_SWITCH))
                                         DrawString(g, String.Format("\\{0}:=", name), ref offset, argBrush, f._selected, false);
                                     else
                                         DrawString(g, String.Format("\\{0}", name), ref offset, argBrush, f._selected, false);
@@ -1005,7 +1006,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             int i = recExp.IndexOf(recComp._parent);
                             Expression exp = recExp.GetExpression(i);
                             _selectedExps.Clear();
-                            _selectedExps.Add(exp);
                             Select(exp, true);
                             recComp._selected = false;
                             this.CalcRegions();
@@ -1522,6 +1522,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         _brushNoContext.Dispose();
                         _expParser.Dispose();
                         _pen.Dispose();
+                        _fontBigger.Dispose();
                     }
                     base.Dispose(disposing);
                 }
@@ -1827,7 +1828,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     recExp.Remove(recComp);
 
                     _selectedExps.Clear();
-                    _selectedExps.Add(parent);
                     Select(parent, true);
                     CalcRegions();
                     this.Invalidate();
@@ -1877,7 +1877,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     }
                 }
                 _selectedExps.Clear();
-                _selectedExps.Add(recComp);
                 Select(recComp, true);
                 this.CalcRegions();
                 this.Invalidate();
@@ -2046,6 +2045,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     {
                         _leftOffset = _DEAULT_OFFSET;
                         _expression.Clear();
+                        // The old atoms are detached, so none of them stays selected.
+                        foreach (Atom atom in _selectedExps)
+                            atom._selected = false;
+
+                        _selectedExps.Clear();
                         if (value.Trim() == string.Empty)
                             _expression = new Expression();
                         else
@@ -2055,10 +2059,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             if (_expression is RapidArrayExpression)
                                 (_expression as RapidArrayExpression).ExpectedDimension =
                                     ExpectedDimension;
-                            foreach (Atom atom in _selectedExps)
-                                atom._selected = false;
-
-                            _selectedExps.Clear();
                             bool selectNext = true;
                             // After parsing, the first selectable item is selected.
                             this.MoveSelect(_expression, true, false, ref selectNext);

@@ -895,10 +895,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						this._filterPnl.ActiveScopeFilter = ScopeFilter.ALL;
 					} // else do nothing
 				}
-				else
+				else if (!storeFilterSettings)
 				{
-					// With few enough items, no filter is needed, so both the filter and its label
-					// are cleared.
+					// With few enough items and no stored settings, no filter is needed, so both
+					// the filter and its label are cleared.
 					this._filterPnl.FilterString = string.Empty;
 					this._lbFilterExpr.Text = string.Empty;
 
@@ -2062,9 +2062,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 							{
 								errorMsg = _tpsRM.GetString("VIEWJOG_TXT_POSERROR");
 								ExceptionHelp.TraceUnhandledSystemExceptions(this, "_lvData_ItemActivate", se);
-								// Returns without a message; the error text set just before is not
-								// shown.
-								return;
 							}
 
 							if (errorMsg != string.Empty)
@@ -2341,9 +2338,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						if (this._txtExp.SelectedItem is RapidRecordComponent || (this._txtExp.SelectedItem is RapidRecordExpression))
 						{
 							this._miRemRecComponent.Enabled = !((this._txtExp.SelectedItem._parent is RapidRecordExpression) || (this._txtExp.SelectedItem._parent == null));
-							// The cast assumes a component; a selected RapidRecordExpression that
-							// is not a component makes this throw.
-							this._miAddRecComponent.Enabled = (((RapidRecordComponent)this._txtExp.SelectedItem)._rdd.Components != null) && (((RapidRecordComponent)this._txtExp.SelectedItem)._selectedComponent == null);
+							// A selected record expression is judged by its first component; a
+							// component with no definition offers no components to add.
+							RapidRecordComponent recComp = this._txtExp.SelectedItem as RapidRecordComponent;
+							if (recComp == null)
+								recComp = ((RapidRecordExpression)this._txtExp.SelectedItem).GetExpression(0) as RapidRecordComponent;
+							this._miAddRecComponent.Enabled = (recComp != null) && (recComp._rdd != null) && (recComp._rdd.Components != null) && (recComp._selectedComponent == null);
 							this._miChangeDT.Enabled = !this._miRemRecComponent.Enabled;
 						}
 						this.FilterData(true);

@@ -147,6 +147,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Assert.Equal("bool", Box.ReturnDataType);
             Host.Pick(Editor.DataTypeListView, "reg3");
             Assert.Equal("reg3 > 5", Ok(dialog, Editor));
+
+            dialog = Open("demo", "JobsDemo", 36, 8);
+            Edit(Host.Strings.GetString("CINSTR_EXP_ABC_ALL"));
+            Type(" "); // a blank text: nothing of the old text stays selected
+            Press("AddBtn");
+            Host.Pick(Editor.DataTypeListView, "reg3");
+            Assert.Equal("reg3", Ok(dialog, Editor));
         }
 
         [Fact]
@@ -185,6 +192,21 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Host.Click(optional, 1); // Hide
             optional.ActionItem.PerformClick();
             Assert.Equal("msg := NumToStr(reg1,2);", Ok(dialog, Editor));
+
+            Open("demo", "JobsDemo", 31, 0);
+            Edit(Host.Strings.GetString("CINSTR_EXP_ABC_ALL"));
+            Type("msg := NumToStr(reg1,2\\Foo:=3);"); // NumToStr has no Foo
+            Press("MovR");
+            Press("MovR");
+            Press("MovR");
+            Box.Refresh();
+            int x = Box.SelectedItem._area.Right; // the 2; a tap after "\Foo:=" selects the 3
+            using (System.Drawing.Graphics g = Box.CreateGraphics())
+            {
+                x += (int)g.MeasureString("\\Foo:=", Box.Font).Width + 3;
+            }
+            typeof(Control).GetMethod("OnMouseDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(Box, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, 1, 0) });
+            Assert.Equal("3", Box.SelectedItem.Text);
         }
 
         [Fact]
@@ -378,6 +400,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
 
             Host.Open(_form, many, 504, 0, 0);
             Assert.Equal(112, Editor.DataTypeListView.Items.Count);
+            Host.Click(Editor, 0); // the stored num filter holds for small lists too: store an empty one for the other tests
+            pad = Host.Find<TpsCtrlFilterPanel>(Editor);
+            pad.FilterString = string.Empty;
+            pad.ActiveScopeFilter = ScopeFilter.ALL;
+            ((System.Windows.Forms.Button)pad.Controls.Find("FilterApply", true)[0]).PerformClick();
+            Host.Answer(DialogResult.Yes);
         }
 
         [Theory]
