@@ -232,8 +232,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
         /// <summary>
         /// Preferred types are matched by name against the full type list, which is loaded here if
-        /// it was not loaded yet; a preferred name with no match leaves a null slot in the array at
-        /// that position.
+        /// it was not loaded yet; a preferred name with no match is left out.
         /// </summary>
         public void ShowMe(Control newParent, PreferableDataType[] prefDataTypes)
         {
@@ -266,10 +265,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             }
                         }
                     }
+                    _prefDataTypesList = Array.FindAll(_prefDataTypesList, info => info != null);
 
-                    // This is always true once prefDataTypes is non-empty, because the array is
-                    // created with that length; the preferred view is then added to the menu and
-                    // made the checked view.
+                    // When some preferred name was found, the preferred view is added to the menu
+                    // and made the checked view.
                     if (_prefDataTypesList.Length > 0)
                     {
                         _miView.MenuItems.Add(this._miViewPrefered);

@@ -154,6 +154,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Host.Pick(data, "flag");
             argument.ActionItem.PerformClick();
             Assert.Equal("SetDataVal \"reg1\", flag;", Ok(editor));
+
+            ModuleInfo demo = Host.Load("demo", "JobsDemo"); // two data of a LOCAL RECORD, a type the task's type list leaves out
+            VirtualController.AddDataDeclaration("JobsDemo", "LOCAL RECORD part\n  num id;\nENDRECORD\nVAR part part1;\nVAR part part2;");
+            Host.Find<ListView>(Host.Open(_form, demo, 30, 16, 0)).ActivateItem(1); // SetDataVal, 5 rows down
+            Host.Find<TpsCtrlChangeArgument>(_form).Menu.MenuItems[3].MenuItems[0].PerformClick();
+            Assert.Equal(new[] { "bool", "dionum", "dnum", "errnum", "intnum", "jointtarget", "num", "pos", "robtarget", "string", "wobjdata" },
+                Host.Rows(Host.Find<ListView>(Host.Find<TpsCtrlChangeDataType>(_form))));
         }
 
         [Fact]
