@@ -243,6 +243,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         {
                             _pen.Dispose();
                         }
+                        if (_imageAttribute != null)
+                        {
+                            _imageAttribute.Dispose();
+                        }
                         if (_bmpOffscreen != null)
                         {
                             _bmpOffscreen.Dispose();
@@ -406,9 +410,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                     if (_selectionLeft + _selectionWidth > Width)
                     {
-                        // Compares against Right, the control's position in its parent, not its
-                        // width; the extra 5 pixels leave a margin after the selection.
-                        int diff = _selectionLeft + _selectionWidth - this.Right;
+                        // The extra 5 pixels leave a margin after the selection.
+                        int diff = _selectionLeft + _selectionWidth - Width;
                         _scrollIndex -= diff + 5;
                     }
                     else if //it's vital that the order is right here!!! 
@@ -775,9 +778,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     }
                     g.Dispose();
                     // i is the hit position or the count when nothing was hit; a press past the
-                    // last item with more than zero items still raises the event without changing
-                    // the selection.
-                    if (i > 0)
+                    // last item raises no event.
+                    if (i > 0 && i < _argumentArray.Count)
                     {
                         this.OnArgumentClicked(); // notify the event subscribers
                     }
@@ -822,7 +824,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             {
                 _argumentArray.Clear();
                 _argumentArray.Add(new TpsCtrlArgumentViewerItem(" ", 0));
-                CreateInstructionText();
+                _instructionText = CreateInstructionText();
                 _selectedIndex = 0;
             }
             catch (Exception exc)
@@ -832,12 +834,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         }
 
         /// <summary>
-        /// Does nothing when the selection index is at or beyond the item count; a negative index
-        /// throws.
+        /// Does nothing when nothing is selected or the selection index is at or beyond the item
+        /// count.
         /// </summary>
         public void UpdateArgument(InstructionParameter parameter)
         {
-            if (null != _argumentArray && _argumentArray.Count > _selectedIndex)
+            if (null != _argumentArray && _selectedIndex >= 0 && _argumentArray.Count > _selectedIndex)
             {
                 _argumentArray[_selectedIndex].Parameter = parameter;
             }

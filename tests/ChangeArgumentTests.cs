@@ -190,6 +190,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             types.ActionItem.PerformClick();
             Host.Pick(Host.Find<TpsCtrlArgumentBrowser>(argument), "flag");
             Assert.Equal("SetDataVal \"reg1\", flag;", Ok(editor, argument));
+
+            viewer = new TpsCtrlArgumentViewser(null) { Arguments = new System.Collections.Generic.List<TpsCtrlArgumentViewerItem> { new TpsCtrlArgumentViewerItem("MoveL ", 0) } };
+            viewer.UpdateArgument(null); // nothing selected yet: nothing to update
+            Assert.Null(viewer.Arguments[0].Parameter);
         }
 
         [Fact]
