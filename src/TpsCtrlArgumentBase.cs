@@ -43,7 +43,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
         /// <summary>
         /// Upper limit handed to the numpad. It defaults to 100 and becomes Double.MaxValue when
-        /// the metadata Max is the literal "max".
+        /// the metadata Max is missing or the literal "max".
         /// </summary>
         public double MaxXMLMetaDataRange 
         {
@@ -577,12 +577,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 if ((_custRangeFilterAttr != null) && (_custRangeFilterAttr.Count != 0) && (_custRangeFilterAttr.Contains(argName)))
                 {
                     XmlMetaData xmlMetaData = (XmlMetaData) _custRangeFilterAttr[argName];
-                    // A range applies when either Min or Max is set. Both strings are then
-                    // converted, so a missing Min or Max, or a non-numeric one, throws. That
-                    // exception is handled below, and the limits may be left partly updated.
+                    // A range applies when either Min or Max is set. A missing Max means no upper
+                    // limit and a missing Min means 0, as the rules file reader fills them in. A
+                    // non-numeric one throws; that exception is handled below, and the limits may
+                    // be left partly updated.
                     if ((!string.IsNullOrEmpty(xmlMetaData.Max))||(!string.IsNullOrEmpty(xmlMetaData.Min)))
                     {
-                        if (xmlMetaData.Max.Equals("max"))
+                        if (string.IsNullOrEmpty(xmlMetaData.Max) || xmlMetaData.Max.Equals("max"))
                         {
                             _maxXMLMetaDataRange = Double.MaxValue;
                         }
@@ -590,7 +591,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         {
                             _maxXMLMetaDataRange = Convert.ToDouble(xmlMetaData.Max);                           
                         }
-                        _minXMLMetaDataRange = Convert.ToDouble(xmlMetaData.Min);
+                        _minXMLMetaDataRange = string.IsNullOrEmpty(xmlMetaData.Min) ? 0d : Convert.ToDouble(xmlMetaData.Min);
                         this._displayLimits = true;
                     }
                     // The filter is applied independently of the range and can be set even when no

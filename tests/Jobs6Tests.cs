@@ -189,6 +189,16 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
                 TypeNumber(argument, "5");
                 argument.ActionItem.PerformClick();
                 Assert.Equal("WaitTime 5;", Ok(editor));
+
+                editor = Open(23, 14, out argument, 0);
+                foreach (XmlMetaData rule in new[] { new XmlMetaData { Min = "", Max = "3" }, new XmlMetaData { Min = "6" } }) // a host's rule with one limit
+                {
+                    argument._custRangeFilterAttr["Time"] = rule;
+                    argument.UpdateXMLMetaDataInfo("Time");
+                    TypeNumber(argument, "5");
+                    argument.ActionItem.PerformClick();
+                    Assert.Equal(Host.Strings.GetString("NPWRPR_TXT_VALOOR"), Host.Answer(DialogResult.OK));
+                }
             }
             finally
             {
