@@ -447,12 +447,16 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             try
             {
                 dialog = (TpsCtrlChangeInstrucution.TpsCtrlOptionalParameters)sender;
+                if (dialog.DialogResult != DialogResult.OK)
+                {
+                    return;
+                }
                 bool changed = false;
                 foreach (InstructionParameter newp in dialog.InstructionInfo.Parameters)
                 {
                     foreach (InstructionParameter oldp in _instructionInfo.Parameters)
                     {
-                        if (newp.Visible != oldp.Visible)
+                        if (newp.Name == oldp.Name && newp.Visible != oldp.Visible)
                         {
                             changed = true;
                             break;
@@ -464,7 +468,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     }
                 }
                 // Once Apply is enabled it stays enabled. Otherwise it is enabled only if some
-                // compared pair of new and old parameters differs in visibility.
+                // parameter's visibility differs from the old one of the same name.
                 base.ActionItem.Enabled = (base.ActionItem.Enabled ? true : changed);
 
                 _instructionInfo = dialog.InstructionInfo;
@@ -1105,8 +1109,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 routineDialog = (TpsCtrlAddRoutine)sender;
                 if (_argumentViewer.SelectedIndex > 0)
                 {
-                    // The viewer index is decreased by one to skip the instruction name item.
-                    InitArgumentBrowser(this.GetArgument(_argumentViewer.SelectedIndex - 1));
+                    // The selected item's argument number counts the instruction name as 0.
+                    InitArgumentBrowser(this.GetArgument(_argumentViewer.Arguments[_argumentViewer.SelectedIndex].ArgumentNumber - 1));
                 }
             }
             catch (System.Exception ex)
