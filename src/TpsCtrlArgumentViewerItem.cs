@@ -49,13 +49,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 {
                     // While searching the string, use the allocated part of it.
                     int robTargetStartIndex = _formatedText.IndexOf('[', StartIndex);
-                    // The closing bracket is searched from the beginning of the string, not from
-                    // StartIndex.
-                    int robTargetEndIndex = ExpressionParser.FindCharClosed(_formatedText, '[', ']');
+                    // The closing bracket that balances this opening one is searched from it.
+                    int robTargetEndIndex = robTargetStartIndex + ExpressionParser.FindCharClosed(_formatedText.Substring(Math.Max(robTargetStartIndex, 0)), '[', ']');
                     if (robTargetStartIndex < 0)
                         break;
-                    // Stops when no closing bracket is found before the opening one.
-                    if (robTargetEndIndex - robTargetStartIndex + 1 < 0)
+                    // Stops when no closing bracket follows the opening one.
+                    if (robTargetEndIndex < robTargetStartIndex)
                         break;
 
                     string robTargetStr = _formatedText.Substring(
