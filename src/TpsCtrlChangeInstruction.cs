@@ -1249,11 +1249,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			TpsCtrlExpressionEditor ce = null;
 			try {
 				// An empty text means the statement was picked in the program tree, so its text is
-				// read from the module.
+				// read from the module at the statement's position.
 				if(selText == string.Empty)
 				{
                     // Selected from program tree.
-					selText = _module.GetText(_oInfo.Position);
+					selText = _module.GetText(_currentTextPos);
 				}
                 // The text is split on runs of whitespace. "RETURN x;" gives ["RETURN", "x;"], and
                 // "RETURN x ;" gives ["RETURN", "x", ";"]. Only these two shapes open the

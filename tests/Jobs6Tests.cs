@@ -242,11 +242,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Assert.Equal("v500", editor.InstructionText);
             Assert.Equal(DialogResult.OK, editor.DialogResult);
 
-            // RETURN a; in FUNC num addUp, then RAISE ERR_MYERR; in PROC check
-            foreach (var statement in new[] { new { Row = 90, Type = "num", Pick = "reg1", Text = "RETURN reg1;" }, new { Row = 80, Type = "errnum", Pick = "ERR_MYERR", Text = "RAISE ERR_MYERR;" } })
+            // RETURN a; in FUNC num addUp, then RAISE ERR_MYERR; in PROC check; then RETURN a; with an empty value (text read from the module)
+            foreach (var statement in new[] { new { Row = 90, Type = "num", Pick = "reg1", Text = "RETURN reg1;", Empty = false }, new { Row = 80, Type = "errnum", Pick = "ERR_MYERR", Text = "RAISE ERR_MYERR;", Empty = false }, new { Row = 90, Type = "num", Pick = "reg1", Text = "RETURN reg1;", Empty = true } })
             {
                 pos = module.GetStatement(new TextPos(moduleInfo, statement.Row, 7, statement.Row, 7)).Position;
-                editor = new TpsCtrlChangeInstruction(new Instruction(moduleInfo.Url, pos, module).InstructionInformation, pos, moduleInfo, 0);
+                details = new Instruction(moduleInfo.Url, pos, module).InstructionInformation;
+                details.Parameters[0].Value = statement.Empty ? "" : details.Parameters[0].Value;
+                editor = new TpsCtrlChangeInstruction(details, pos, moduleInfo, 0);
                 editor.ShowMe(_form);
                 TpsCtrlExpressionEditor valueEditor = Host.Find<TpsCtrlExpressionEditor>(_form);
                 Assert.Equal(statement.Type, valueEditor.DataType);
