@@ -375,11 +375,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls.TpsCtrlChangeInstrucution
                 prop.Recursive = true;
                 ArrayList outList = new ArrayList();
                 // Results of all modules are concatenated in module order; duplicates are not
-                // removed.
+                // removed. A module whose search gives null adds nothing.
                 for (int i = 0; i < routineYInfo.Length; i++)
                 {
                     RobSymbolDynamic[] outArrayTemp = r.SearchSymbolsAndGetProperties(prop, dataType, String.Empty, routineYInfo[i].Url);
-                    outList.AddRange(outArrayTemp);
+                    if (outArrayTemp != null)
+                    {
+                        outList.AddRange(outArrayTemp);
+                    }
                 }
                 outArray = new RobSymbolDynamic[outList.Count];
                 for (int i = 0; i < outList.Count; i++)
