@@ -2576,7 +2576,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 							}
 							else
 							{
-								myXmlReader.Skip();
+								// Read to the element's end, so the loop's Read moves to the next sibling
+								// (Skip would already stand on it, and that Read would pass it over).
+								myXmlReader.ReadSubtree().Close();
 							}
 						}
 					}

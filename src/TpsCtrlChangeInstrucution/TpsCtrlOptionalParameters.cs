@@ -738,8 +738,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls.TpsCtrlChangeInstrucution
                             }
                             else
                             {
-                                // skip to next element with same node deep as current
-                                reader.Skip();
+                                // skip the element: read to its end, so the loop's Read moves to the next
+                                // sibling (Skip would already stand on it, and that Read would pass it over).
+                                reader.ReadSubtree().Close();
                             }
                         }
                     }
