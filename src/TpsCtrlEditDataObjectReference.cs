@@ -254,8 +254,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     foreach (RobSymbolDynamic s in symbols)
                     {
                         // Only data symbols are filtered here: aliases and functions always pass,
-                        // while a data symbol is kept only when its scope is RAPID_OBJ_PAR.
-                        if (s.Type != SymbolType.RAPID_SYM_RAPID_DATA || IsInOut(s))
+                        // while a data symbol is kept unless its scope is RAPID_OBJ_PAR (a routine
+                        // parameter), so the ordinary data objects are offered.
+                        if (s.Type != SymbolType.RAPID_SYM_RAPID_DATA || !IsInOut(s))
                         {
                             list.Add(s);
                         }
