@@ -2636,9 +2636,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					}
 					}
 				}
-				// The site rules are read from their copy under /Temp, fetched from (HOME$).
+				// The site rules are read from their copy under /Temp, fetched from (HOME$). Without
+				// the (HOME$) file an old copy is removed, so no stale rules are read.
 				if(downloader.FileExists(_srcCUSTOMER_XML))
 					downloader.GetFileUsingPath(_srcCUSTOMER_XML, _desCUSTOMER_XML);
+				else if(System.IO.File.Exists(_desCUSTOMER_XML))
+					System.IO.File.Delete(_desCUSTOMER_XML);
 				if(System.IO.File.Exists(_desCUSTOMER_XML))
 				{
 					// if the Edit tag has an attribute && value show hide the parameter

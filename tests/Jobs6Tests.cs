@@ -182,6 +182,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
                 TypeNumber(argument, "5");
                 argument.ActionItem.PerformClick();
                 Assert.Equal("WaitTime 5;", Ok(editor));
+
+                VirtualController.HomeDirectory = VirtualController.InternalDirectory; // the site's rules file is gone: its old copy must not apply
+                editor = Host.Open(_form, Host.Load("demo", "JobsDemo"), 20, 11, 0);
+                Assert.Contains(Host.Rows(Host.Find<ListView>(editor)), r => r.Contains("WObj"));
+                editor.CancelItem.PerformClick();
             }
             finally
             {
