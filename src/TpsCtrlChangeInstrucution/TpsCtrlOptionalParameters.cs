@@ -445,10 +445,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls.TpsCtrlChangeInstrucution
                     // means this parameter starts or continues a group.
                     if (argumentIndex + 1 < _instrInfo.Parameters.Length)
                     {
-                        // For the last parameter nothing follows, so the value set after the
-                        // previous iteration is kept. That compares the last parameter with the
-                        // one before it.
                         currentArgNr = _instrInfo.Parameters[argumentIndex + 1].ArgumentNr;
+                    }
+                    else
+                    {
+                        // For the last parameter nothing follows, so it ends any group it is in.
+                        currentArgNr = -1;
                     }
 
                     isVisible = false;
