@@ -187,6 +187,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls {
 							_listView.Dispose();
 							_listView = null;
 						}
+						if (_imageList != null) {
+							_imageList.Dispose();
+							_imageList = null;
+						}
 						if(_lbRegExp != null) {
 							_lbRegExp.Dispose();
 							_lbRegExp = null;
