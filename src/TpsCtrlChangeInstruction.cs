@@ -1249,11 +1249,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			TpsCtrlExpressionEditor ce = null;
 			try {
 				// An empty text means the statement was picked in the program tree, so its text is
-				// read from the module.
+				// read from the module at the statement's position.
 				if(selText == string.Empty)
 				{
                     // Selected from program tree.
-					selText = _module.GetText(_oInfo.Position);
+					selText = _module.GetText(_currentTextPos);
 				}
                 // The text is split on runs of whitespace. "RETURN x;" gives ["RETURN", "x;"], and
                 // "RETURN x ;" gives ["RETURN", "x", ";"]. Only these two shapes open the
@@ -2576,7 +2576,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 							}
 							else
 							{
-								myXmlReader.Skip();
+								// Read to the element's end, so the loop's Read moves to the next sibling
+								// (Skip would already stand on it, and that Read would pass it over).
+								myXmlReader.ReadSubtree().Close();
 							}
 						}
 					}
@@ -2634,9 +2636,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					}
 					}
 				}
-				// The site rules are read from their copy under /Temp, fetched from (HOME$).
+				// The site rules are read from their copy under /Temp, fetched from (HOME$). Without
+				// the (HOME$) file an old copy is removed, so no stale rules are read.
 				if(downloader.FileExists(_srcCUSTOMER_XML))
 					downloader.GetFileUsingPath(_srcCUSTOMER_XML, _desCUSTOMER_XML);
+				else if(System.IO.File.Exists(_desCUSTOMER_XML))
+					System.IO.File.Delete(_desCUSTOMER_XML);
 				if(System.IO.File.Exists(_desCUSTOMER_XML))
 				{
 					// if the Edit tag has an attribute && value show hide the parameter
