@@ -78,13 +78,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				try
 				{
 					// Replaces every occurrence of the old label text in the statement, so a label
-					// that also appears elsewhere in the text is replaced there too.
-					_stStatementText = _stStatementText.Replace(_stLabelText, _listView.Items[0].SubItems[1].Text);
-					int indexStart = _stStatementText.ToLower().IndexOf("goto");
-					int indexEnd = _stStatementText.ToLower().IndexOf(";");
+					// that also appears elsewhere in the text is replaced there too. The stored
+					// text keeps the label init read, so every read starts from it.
+					string stText = _stStatementText.Replace(_stLabelText, _listView.Items[0].SubItems[1].Text);
+					int indexStart = stText.ToLower().IndexOf("goto");
+					int indexEnd = stText.ToLower().IndexOf(";");
 					// Keeps only the part from "goto" through the first ";", so text before or
 					// after the statement is dropped.
-					retStatement = _stStatementText.Substring(indexStart, indexEnd - indexStart + 1);
+					retStatement = stText.Substring(indexStart, indexEnd - indexStart + 1);
 				}
 				catch (Exception ex)
 				{
@@ -108,9 +109,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				//test if statementText contains goto and ;
 				int indexStart = text.ToLower().IndexOf("goto");
 				int indexEnd = text.ToLower().IndexOf(";");
-				// The product is negative only when exactly one keyword is missing; when both are
-				// missing it is 1, which still passes this check.
-				if (indexStart * indexEnd < 0)
+				if (indexStart < 0 || indexEnd < 0)
 				{
 					throw new ArgumentException(string.Format("{0} doesn't include keywords: goto or ;", text));
 				}

@@ -61,11 +61,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Host.Find<ListView>(dialog).ActivateItem(0);
             TpsCtrlProcCallWizard wizard = Host.Find<TpsCtrlProcCallWizard>(dialog.Parent);
             ListView labels = Host.Find<ListView>(wizard);
-            Assert.Equal(new[] { "lbl1", "lbl2" }, labels.Items.Cast<Windows.Forms.ListViewItem>().Select(i => i.Text).OrderBy(t => t));
-            labels.ActivateItem(labels.Items.Cast<Windows.Forms.ListViewItem>().ToList().FindIndex(i => i.Text == "lbl2"));
+            Assert.Equal(new[] { "lbl1", "lbl12" }, labels.Items.Cast<Windows.Forms.ListViewItem>().Select(i => i.Text).OrderBy(t => t));
+            labels.ActivateItem(labels.Items.Cast<Windows.Forms.ListViewItem>().ToList().FindIndex(i => i.Text == "lbl12"));
             wizard.ActionItem.PerformClick();
             dialog.ActionItem.PerformClick();
-            Assert.Equal("GOTO lbl2;", dialog.StatementText);
+            Assert.Equal("GOTO lbl12;", dialog.StatementText);
+            Assert.Equal("GOTO lbl12;", dialog.StatementText); // a second read gives the same
         }
     }
 }

@@ -8,7 +8,7 @@ MODULE CtlTest
     GOTO lbl1;
   lbl1:
     reg2 := 1;
-  lbl2:
+  lbl12:
     reg3 := 2;
   ENDPROC
 
