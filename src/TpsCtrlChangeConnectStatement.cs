@@ -8,6 +8,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
     using DRAVEVIO.Robotics.Tps.Resources;
     using DRAVEVIO.Robotics.Tps.Windows.Forms;
     using System.Globalization;
+    using System.Text.RegularExpressions;
 
     /// <summary>
     /// Dialog that edits the two arguments of a CONNECT ... WITH ...; statement: row 0 holds the
@@ -129,19 +130,21 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 string stValue = string.Empty;
                 try
                 {
-                    // Replace swaps every occurrence of the old argument text. The stored
-                    // statement is also overwritten, so later reads start from the already rebuilt
-                    // text.
-                    _stStatementText = _stStatementText.Replace(_stIntnumText, _listView.Items[0].SubItems[1].Text);
-                    _stStatementText = _stStatementText.Replace(_stTrapText, _listView.Items[1].SubItems[1].Text);
                     string lowStatement = _stStatementText.ToLower(CultureInfo.InvariantCulture);
                     // Indices come from the lower-cased copy but are applied to the original text.
                     // Invariant lower-casing keeps these ASCII keywords at the same offsets.
                     int conIndex = lowStatement.IndexOf("connect");
+                    int withIndex = Regex.Match(lowStatement, @"\bwith\b").Index;
                     int semicIndex = lowStatement.IndexOf(";");
                     // Cuts from the keyword through the first semicolon, inclusive. Leading
-                    // indentation and anything after the semicolon are dropped.
-                    stValue = _stStatementText.Substring(conIndex, semicIndex - conIndex + 1);//keyword include
+                    // indentation and anything after the semicolon are dropped. The stored text
+                    // keeps the names init read, and each name is replaced only in its own slot
+                    // (the variable between CONNECT and WITH, the trap between WITH and ";"), so a
+                    // name inside the other name or a keyword is left alone and every read agrees.
+                    stValue = _stStatementText.Substring(conIndex, 7)
+                        + _stStatementText.Substring(conIndex + 7, withIndex - (conIndex + 7)).Replace(_stIntnumText, _listView.Items[0].SubItems[1].Text)
+                        + _stStatementText.Substring(withIndex, 4)
+                        + _stStatementText.Substring(withIndex + 4, semicIndex - (withIndex + 4)).Replace(_stTrapText, _listView.Items[1].SubItems[1].Text) + ";";
                 }
                 catch (System.Exception e)
                 {
@@ -202,11 +205,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 }
                 string lowStatement = text.ToLower(CultureInfo.InvariantCulture);
                 int conIndex = lowStatement.IndexOf("connect");
-                int withIndex = lowStatement.IndexOf("with");
+                // WITH is matched as a whole word, so a name holding its letters is not taken for it.
+                Match withMatch = Regex.Match(lowStatement, @"\bwith\b");
+                int withIndex = withMatch.Success ? withMatch.Index : -1;
                 int semicIndex = lowStatement.IndexOf(";");
-                // A missing keyword gives IndexOf -1. With a single missing keyword, the product
-                // of the three indices is negative.
-                if (conIndex * withIndex * semicIndex < 0)
+                // A missing keyword gives index -1.
+                if (conIndex < 0 || withIndex < 0 || semicIndex < 0)
                 {
                     throw new System.ArgumentException(string.Format("{0} doesn't include keywords: connect, with or ;", text));
                 }
@@ -219,7 +223,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 this._stTrapText = _stStatementText.Substring(withIndex + 4, semicIndex - (withIndex + 4)).Trim(' ');
                 // The zero-based offset inside the statement is shifted by the statement's start
                 // column plus 1, so that the position falls on the variable name.
-                start = _objInfo.Position.StartColumn + _stStatementText.IndexOf(_stIntnumText) + 1;
+                start = _objInfo.Position.StartColumn + _stStatementText.IndexOf(_stIntnumText, conIndex + 7) + 1;
                 end = start;
                 TextPos intnumPos = new TextPos(_objInfo.Position.ModuleInfo,
                                                 _objInfo.Position.StartRow, start,
@@ -258,9 +262,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 _stStatementText = _module.GetText(_selTextPos.StartRow, _selTextPos.EndRow);
                 string lowStatement = _stStatementText.ToLower(CultureInfo.InvariantCulture);
                 int conIndex = lowStatement.IndexOf("connect");
-                int withIndex = lowStatement.IndexOf("with");
+                // WITH is matched as a whole word, so a name holding its letters is not taken for it.
+                Match withMatch = Regex.Match(lowStatement, @"\bwith\b");
+                int withIndex = withMatch.Success ? withMatch.Index : -1;
                 int semicIndex = lowStatement.IndexOf(";");
-                if (conIndex * withIndex * semicIndex < 0)
+                if (conIndex < 0 || withIndex < 0 || semicIndex < 0)
                 {
                     throw new System.ArgumentException(string.Format("{0} doesn't include keywords: connect, with or ;", _stStatementText));
                 }
@@ -268,9 +274,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 int end = 0;
                 this._stIntnumText = _stStatementText.Substring(conIndex + 7, withIndex - (conIndex + 7)).Trim(' ');
                 this._stTrapText = _stStatementText.Substring(withIndex + 4, semicIndex - (withIndex + 4)).Trim(' ');
-                // The first occurrence of the name is used. If the name also appears earlier in
-                // the text, the position lands there instead.
-                start = (_stStatementText.IndexOf(_stIntnumText) + 1);
+                // The name is searched for after the CONNECT keyword, so letters of the keyword
+                // or of the indentation are not taken for it.
+                start = (_stStatementText.IndexOf(_stIntnumText, conIndex + 7) + 1);
                 end = start;
                 TextPos intnumPos = new TextPos(_selTextPos.ModuleInfo,
                                                 _selTextPos.StartRow, start,

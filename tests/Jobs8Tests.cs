@@ -70,6 +70,24 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             traps.ActionItem.PerformClick();
             dialog.ActionItem.PerformClick();
             Assert.Equal("CONNECT intno2 WITH otherTrap;", editor.InstructionText);
+
+            // A variable holding WITH's letters (row 7), a variable whose name is inside the trap's (row 8).
+            ModuleInfo conn = Host.Load("connect", "Conn");
+            foreach (string trap in new[] { "myTrap", "tickTrap" })
+            {
+                form = Host.NewForm();
+                editor = Host.Open(form, conn, trap == "myTrap" ? 7 : 8, 5, 0);
+                dialog = Host.Find<TpsCtrlChangeConnectStatement>(form);
+                Host.Find<ListView>(dialog).ActivateItem(0);
+                data = Host.Find<TpsCtrlEditDataObjectReference>(form);
+                Pick(data, "other");
+                data.ActionItem.PerformClick();
+                dialog.ActionItem.PerformClick();
+                Assert.Equal("CONNECT other WITH " + trap + ";", editor.InstructionText);
+            }
+            dialog = new TpsCtrlChangeConnectStatement(new TextPos(conn, 7, 5, 7, 32), null, new Module(conn)); // read from the module rows
+            dialog.ShowMe(Host.NewForm());
+            Assert.Equal(new[] { "intwith", "myTrap" }, Host.Find<ListView>(dialog).Items.Cast<Windows.Forms.ListViewItem>().Select(i => i.SubItems[1].Text));
         }
 
         [Fact]
