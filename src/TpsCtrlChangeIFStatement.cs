@@ -96,9 +96,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             _miAddElseIf.Click -= new EventHandler(AddELSEIF_CmdBarItemPressed);
                         if (_miRemoveElseIf != null)
                             _miRemoveElseIf.Click -= new EventHandler(RemoveELSEIF_CmdBarItemPressed);
-
-                        base.Dispose(disposing);
                     }
+
+                    base.Dispose(disposing);
                 }
 			}
 			catch (System.Exception ex)
@@ -208,13 +208,16 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		
 					if (match.Value.TrimStart().ToUpper().StartsWith(@"IF "))
 					{
-						// Only the outermost IF opens a part; a nested IF only raises the depth.
+						// Only the outermost IF opens a part; a nested IF only raises the depth. A
+						// compact IF (a statement and no THEN on its line) has no ENDIF, so it
+						// leaves the depth as it is.
 						if (ifFound == 0)
 						{
                             tempPart = new TpsCtrlChangeStatementBase.StatementPart(@"IF <Expression> THEN", IFStatementParts.IF);
 							isPartFound = true;
 						}
-                        ifFound++;
+						if (Regex.IsMatch(match.Value, @"\bTHEN\b|^[^;]*$", RegexOptions.IgnoreCase))
+							ifFound++;
 					}
 					else if (tempPart != null && match.Value.TrimStart().ToUpper().StartsWith(@"ELSEIF "))
 					{
@@ -233,7 +236,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 							isPartFound = true;
 						}
 					}
-					else if (tempPart != null && match.Value.TrimStart().ToUpper().StartsWith(@"ELSE"))
+					else if (tempPart != null && Regex.IsMatch(match.Value, @"^\s*ELSE\b", RegexOptions.IgnoreCase))
 					{
 						if (ifFound == 1)
 						{
@@ -249,7 +252,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 							isPartFound = true;
 						}
 					}
-					else if (tempPart != null && match.Value.TrimStart().ToUpper().StartsWith(@"ENDIF"))
+					else if (tempPart != null && Regex.IsMatch(match.Value, @"^\s*ENDIF\b", RegexOptions.IgnoreCase))
 					{
 						if (ifFound == 1)
 						{
@@ -301,7 +304,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 							{
 								Match mIndent = Regex.Match(match.Value, @"\S");
 								try{_stStatementIndent = match.Value.Substring(0, mIndent.Index);}catch{}
-								statementIndentFound = true;
+								statementIndentFound = mIndent.Success;
 							}
 						}
 					}

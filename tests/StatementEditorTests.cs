@@ -31,6 +31,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Assert.Equal(3, dialog.Menu.MenuItems.Count); // Add ELSEIF, OK, Cancel
             Host.Click(dialog, 0); // Add ELSEIF
             Assert.Equal("IF reg1 > 5 THEN\n  reg2 := 1;\nELSEIF <EXP> THEN\n  <SMT>\nELSE\n  <SMT>\nENDIF", Ok(dialog));
+
+            dialog = Open<TpsCtrlChangeIFStatement>("IF reg1 > 5 THEN\n  IF reg2 > 0 reg3 := 1;\nELSE\n  reg2 := 3;\nENDIF"); // a compact IF in the body
+            Host.Click(dialog, 0); // Add ELSEIF (there is an ELSE)
+            Assert.Equal("IF reg1 > 5 THEN\n  IF reg2 > 0 reg3 := 1;\nELSEIF <EXP> THEN\n  <SMT>\nELSE\n  reg2 := 3;\nENDIF", Ok(dialog));
         }
 
         [Fact]
