@@ -100,11 +100,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						{
 							_miRemoveSTEP.Click -= new EventHandler(RemoveSTEP_CmdBarItemPressed);
 						}
-						
-						// base.Dispose is only reached when disposing is true, so on a finalizer
-						// path the base cleanup does not run.
-						base.Dispose(disposing);						
 					}
+
+					// base.Dispose runs on the finalizer path too, so the base cleanup is not
+					// skipped there.
+					base.Dispose(disposing);
 				}
 			}
 			catch (Exception ex)
@@ -200,7 +200,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						}
 						depth++;
 					}
-					else if (sp != null && mc[i].Value.TrimStart().ToUpper().StartsWith("ENDFOR"))
+					else if (sp != null && Regex.IsMatch(mc[i].Value, @"^\s*ENDFOR\b", RegexOptions.IgnoreCase))
 					{
 						if (depth == 1)
 						{
@@ -266,7 +266,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 									{
 									}
 
-									indentFound = true;
+									indentFound = m.Success;
 								}
 							}
 						}
@@ -300,8 +300,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				ListViewItem item = this._listView.Items[_listView.SelectedIndex];
 				StatementPart sp = (StatementPart) item.Tag;
                 // " STEP " needs spaces on both sides, so with "FOR i FROM 1 TO 9 STEP 2 DO" it
-                // finds STEP, while an identifier such as "STEPS" does not match.
-                ret = sp.Lines.ToString().ToUpper().IndexOf(" STEP ") > 0;
+                // finds STEP, while an identifier such as "STEPS" does not match. Only the header
+                // line is searched, as Init does, so a STEP in the body does not count.
+                ret = sp.Lines.ToString().Split('\n')[0].ToUpper().IndexOf(" STEP ") > 0;
 			}
 			catch (Exception ex)
 			{
@@ -319,9 +320,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 item.Text = "FOR <ID> FROM <EXP> TO <EXP> STEP <EXP> DO";
 				StatementPart sp = (StatementPart) item.Tag;
 
-                // The text is inserted just before the first " DO", so "FOR i FROM 1 TO 9 DO"
-                // becomes "FOR i FROM 1 TO 9 STEP <EXP> DO".
-                int index = sp.Lines.ToString().ToUpper().IndexOf(" DO");
+                // The text is inserted just before the first DO keyword (a whole word, so not an
+                // identifier such as "done"), so "FOR i FROM 1 TO 9 DO" becomes
+                // "FOR i FROM 1 TO 9 STEP <EXP> DO".
+                int index = Regex.Match(sp.Lines.ToString(), @"\sDO\b", RegexOptions.IgnoreCase).Index;
                 sp.Lines.Insert(index, " STEP <EXP>");
 
 				ListView_ItemActivate(this._listView, null);
@@ -341,7 +343,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				StatementPart sp = (StatementPart) item.Tag;
 
 				int index = sp.Lines.ToString().ToUpper().IndexOf(" STEP ");
-				int index2 = sp.Lines.ToString().ToUpper().IndexOf(" DO");
+				int index2 = Regex.Match(sp.Lines.ToString(), @"\sDO\b", RegexOptions.IgnoreCase).Index;
 
 				// The text from " STEP" up to " DO" is removed only when DO follows STEP; for "…
 				// TO 9 STEP 2 DO" this deletes " STEP 2".

@@ -60,6 +60,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             dialog = Open<TpsCtrlChangeFORStatement>("FOR j FROM 10 TO 0 STEP -2 DO\n  WaitTime 0.1;\nENDFOR");
             Host.Click(dialog, 0); // Remove STEP
             Assert.Equal("FOR j FROM 10 TO 0 DO\n  WaitTime 0.1;\nENDFOR", Ok(dialog));
+
+            // No STEP in the header, one in the body; a TO expression starting with "do".
+            dialog = Open<TpsCtrlChangeFORStatement>("FOR i FROM 1 TO doneCnt DO\n  FOR j FROM 1 TO 9 STEP 2 DO\n  ENDFOR\nENDFOR");
+            Host.Click(dialog, 0); // Add STEP
+            Assert.Equal("FOR i FROM 1 TO doneCnt STEP <EXP> DO\n  FOR j FROM 1 TO 9 STEP 2 DO\n  ENDFOR\nENDFOR", Ok(dialog));
         }
 
         [Fact]
