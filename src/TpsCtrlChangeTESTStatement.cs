@@ -83,7 +83,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         }
         /// <summary>
         /// The Click handlers are detached only when disposing and only once, guarded by
-        /// IsDisposed.
+        /// IsDisposed. The base class is disposed on the finalizer path too.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
@@ -97,9 +97,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         if (_miRemoveCase != null) _miRemoveCase.Click -= new EventHandler(RemoveCASE_CmdBarItemPressed);
                         if (_miAddDefault != null) _miAddDefault.Click -= new EventHandler(AddDEFAULT_CmdBarItemPressed);
                         if (_miRemoveDefault != null) _miRemoveDefault.Click -= new EventHandler(RemoveDEFAULT_CmdBarItemPressed);
-                        
-                        base.Dispose(disposing);
                     }
+
+                    base.Dispose(disposing);
                 }
             }
             catch (Exception ex)
@@ -284,7 +284,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             _skipLiteralEdit = false;
                         }
                     }
-                    else if (sp != null && m.Value.TrimStart(new char[] { }).ToUpper().StartsWith("DEFAULT"))
+                    else if (sp != null && Regex.IsMatch(m.Value, @"^\s*DEFAULT\b", RegexOptions.IgnoreCase))
                     {
                         if (nestLevel == 1)
                         {
@@ -306,7 +306,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             _skipLiteralEdit = false;
                         }
                     }
-                    else if (sp != null && m.Value.TrimStart(new char[] { }).ToUpper().StartsWith("ENDTEST"))
+                    else if (sp != null && Regex.IsMatch(m.Value, @"^\s*ENDTEST\b", RegexOptions.IgnoreCase))
                     {
                         // The closing ENDTEST adds its own locked part. After this point _nested
                         // stops all further lines from being stored, which also stops this ENDTEST
@@ -379,7 +379,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                 catch
                                 {
                                 }
-                                _addedColon = true;
+                                _addedColon = SMTIsIndentChar.Success;
 
                             }
                         }
