@@ -49,10 +49,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 {
                     // While searching the string, use the allocated part of it.
                     int robTargetStartIndex = _formatedText.IndexOf('[', StartIndex);
-                    // The closing bracket that balances this opening one is searched from it.
-                    int robTargetEndIndex = robTargetStartIndex + ExpressionParser.FindCharClosed(_formatedText.Substring(Math.Max(robTargetStartIndex, 0)), '[', ']');
                     if (robTargetStartIndex < 0)
                         break;
+                    // The closing bracket that balances this opening one is searched from it.
+                    int robTargetEndIndex = robTargetStartIndex + ExpressionParser.FindCharClosed(_formatedText.Substring(robTargetStartIndex), '[', ']');
                     // Stops when no closing bracket follows the opening one.
                     if (robTargetEndIndex < robTargetStartIndex)
                         break;
