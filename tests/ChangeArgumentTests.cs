@@ -13,7 +13,7 @@ using TabControl = System.Windows.Forms.TabControl;
 namespace DRAVEVIO.Robotics.Tps.Controls.Tests
 {
     /// <summary>The argument editor beyond picking data: new data, expression, text, filter, parameter modes and
-    /// switching arguments, on the sample module and tests/data/x1/X1.mod.</summary>
+    /// switching arguments, on the sample module and tests/data/params/Params.mod.</summary>
     public class ChangeArgumentTests
     {
         private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
@@ -67,14 +67,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         public void NewDataIsDeclaredAndTakenAndTheRoutineStaysInView()
         {
             TpsCtrlChangeInstruction editor;
-            TpsCtrlChangeArgument argument = Open("x1", "X1", 18, 10, 0, out editor); // Incr c; first line of twice(INOUT num c)
+            TpsCtrlChangeArgument argument = Open("params", "Params", 18, 10, 0, out editor); // Incr c; first line of twice(INOUT num c)
             TpsCtrlArgumentBrowser data = Host.Find<TpsCtrlArgumentBrowser>(argument);
             Assert.Contains("c", Host.Rows(data));
             data.ActivateItem(0); // New
             TpsCtrlRapidDataAdd add = Host.Find<TpsCtrlRapidDataAdd>(_form);
             add.Controls.Find("RapidDataAddName", true)[0].Text = "total";
             add.ActionItem.PerformClick();
-            Assert.Contains("VAR num total;", VirtualController.GetModuleText("X1")); // a line above the routine
+            Assert.Contains("VAR num total;", VirtualController.GetModuleText("Params")); // a line above the routine
             Assert.Equal("total", data.SelectedItem.Text);
             Assert.Contains("c", Host.Rows(data)); // still searched inside the routine, which moved down a line
             Assert.Equal("Incr total;", Ok(editor, argument));
@@ -107,12 +107,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         public void RowsFollowTheParameterTypeAndMode()
         {
             TpsCtrlChangeInstruction editor;
-            TpsCtrlChangeArgument argument = Open("x1", "X1", 11, 11, 0, out editor); // setOut dv, 0;
+            TpsCtrlChangeArgument argument = Open("params", "Params", 11, 11, 0, out editor); // setOut dv, 0;
             Assert.Equal(new[] { "New", "0", "1", "dv" }, Host.Rows(Host.Find<TpsCtrlArgumentBrowser>(argument)));
             Host.Pick(Host.Find<TpsCtrlArgumentBrowser>(argument), "1");
             Assert.Equal("setOut 1, 0;", Ok(editor, argument));
 
-            argument = Open("x1", "X1", 12, 10, 0, out editor); // Incr cnt; INOUT: variables and persistents, no functions
+            argument = Open("params", "Params", 12, 10, 0, out editor); // Incr cnt; INOUT: variables and persistents, no functions
             string[] rows = Host.Rows(Host.Find<TpsCtrlArgumentBrowser>(argument));
             Assert.Contains("cnt", rows);
             Assert.Contains("keep", rows);
@@ -120,11 +120,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Assert.Empty(Functions(argument).Items);
             argument.CancelItem.PerformClick();
 
-            argument = Open("x1", "X1", 13, 15, 1, out editor); // ITimer 1, intno1; VAR Interrupt: variables only
+            argument = Open("params", "Params", 13, 15, 1, out editor); // ITimer 1, intno1; VAR Interrupt: variables only
             Assert.Equal(new[] { "New", "intno1", "intno2" }, Host.Rows(Host.Find<TpsCtrlArgumentBrowser>(argument)));
             argument.CancelItem.PerformClick();
 
-            argument = Open("x1", "X1", 14, 14, 2, out editor); // UIMsgBox \Buttons: no new buttondata
+            argument = Open("params", "Params", 14, 14, 2, out editor); // UIMsgBox \Buttons: no new buttondata
             TpsCtrlArgumentBrowser data = Host.Find<TpsCtrlArgumentBrowser>(argument);
             Assert.False(data.Items[0].Enabled);
             data.ActivateItem(0);
@@ -135,7 +135,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         public void FilterNarrowsTheDataAndIsKeptForTheParameter()
         {
             TpsCtrlChangeInstruction editor;
-            TpsCtrlChangeArgument argument = Open("x1", "X1", 11, 11, 1, out editor); // secs of setOut dv, 0;
+            TpsCtrlChangeArgument argument = Open("params", "Params", 11, 11, 1, out editor); // secs of setOut dv, 0;
             Host.Click(argument, 0); // Filter
             Filter(argument, "L");
             Assert.Equal(new[] { "New", "lim" }, Host.Rows(Host.Find<TpsCtrlArgumentBrowser>(argument)));
@@ -199,7 +199,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         [Fact]
         public void ManyDataOfTheTappedArgumentAskFirst()
         {
-            TpsCtrlChangeInstruction editor = Host.Open(_form, Host.LoadMany("manyx1", "TPWrite \"x\" \\Num:=n1;"), 504, 13, 0);
+            TpsCtrlChangeInstruction editor = Host.Open(_form, Host.LoadMany("manytpwrite", "TPWrite \"x\" \\Num:=n1;"), 504, 13, 0);
             Host.Find<ListView>(editor).ActivateItem(0); // String
             TpsCtrlChangeArgument argument = Host.Find<TpsCtrlChangeArgument>(_form);
             TpsCtrlArgumentViewser viewer = Host.Find<TpsCtrlArgumentViewser>(argument);

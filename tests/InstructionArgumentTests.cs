@@ -17,8 +17,8 @@ using Button = System.Windows.Forms.Button;
 
 namespace DRAVEVIO.Robotics.Tps.Controls.Tests
 {
-    /// <summary>Issue 6: changing an instruction's arguments, driven as the program editor drives it.</summary>
-    public class Jobs6Tests
+    /// <summary>Changing an instruction's arguments, driven as the program editor drives it.</summary>
+    public class InstructionArgumentTests
     {
         private Form _form = Host.NewForm();
 
@@ -166,7 +166,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         [Fact]
         public void SiteRulesHideArgumentsAndLimitValues()
         {
-            string rules = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "rules6");
+            string rules = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "rules");
             VirtualController.HomeDirectory = Path.Combine(rules, "HOME");
             VirtualController.InternalDirectory = Path.Combine(rules, "INTERNAL");
             ForgetRulesFile();
@@ -221,7 +221,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         [Fact]
         public void ManyMatchingDataAskFirst()
         {
-            TpsCtrlChangeInstruction editor = Host.Open(_form, Host.LoadMany("many6", "WaitTime 0.5;"), 504, 14, 0);
+            TpsCtrlChangeInstruction editor = Host.Open(_form, Host.LoadMany("manywait", "WaitTime 0.5;"), 504, 14, 0);
             ListView list = Host.Find<ListView>(editor);
             list.ActivateItem(0);
             TpsCtrlChangeArgument argument = Host.Find<TpsCtrlChangeArgument>(_form);

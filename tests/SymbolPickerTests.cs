@@ -11,7 +11,7 @@ using ListView = DRAVEVIO.Robotics.Tps.Windows.Forms.ListView;
 namespace DRAVEVIO.Robotics.Tps.Controls.Tests
 {
     /// <summary>GOTO, CONNECT, procedure calls, trap routines and data object references on the sample module.</summary>
-    public class Jobs8Tests
+    public class SymbolPickerTests
     {
         /// <summary>Activates the row with this text in the dialog's list.</summary>
         private static void Pick(Control dialog, string text)

@@ -1,4 +1,4 @@
-MODULE Jobs7
+MODULE Assign
   CONST num limit := 10;
   VAR num regArr{3} := [1,2,3];
   VAR pos pp;

@@ -1,4 +1,4 @@
-MODULE X1
+MODULE Params
   VAR num cnt := 0;
   PERS num keep := 2;
   CONST num lim := 5;

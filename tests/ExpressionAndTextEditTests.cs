@@ -12,7 +12,7 @@ using ListView = DRAVEVIO.Robotics.Tps.Windows.Forms.ListView;
 namespace DRAVEVIO.Robotics.Tps.Controls.Tests
 {
     /// <summary>Expressions, assignments, RETURN, RAISE and text edits, driven as the host drives them.</summary>
-    public class Jobs7Tests
+    public class ExpressionAndTextEditTests
     {
         private Form _form = Host.NewForm();
 
@@ -63,7 +63,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         [Fact]
         public void AssignmentTakesDataPickedForTheValue()
         {
-            TpsCtrlChangeInstruction dialog = Open("jobs7", "Jobs7", 7, 0);
+            TpsCtrlChangeInstruction dialog = Open("assign", "Assign", 7, 0);
             Assert.Equal("reg1 := reg2 + 1;", Box.Text);
             Assert.Equal("reg1", Box.SelectedItem.Text); // the target: writable data only
             Assert.Contains("reg3", Host.Rows(Editor.DataTypeListView));
@@ -85,7 +85,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         [Fact]
         public void ExpressionIsEditedWithTheButtonsAndTheOperatorList()
         {
-            TpsCtrlChangeInstruction dialog = Open("jobs7", "Jobs7", 7, 0);
+            TpsCtrlChangeInstruction dialog = Open("assign", "Assign", 7, 0);
             Press("MovR");
             Press("MovR");
             Assert.Equal("+", Box.SelectedItem.Text);
@@ -104,7 +104,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Press("DelPar");
             Assert.Equal("reg1 := reg2 * 1;", Ok(dialog, Editor));
 
-            Open("jobs7", "Jobs7", 8, 0); // pp := pp;
+            Open("assign", "Assign", 8, 0); // pp := pp;
             Press("MovR");
             Press("AddBtn");
             Assert.Equal("pp := pp * <EXP>;", Box.Text);
@@ -212,7 +212,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         [Fact]
         public void AbcAllRefusesAnAssignmentWithoutSemicolonOrAssignmentSign()
         {
-            TpsCtrlChangeInstruction dialog = Open("jobs7", "Jobs7", 7, 0);
+            TpsCtrlChangeInstruction dialog = Open("assign", "Assign", 7, 0);
             Edit(Host.Strings.GetString("CINSTR_EXP_ABC_ALL"));
             Assert.Equal("reg1 := reg2 + 1;", Host.Find<AlphaPad>(_form).SelectedText);
             Type("reg1 := reg2 + 2");
@@ -230,7 +230,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         [Fact]
         public void ChangeDataTypeChangesTheListedData()
         {
-            Open("jobs7", "Jobs7", 7, 0);
+            Open("assign", "Assign", 7, 0);
             Press("MovR");
             Assert.Contains("reg3", Host.Rows(Editor.DataTypeListView));
             Host.Click(Editor, 2); // Change data type
@@ -326,10 +326,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         [Fact]
         public void ListsOfferTypeRowsFunctionsWithPlaceholdersAndRecordComponents()
         {
-            Open("x2", "X2", 9, 0); // sig := <EXP>;
+            Open("placeholders", "Placeholders", 9, 0); // sig := <EXP>;
             Press("MovR");
             Assert.Equal(new[] { "New", "0", "1", "sig" }, Host.Rows(Editor.DataTypeListView));
-            Open("x2", "X2", 10, 0); // done := <EXP>;
+            Open("placeholders", "Placeholders", 10, 0); // done := <EXP>;
             Press("MovR");
             Host.Pick(Editor.DataTypeListView, "TRUE");
             Assert.Equal("done := TRUE;", Box.Text);
@@ -354,12 +354,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         [Fact]
         public void AnytypePlaceholderOpensTheChoiceOfPreferredTypes()
         {
-            TpsCtrlChangeInstruction dialog = Open("x2", "X2", 8, 18); // MoveL <EXP>, v1000, z50, tool0;
+            TpsCtrlChangeInstruction dialog = Open("placeholders", "Placeholders", 8, 18); // MoveL <EXP>, v1000, z50, tool0;
             Host.Find<ListView>(dialog).ActivateItem(0);
             Assert.Null(Host.Find<TpsCtrlChangeDataType>(_form)); // a typed argument has no choice
             Host.Find<TpsCtrlChangeArgument>(_form).CancelItem.PerformClick();
 
-            dialog = Open("x2", "X2", 7, 17); // SetDataVal "total", <EXP>;
+            dialog = Open("placeholders", "Placeholders", 7, 17); // SetDataVal "total", <EXP>;
             Host.Find<ListView>(dialog).ActivateItem(1);
             TpsCtrlChangeDataType types = Host.Find<TpsCtrlChangeDataType>(_form);
             ListView list = Host.Find<ListView>(types);
@@ -378,7 +378,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         [Fact]
         public void ManyDataAskFirstAndTheFilterIsKeptForTheDataType()
         {
-            ModuleInfo many = Host.LoadMany("many7", "n1 := n2;");
+            ModuleInfo many = Host.LoadMany("manyassign", "n1 := n2;");
             TpsCtrlChangeInstruction dialog = Host.Open(_form, many, 504, 0, 0);
             Host.Answer(DialogResult.No);
             Assert.Null(Editor);

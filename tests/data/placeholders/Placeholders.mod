@@ -1,4 +1,4 @@
-MODULE X2
+MODULE Placeholders
   VAR num total := 0;
   PERS bool done := FALSE;
   VAR dionum sig := 0;
