@@ -1350,13 +1350,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
 		private void onChangeGoto_Closed(object sender, EventArgs e)
 		{
-			TpsCtrlChangeGotoStatement ccs = null;
+			TpsCtrlChangeGotoStatement cgs = null;
 			try 
 			{
-				ccs = (TpsCtrlChangeGotoStatement)sender;
-				if(ccs.DialogResult == DialogResult.OK) 
+				cgs = (TpsCtrlChangeGotoStatement)sender;
+				if(cgs.DialogResult == DialogResult.OK) 
 				{
-					_alphaPadResult = ccs.StatementText;
+					_alphaPadResult = cgs.StatementText;
 					ActionItem_Click(null, null);
 				}
 				else {
@@ -1369,8 +1369,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			}
 			finally 
 			{
-				if(ccs != null) ccs.Dispose();
-				ccs = null;
+				if(cgs != null) cgs.Dispose();
+				cgs = null;
 			}
 		}
 
