@@ -522,20 +522,20 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		{
 			try 
 			{
-				ObjectInfo ohiInfo = null;
+				ObjectInfo targetInfo = null;
 				try
 				{
 					// Checks what the source does. 
-					ohiInfo = _module.GetObject(oInfo.Position, ObjectDestination.TARGET);
+					targetInfo = _module.GetObject(oInfo.Position, ObjectDestination.TARGET);
 				}
 				catch (GeneralException exc)
 				{
 					ExceptionHelp.TraceUnhandledSystemExceptions(this, "OpenObjectNameEditor", exc);
-                    ohiInfo = null;
+                    targetInfo = null;
 				}
-				if(ohiInfo != null)
+				if(targetInfo != null)
 				{
-					switch( ohiInfo.Type ) 
+					switch( targetInfo.Type ) 
 					{
 					case ObjectType.FOR_STATEMENT:
 							OpenAlphaPadEx(selText);
