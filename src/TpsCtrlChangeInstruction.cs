@@ -861,7 +861,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					sInfo = null;
 					ExceptionHelp.TraceUnhandledSystemExceptions(this, "OpenObjectNameRefEditor", exc);
 				}
-				string caption = string.Empty;
+				string actionText = string.Empty;
 				string title = string.Empty;
 				SymbolType symbolType = SymbolType.PROCEDURE;
 				if(sInfo != null) 
@@ -871,12 +871,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						case ObjectType.CONNECT_STATEMENT:
 							symbolType = SymbolType.TRAPROUTINE;
 							title = _tpsRM.GetString("CHANGEINSTR_TXT_BROWSETRAPCAPTION");
-							caption  = _tpsRM.GetString("CHANGEINSTR_TXT_BROWSETRAPACTION");
+							actionText  = _tpsRM.GetString("CHANGEINSTR_TXT_BROWSETRAPACTION");
 							break;
 						case ObjectType.GOTO_STATEMENT:
 							symbolType = SymbolType.LABEL;
 							title = _tpsRM.GetString("CHANGEINSTR_TXT_BROWSELBLCAPTION");
-							caption  = _tpsRM.GetString("CHANGEINSTR_TXT_BROWSELBLACTION");
+							actionText  = _tpsRM.GetString("CHANGEINSTR_TXT_BROWSELBLACTION");
 							break;
 					}
 					if(sInfo.Type == ObjectType.CONNECT_STATEMENT ) 
@@ -884,7 +884,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						TpsCtrlTrapCallWizard twiz = new TpsCtrlTrapCallWizard(_module, _dclRapid, symbolType);
 						twiz.Closed+=new EventHandler(trapCallWizard_Closed);
 						twiz.Text = title;
-						twiz.ActionText = caption;
+						twiz.ActionText = actionText;
 						twiz.ShowMe(this);
 					}
 					else {
@@ -894,7 +894,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						_ctrlProcWizard = new TpsCtrlProcCallWizard(_module, _dclRapid, symbolType);
 						_ctrlProcWizard.Closed+=new EventHandler(_ctrlProcWizard_Closed);
 						_ctrlProcWizard.Text = title;
-						_ctrlProcWizard.ActionText = caption;
+						_ctrlProcWizard.ActionText = actionText;
 						_ctrlProcWizard.ShowMe(this);
 					}
 				}
