@@ -381,8 +381,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						OpenDataObjectRefEditor(oInfo, selText);
 						break;
 					case ObjectType.ASSIGN_STATEMENT:
-                        ObjectInfo oinfo = _module.GetStatement(oInfo.Position);
-                        if (oinfo.Type == ObjectType.INSTRUCTION)
+                        ObjectInfo statementInfo = _module.GetStatement(oInfo.Position);
+                        if (statementInfo.Type == ObjectType.INSTRUCTION)
                         {
                             OpenExpEditor(oInfo, selText);
                         }
