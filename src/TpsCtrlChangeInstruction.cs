@@ -1161,7 +1161,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					{
 						// Every statement editor returns its full new text, which replaces the
 						// selected code.
-						_alphaPadResult = ((TpsCtrlChangeStatementBase)sender).StatementText;
+						_alphaPadResult = tcs.StatementText;
 						ActionItem_Click(this, null);
 					}
 					else 
