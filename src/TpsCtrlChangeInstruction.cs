@@ -1287,7 +1287,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         // The editor's data type comes from the routine that encloses the
                         // statement. If that lookup fails, the type passed in stays in use.
                         _currentTextPos = _oInfo.Position;
-                        DRAVEVIO.Robotics.Tps.Controls.TpsCtrlChangeInstrucution.ScopeManager scopeManager = new DRAVEVIO.Robotics.Tps.Controls.TpsCtrlChangeInstrucution.ScopeManager(_currentTextPos, _module.Info.Url);
+                        ScopeManager scopeManager = new ScopeManager(_currentTextPos, _module.Info.Url);
                         try
                         {
                             string procedureUrl = scopeManager.FindRoutineFromTextPos(_currentTextPos, _module.Info.Url);
