@@ -381,8 +381,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						OpenDataObjectRefEditor(oInfo, selText);
 						break;
 					case ObjectType.ASSIGN_STATEMENT:
-                        ObjectInfo oinfo = _module.GetStatement(oInfo.Position);
-                        if (oinfo.Type == ObjectType.INSTRUCTION)
+                        ObjectInfo statementInfo = _module.GetStatement(oInfo.Position);
+                        if (statementInfo.Type == ObjectType.INSTRUCTION)
                         {
                             OpenExpEditor(oInfo, selText);
                         }
@@ -522,20 +522,20 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		{
 			try 
 			{
-				ObjectInfo ohiInfo = null;
+				ObjectInfo targetInfo = null;
 				try
 				{
 					// Checks what the source does. 
-					ohiInfo = _module.GetObject(oInfo.Position, ObjectDestination.TARGET);
+					targetInfo = _module.GetObject(oInfo.Position, ObjectDestination.TARGET);
 				}
 				catch (GeneralException exc)
 				{
 					ExceptionHelp.TraceUnhandledSystemExceptions(this, "OpenObjectNameEditor", exc);
-                    ohiInfo = null;
+                    targetInfo = null;
 				}
-				if(ohiInfo != null)
+				if(targetInfo != null)
 				{
-					switch( ohiInfo.Type ) 
+					switch( targetInfo.Type ) 
 					{
 					case ObjectType.FOR_STATEMENT:
 							OpenAlphaPadEx(selText);
@@ -861,7 +861,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					sInfo = null;
 					ExceptionHelp.TraceUnhandledSystemExceptions(this, "OpenObjectNameRefEditor", exc);
 				}
-				string caption = string.Empty;
+				string actionText = string.Empty;
 				string title = string.Empty;
 				SymbolType symbolType = SymbolType.PROCEDURE;
 				if(sInfo != null) 
@@ -871,12 +871,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						case ObjectType.CONNECT_STATEMENT:
 							symbolType = SymbolType.TRAPROUTINE;
 							title = _tpsRM.GetString("CHANGEINSTR_TXT_BROWSETRAPCAPTION");
-							caption  = _tpsRM.GetString("CHANGEINSTR_TXT_BROWSETRAPACTION");
+							actionText  = _tpsRM.GetString("CHANGEINSTR_TXT_BROWSETRAPACTION");
 							break;
 						case ObjectType.GOTO_STATEMENT:
 							symbolType = SymbolType.LABEL;
 							title = _tpsRM.GetString("CHANGEINSTR_TXT_BROWSELBLCAPTION");
-							caption  = _tpsRM.GetString("CHANGEINSTR_TXT_BROWSELBLACTION");
+							actionText  = _tpsRM.GetString("CHANGEINSTR_TXT_BROWSELBLACTION");
 							break;
 					}
 					if(sInfo.Type == ObjectType.CONNECT_STATEMENT ) 
@@ -884,7 +884,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						TpsCtrlTrapCallWizard twiz = new TpsCtrlTrapCallWizard(_module, _dclRapid, symbolType);
 						twiz.Closed+=new EventHandler(trapCallWizard_Closed);
 						twiz.Text = title;
-						twiz.ActionText = caption;
+						twiz.ActionText = actionText;
 						twiz.ShowMe(this);
 					}
 					else {
@@ -894,7 +894,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						_ctrlProcWizard = new TpsCtrlProcCallWizard(_module, _dclRapid, symbolType);
 						_ctrlProcWizard.Closed+=new EventHandler(_ctrlProcWizard_Closed);
 						_ctrlProcWizard.Text = title;
-						_ctrlProcWizard.ActionText = caption;
+						_ctrlProcWizard.ActionText = actionText;
 						_ctrlProcWizard.ShowMe(this);
 					}
 				}
@@ -1161,7 +1161,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					{
 						// Every statement editor returns its full new text, which replaces the
 						// selected code.
-						_alphaPadResult = ((TpsCtrlChangeStatementBase)sender).StatementText;
+						_alphaPadResult = tcs.StatementText;
 						ActionItem_Click(this, null);
 					}
 					else 
@@ -1287,7 +1287,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         // The editor's data type comes from the routine that encloses the
                         // statement. If that lookup fails, the type passed in stays in use.
                         _currentTextPos = _oInfo.Position;
-                        DRAVEVIO.Robotics.Tps.Controls.TpsCtrlChangeInstrucution.ScopeManager scopeManager = new DRAVEVIO.Robotics.Tps.Controls.TpsCtrlChangeInstrucution.ScopeManager(_currentTextPos, _module.Info.Url);
+                        ScopeManager scopeManager = new ScopeManager(_currentTextPos, _module.Info.Url);
                         try
                         {
                             string procedureUrl = scopeManager.FindRoutineFromTextPos(_currentTextPos, _module.Info.Url);
@@ -1350,13 +1350,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
 		private void onChangeGoto_Closed(object sender, EventArgs e)
 		{
-			TpsCtrlChangeGotoStatement ccs = null;
+			TpsCtrlChangeGotoStatement cgs = null;
 			try 
 			{
-				ccs = (TpsCtrlChangeGotoStatement)sender;
-				if(ccs.DialogResult == DialogResult.OK) 
+				cgs = (TpsCtrlChangeGotoStatement)sender;
+				if(cgs.DialogResult == DialogResult.OK) 
 				{
-					_alphaPadResult = ccs.StatementText;
+					_alphaPadResult = cgs.StatementText;
 					ActionItem_Click(null, null);
 				}
 				else {
@@ -1369,8 +1369,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			}
 			finally 
 			{
-				if(ccs != null) ccs.Dispose();
-				ccs = null;
+				if(cgs != null) cgs.Dispose();
+				cgs = null;
 			}
 		}
 
