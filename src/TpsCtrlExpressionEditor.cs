@@ -744,7 +744,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				{
 					StringBuilder strBld = new StringBuilder(@"^");	// filter match on beginning of name
 					strBld.Append(this._filterPnl.FilterString);
-					@strBld.Append(@".*");
+					strBld.Append(@".*");
 					strRegExp = strBld.ToString();
 				}
 			}
@@ -875,8 +875,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						// upper-cased, e.g. an initial filter "reg1" gives the filter "R".
 						if( _filterInit != string.Empty )
 						{
-							System.Convert.ToChar(_filterInit[0]);
-							if( Char.IsLetter(System.Convert.ToChar(_filterInit[0])) )
+							if( Char.IsLetter(_filterInit[0]) )
 							{
 								this._filterPnl.FilterString = _filterInit[0].ToString().ToUpper();
 							}
@@ -1535,7 +1534,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						if (rd.Type == SymbolType.PersistentArray)
 							dimension = (int) rd.Prop4;
 						else if (rd.Type == SymbolType.InOutArray || rd.Type == SymbolType.VariableArray || rd.Type == SymbolType.LocalArray)
-							dimension = (int) rd.Prop3;
+							dimension = rd.Prop3;
 						else if (rd.Prop4 is Array)
 							dimension = ((Array) rd.Prop4).Length;
 						
@@ -2119,7 +2118,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					}
 					
 
-					string newName = (rda.RapidDataInfo as RapidDataInfo).Name;
+					string newName = rda.RapidDataInfo.Name;
 
 					foreach (DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem lvItem in this._lvData.Items)
 					{
@@ -2136,7 +2135,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					}
 
 					// Warn user
-					if ((rda.RapidDataInfo as RapidDataInfo).SymbolType == SymbolType.Persistent)
+					if (rda.RapidDataInfo.SymbolType == SymbolType.Persistent)
 						GTPUMessageBox.Show(this, null as MessageBoxEventHandler, this._tpsRM.GetString("VIEWMOD_TXT_MSG"),
 							this._tpsRM.GetString("COMMON_TXT_WARNING"), MessageBoxIcon.Question, MessageBoxButtons.OK);
 				}
