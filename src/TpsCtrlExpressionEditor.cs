@@ -42,7 +42,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		private DRAVEVIO.Robotics.Tps.Windows.Forms.TpsLabel _lbHint;
 		private DRAVEVIO.Robotics.Tps.Windows.Forms.MainMenu _mainMenu;
 		private DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem _miFilter;
-		private DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem _miABC;
+		private DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem _miEdit;
 		private DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem _miEditSel;
 		private DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem _miEditAll;
 		private DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem _miChangeDT;
@@ -328,10 +328,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             this._miArrIndexer = new DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem();
             this._miAddRecComponent = new DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem();
             this._miRemRecComponent = new DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem();
-			this._miABC = new DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem();
+			this._miEdit = new DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem();
 			this._miEditSel = new DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem();
 			this._miEditAll = new DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem();
-			this._mainMenu.MenuItems.Add(this._miABC);
+			this._mainMenu.MenuItems.Add(this._miEdit);
 			this._miArrIndexer.Text = _tpsRM.GetString("CINSTR_EXP_ARRIND");
 			this._miArrIndexer.Enabled = false;
 			this._miArrIndexer.Click += new System.EventHandler(this._miArrIndexer_Click);
@@ -357,13 +357,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			this._miOptArgs.Click += new System.EventHandler(this._miOptArgs_Click);
 			this._miOptArgs.Enabled = false;
 			//
-			this._miABC.Text = _tpsRM.GetString("CINSTR_EXP_EDIT");
-			this._miABC.MenuItems.Add(this._miOptArgs);
-			this._miABC.MenuItems.Add(this._miAddRecComponent);		
-			this._miABC.MenuItems.Add(this._miRemRecComponent);		
-			this._miABC.MenuItems.Add(this._miArrIndexer);
-			this._miABC.MenuItems.Add(this._miEditAll);
-			this._miABC.MenuItems.Add(this._miEditSel);
+			this._miEdit.Text = _tpsRM.GetString("CINSTR_EXP_EDIT");
+			this._miEdit.MenuItems.Add(this._miOptArgs);
+			this._miEdit.MenuItems.Add(this._miAddRecComponent);		
+			this._miEdit.MenuItems.Add(this._miRemRecComponent);		
+			this._miEdit.MenuItems.Add(this._miArrIndexer);
+			this._miEdit.MenuItems.Add(this._miEditAll);
+			this._miEdit.MenuItems.Add(this._miEditSel);
 			//
 			this._miEditAll.Text = _tpsRM.GetString("CINSTR_EXP_ABC_ALL");
 			this._miEditAll.Click += new System.EventHandler(this._miABC_Click);
