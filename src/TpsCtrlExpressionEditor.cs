@@ -816,14 +816,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		{
 			try
 			{
-				bool storeFilterSettings = false;
+				bool hasStoredSettings = false;
 
 				// Load filter settings
 				string fs = this._fpSystemSetting.GetProperty(_SETTINGID + this._activeDT_URL, _FILTERSTRING);
 
 				if (fs != null)
 				{
-					storeFilterSettings = true;
+					hasStoredSettings = true;
 					this._filterPnl.FilterString = fs;
 					this._lbFilterExpr.Text = fs;
 
@@ -863,13 +863,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				string url = this._contextURL;
 				// The RAPID root is used only when the scope came from stored settings; freshly
 				// defaulted settings always search the context.
-				if (storeFilterSettings && this._instFilterChecked && !this._userFilterChecked)
+				if (hasStoredSettings && this._instFilterChecked && !this._userFilterChecked)
 					url = "RAPID";
 
 				int nofItems = this.getNOfItems(url);
 				if (nofItems > _FILTERBREAKPOINT)
 				{
-					if (!storeFilterSettings)
+					if (!hasStoredSettings)
 					{
 						// Only the first character is used, and only if it is a letter. It is
 						// upper-cased, e.g. an initial filter "reg1" gives the filter "R".
@@ -894,7 +894,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						this._filterPnl.ActiveScopeFilter = ScopeFilter.ALL;
 					} // else do nothing
 				}
-				else if (!storeFilterSettings)
+				else if (!hasStoredSettings)
 				{
 					// With few enough items and no stored settings, no filter is needed, so both
 					// the filter and its label are cleared.
@@ -936,14 +936,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				{
 					// A component directly under a record expression has no component parent, and
 					// then nothing is listed.
-					RapidRecordComponent lastRc = rc._parent as RapidRecordComponent;
+					RapidRecordComponent parentRc = rc._parent as RapidRecordComponent;
 
 					// Check if record component is selected or just record expression
 					// Also check if selected record component has more components to add
-					if (lastRc != null && lastRc._rdd.Components != null)
+					if (parentRc != null && parentRc._rdd.Components != null)
 					{
 						// Add the components to listview
-						foreach (RapidDataDefinition rd in lastRc._rdd.Components)
+						foreach (RapidDataDefinition rd in parentRc._rdd.Components)
 						{
 							DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem lvItem = new DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem(rd.Name);
 							lvItem.Tag = rd;
@@ -1092,7 +1092,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					// Passed as the leftHandSide argument. SetSearchProperties never sets it
 					// false, so while it starts true persistent arrays are listed only when they
 					// are InOut.
-					bool onlyNewScope = true;
+					bool leftHandSide = true;
 
 					if (this._txtExp.SelectedItem is Expression)
 					{
@@ -1104,7 +1104,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 							this._filterInitiated = true;
 						}
 
-						this.SetSearchProperties(ref functions, ref addSpecial, ref onlyNewScope);
+						this.SetSearchProperties(ref functions, ref addSpecial, ref leftHandSide);
 
 						// Get data/variables from server and check with regexp. or display all
 						if (this._userFilterChecked || this._instFilterChecked)
@@ -1122,8 +1122,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 								foreach (RobSymbolDynamic r in rd)
 								{
 									// Persistent arrays that are not InOut are skipped, as long as
-									// onlyNewScope is true.
-									if (!onlyNewScope || r.Type != SymbolType.PersistentArray || this.IsInOut(r))
+									// leftHandSide is true.
+									if (!leftHandSide || r.Type != SymbolType.PersistentArray || this.IsInOut(r))
 									{
 										// With a dimension filter set, only symbols of exactly
 										// that dimension are listed; 0 lists all.
