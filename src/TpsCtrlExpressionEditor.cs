@@ -1427,7 +1427,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			}
 			catch(System.Exception ex)
 			{
-				ExceptionHelp.HandleException(this, "onManyInstancesMsgBox_Closed", ex);
+				ExceptionHelp.HandleException(this, "onManyInstWarn_Closed", ex);
 			}
 		}
 
