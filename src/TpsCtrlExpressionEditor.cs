@@ -42,7 +42,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		private DRAVEVIO.Robotics.Tps.Windows.Forms.TpsLabel _lbHint;
 		private DRAVEVIO.Robotics.Tps.Windows.Forms.MainMenu _mainMenu;
 		private DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem _miFilter;
-		private DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem _miABC;
+		private DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem _miEdit;
 		private DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem _miEditSel;
 		private DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem _miEditAll;
 		private DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem _miChangeDT;
@@ -328,10 +328,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             this._miArrIndexer = new DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem();
             this._miAddRecComponent = new DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem();
             this._miRemRecComponent = new DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem();
-			this._miABC = new DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem();
+			this._miEdit = new DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem();
 			this._miEditSel = new DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem();
 			this._miEditAll = new DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem();
-			this._mainMenu.MenuItems.Add(this._miABC);
+			this._mainMenu.MenuItems.Add(this._miEdit);
 			this._miArrIndexer.Text = _tpsRM.GetString("CINSTR_EXP_ARRIND");
 			this._miArrIndexer.Enabled = false;
 			this._miArrIndexer.Click += new System.EventHandler(this._miArrIndexer_Click);
@@ -357,13 +357,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			this._miOptArgs.Click += new System.EventHandler(this._miOptArgs_Click);
 			this._miOptArgs.Enabled = false;
 			//
-			this._miABC.Text = _tpsRM.GetString("CINSTR_EXP_EDIT");
-			this._miABC.MenuItems.Add(this._miOptArgs);
-			this._miABC.MenuItems.Add(this._miAddRecComponent);		
-			this._miABC.MenuItems.Add(this._miRemRecComponent);		
-			this._miABC.MenuItems.Add(this._miArrIndexer);
-			this._miABC.MenuItems.Add(this._miEditAll);
-			this._miABC.MenuItems.Add(this._miEditSel);
+			this._miEdit.Text = _tpsRM.GetString("CINSTR_EXP_EDIT");
+			this._miEdit.MenuItems.Add(this._miOptArgs);
+			this._miEdit.MenuItems.Add(this._miAddRecComponent);		
+			this._miEdit.MenuItems.Add(this._miRemRecComponent);		
+			this._miEdit.MenuItems.Add(this._miArrIndexer);
+			this._miEdit.MenuItems.Add(this._miEditAll);
+			this._miEdit.MenuItems.Add(this._miEditSel);
 			//
 			this._miEditAll.Text = _tpsRM.GetString("CINSTR_EXP_ABC_ALL");
 			this._miEditAll.Click += new System.EventHandler(this._miABC_Click);
@@ -744,7 +744,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				{
 					StringBuilder strBld = new StringBuilder(@"^");	// filter match on beginning of name
 					strBld.Append(this._filterPnl.FilterString);
-					@strBld.Append(@".*");
+					strBld.Append(@".*");
 					strRegExp = strBld.ToString();
 				}
 			}
@@ -816,14 +816,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		{
 			try
 			{
-				bool storeFilterSettings = false;
+				bool hasStoredSettings = false;
 
 				// Load filter settings
 				string fs = this._fpSystemSetting.GetProperty(_SETTINGID + this._activeDT_URL, _FILTERSTRING);
 
 				if (fs != null)
 				{
-					storeFilterSettings = true;
+					hasStoredSettings = true;
 					this._filterPnl.FilterString = fs;
 					this._lbFilterExpr.Text = fs;
 
@@ -863,20 +863,19 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				string url = this._contextURL;
 				// The RAPID root is used only when the scope came from stored settings; freshly
 				// defaulted settings always search the context.
-				if (storeFilterSettings && this._instFilterChecked && !this._userFilterChecked)
+				if (hasStoredSettings && this._instFilterChecked && !this._userFilterChecked)
 					url = "RAPID";
 
 				int nofItems = this.getNOfItems(url);
 				if (nofItems > _FILTERBREAKPOINT)
 				{
-					if (!storeFilterSettings)
+					if (!hasStoredSettings)
 					{
 						// Only the first character is used, and only if it is a letter. It is
 						// upper-cased, e.g. an initial filter "reg1" gives the filter "R".
 						if( _filterInit != string.Empty )
 						{
-							System.Convert.ToChar(_filterInit[0]);
-							if( Char.IsLetter(System.Convert.ToChar(_filterInit[0])) )
+							if( Char.IsLetter(_filterInit[0]) )
 							{
 								this._filterPnl.FilterString = _filterInit[0].ToString().ToUpper();
 							}
@@ -895,7 +894,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						this._filterPnl.ActiveScopeFilter = ScopeFilter.ALL;
 					} // else do nothing
 				}
-				else if (!storeFilterSettings)
+				else if (!hasStoredSettings)
 				{
 					// With few enough items and no stored settings, no filter is needed, so both
 					// the filter and its label are cleared.
@@ -937,14 +936,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				{
 					// A component directly under a record expression has no component parent, and
 					// then nothing is listed.
-					RapidRecordComponent lastRc = rc._parent as RapidRecordComponent;
+					RapidRecordComponent parentRc = rc._parent as RapidRecordComponent;
 
 					// Check if record component is selected or just record expression
 					// Also check if selected record component has more components to add
-					if (lastRc != null && lastRc._rdd.Components != null)
+					if (parentRc != null && parentRc._rdd.Components != null)
 					{
 						// Add the components to listview
-						foreach (RapidDataDefinition rd in lastRc._rdd.Components)
+						foreach (RapidDataDefinition rd in parentRc._rdd.Components)
 						{
 							DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem lvItem = new DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem(rd.Name);
 							lvItem.Tag = rd;
@@ -1093,7 +1092,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					// Passed as the leftHandSide argument. SetSearchProperties never sets it
 					// false, so while it starts true persistent arrays are listed only when they
 					// are InOut.
-					bool onlyNewScope = true;
+					bool leftHandSide = true;
 
 					if (this._txtExp.SelectedItem is Expression)
 					{
@@ -1105,7 +1104,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 							this._filterInitiated = true;
 						}
 
-						this.SetSearchProperties(ref functions, ref addSpecial, ref onlyNewScope);
+						this.SetSearchProperties(ref functions, ref addSpecial, ref leftHandSide);
 
 						// Get data/variables from server and check with regexp. or display all
 						if (this._userFilterChecked || this._instFilterChecked)
@@ -1123,8 +1122,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 								foreach (RobSymbolDynamic r in rd)
 								{
 									// Persistent arrays that are not InOut are skipped, as long as
-									// onlyNewScope is true.
-									if (!onlyNewScope || r.Type != SymbolType.PersistentArray || this.IsInOut(r))
+									// leftHandSide is true.
+									if (!leftHandSide || r.Type != SymbolType.PersistentArray || this.IsInOut(r))
 									{
 										// With a dimension filter set, only symbols of exactly
 										// that dimension are listed; 0 lists all.
@@ -1428,7 +1427,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			}
 			catch(System.Exception ex)
 			{
-				ExceptionHelp.HandleException(this, "onManyInstancesMsgBox_Closed", ex);
+				ExceptionHelp.HandleException(this, "onManyInstWarn_Closed", ex);
 			}
 		}
 
@@ -1535,7 +1534,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						if (rd.Type == SymbolType.PersistentArray)
 							dimension = (int) rd.Prop4;
 						else if (rd.Type == SymbolType.InOutArray || rd.Type == SymbolType.VariableArray || rd.Type == SymbolType.LocalArray)
-							dimension = (int) rd.Prop3;
+							dimension = rd.Prop3;
 						else if (rd.Prop4 is Array)
 							dimension = ((Array) rd.Prop4).Length;
 						
@@ -2119,7 +2118,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					}
 					
 
-					string newName = (rda.RapidDataInfo as RapidDataInfo).Name;
+					string newName = rda.RapidDataInfo.Name;
 
 					foreach (DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem lvItem in this._lvData.Items)
 					{
@@ -2136,7 +2135,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					}
 
 					// Warn user
-					if ((rda.RapidDataInfo as RapidDataInfo).SymbolType == SymbolType.Persistent)
+					if (rda.RapidDataInfo.SymbolType == SymbolType.Persistent)
 						GTPUMessageBox.Show(this, null as MessageBoxEventHandler, this._tpsRM.GetString("VIEWMOD_TXT_MSG"),
 							this._tpsRM.GetString("COMMON_TXT_WARNING"), MessageBoxIcon.Question, MessageBoxButtons.OK);
 				}
