@@ -18,7 +18,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
     public class ExpressionTextBox : TpsControl
     {
         #region Constants
-        const int _DEAULT_OFFSET = 5;
+        const int _DEFAULT_OFFSET = 5;
         const string DATATYPE_ANYTYPE = "RAPID/ANYTYPE#";
         const string DATATYPE_SWITCH = "switch";
         const string DATATYPE_STRING = "string";
@@ -39,7 +39,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         int _expectedDimension = 0;
         ArrayList _selectedExps;
         Font _fontBigger;
-        float _leftOffset = _DEAULT_OFFSET;
+        float _leftOffset = _DEFAULT_OFFSET;
         bool _noRender = false;
         #endregion
 
@@ -864,7 +864,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         !(at is Operator) &&
                         parentCol.IndexOf(at as Expression) == 0))
                     {
-                        _leftOffset = _DEAULT_OFFSET;
+                        _leftOffset = _DEFAULT_OFFSET;
                         return;
                     }
                     float atomWidth = (at is Function) ? ((Function)at)._width : at._area.Width;
@@ -876,9 +876,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         // 180, width 40 and control width 200, the offset decreases by 20.
                         _leftOffset -= (at._area.X + atomWidth) - this.Width;
                         // Moving left never scrolls past the default left margin.
-                        if (!right && _leftOffset > _DEAULT_OFFSET)
+                        if (!right && _leftOffset > _DEFAULT_OFFSET)
                         {
-                            _leftOffset = _DEAULT_OFFSET;
+                            _leftOffset = _DEFAULT_OFFSET;
                         }
                     }
                 }
@@ -1189,7 +1189,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         op = Operator.CreateNew((toAdd as Expression).BaseDataType);
                         tempCol.Add(op, Expression.CreateEmpty());
                         // A new root collection resets scrolling because layout starts over.
-                        _leftOffset = _DEAULT_OFFSET;
+                        _leftOffset = _DEFAULT_OFFSET;
                         this.CalcRegions();
                         this.MoveRight(parentExp, false);
                     }
@@ -1568,7 +1568,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 {
                     Atom item = _selectedExps[0] as Atom;
                     // Scrolling direction depends on whether the atom starts past the left margin.
-                    MoveCaret(item, (item._area.Left > _DEAULT_OFFSET));
+                    MoveCaret(item, (item._area.Left > _DEFAULT_OFFSET));
                     OnSelectionChange(EventArgs.Empty);
                     this.Refresh();
                 }
@@ -2043,7 +2043,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     // position.
                     if (_expression.ToString() != value)
                     {
-                        _leftOffset = _DEAULT_OFFSET;
+                        _leftOffset = _DEFAULT_OFFSET;
                         _expression.Clear();
                         // The old atoms are detached, so none of them stays selected.
                         foreach (Atom atom in _selectedExps)
@@ -2467,7 +2467,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                 Select(_expression, false);
                                 _selectedExps.Clear();
                                 MoveSelect(_expData, right, false, ref selectNext);
-                                _leftOffset = _DEAULT_OFFSET;
+                                _leftOffset = _DEFAULT_OFFSET;
                             }
                         }
                     }
