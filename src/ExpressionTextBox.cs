@@ -256,7 +256,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             }
             catch (Exception e)
             {
-                ExceptionHelp.GenerateException(this, "DrawExpressionCollection", e);
+                ExceptionHelp.GenerateException(this, "DrawRecordExpressionCollection", e);
             }
             return false;
         }
@@ -1097,11 +1097,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             }
             catch (DRAVEVIO.Robotics.GeneralException ex)
             {
-                ExceptionHelp.ReThrowException(this, "AdjustAddToRecComp", ex);
+                ExceptionHelp.ReThrowException(this, "AdjustAddRemToRecComp", ex);
             }
             catch (Exception e)
             {
-                ExceptionHelp.GenerateException(this, "AdjustAddToRecComp", e);
+                ExceptionHelp.GenerateException(this, "AdjustAddRemToRecComp", e);
             }
             return null;
         }
@@ -1356,7 +1356,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             }
             catch (Exception e)
             {
-                ExceptionHelp.GenerateException(this, "ChangeParanthesis", e);
+                ExceptionHelp.GenerateException(this, "ChangeParenthesis", e);
             }
         }
         /// <summary>
