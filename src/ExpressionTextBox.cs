@@ -191,7 +191,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             {
                 // Index 0 is the head of the chain, so a record expression is assumed to hold at
                 // least one expression.
-                Expression nextExp = exp.GetExpression(0);
+                Expression firstExp = exp.GetExpression(0);
                 string expectDataType = dataType;
                 Brush brush = _brushValid;
                 // A brush passed in by the caller always wins. It carries context from an
@@ -200,9 +200,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     brush = brushPreDefined;
                 else if (exp.BaseDataType != dataType || !exp.ValidContext(dataType))
                     brush = _brushNoContext;
-                else if (!nextExp.Valid)
+                else if (!firstExp.Valid)
                     brush = _brushInValid;
-                DrawAtom(g, nextExp, ref offset, brush);
+                DrawAtom(g, firstExp, ref offset, brush);
                 Operator op;
                 Expression tempExp;
                 float offsetBeforeOP;
@@ -224,7 +224,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         {
                             // When the chain's own type differs from the expected one, the result
                             // type of applying this operator decides green against blue.
-                            expectDataType = op.GetResultDataType(nextExp, tempExp);
+                            expectDataType = op.GetResultDataType(firstExp, tempExp);
                             if (expectDataType == dataType)
                                 brush = _brushValid;
                             else
@@ -315,7 +315,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     DrawString(g, "(", ref offset, defaultBrush, exp._selected, parenthesis);
                 }				
 
-                Expression nextExp; ;
+                Expression firstExp;
                 Brush expectBrush;
                 Operator op;
                 Expression tempExp;
@@ -328,13 +328,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 }
                 else
                 {
-                    nextExp = exp.GetExpression(0);
+                    firstExp = exp.GetExpression(0);
                     string expectDataType = dataType;
                     if (brushPreDefined != null)
                         expectBrush = brushPreDefined;
                     // Operands take the caller's brush, or none, and their own validity decides
                     // their colour. Only operators are coloured here by result type.
-                    ret = DrawExpression(g, nextExp, ref offset, brushPreDefined, expectDataType);
+                    ret = DrawExpression(g, firstExp, ref offset, brushPreDefined, expectDataType);
                     float offsetBeforeOP;
 
                     for (int i = 1; i < exp.Count; i++)
@@ -351,7 +351,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                 // With a context mismatch the operator's result type for its two
                                 // operands is compared with the expected type. A match turns the
                                 // operator green, otherwise blue.
-                                expectDataType = op.GetResultDataType(nextExp, tempExp);
+                                expectDataType = op.GetResultDataType(firstExp, tempExp);
                                 if (expectDataType == dataType)
                                     brush = _brushValid;
                                 else
