@@ -1158,11 +1158,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     {
                         Function f = parent as Function;
                         Expression oldExp = (Expression)_selectedExps[0];
-                        bool firstTime = true;
+                        bool awayFromOldArg = true;
                         this.MoveLeft(parentExp, false);
                         // Records whether moving left changed the selection, so the loop below can
                         // walk right until the original argument is selected again.
-                        firstTime = !oldExp.Equals(_selectedExps[0]);
+                        awayFromOldArg = !oldExp.Equals(_selectedExps[0]);
                         Expression fatom = toAdd as Expression;
                         f.ReplaceArgument(fatom, tempCol);
                         tempCol.Add(fatom);
@@ -1172,9 +1172,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         this.MoveRight(parentExp, false);
                         // Stops once the selection equals the old argument again. Functions are
                         // crossed as a unit, other atoms step inside.
-                        while (firstTime)
+                        while (awayFromOldArg)
                         {
-                            firstTime = !oldExp.Equals(_selectedExps[0]);
+                            awayFromOldArg = !oldExp.Equals(_selectedExps[0]);
                             if (oldExp is Function)
                                 this.MoveRight(parentExp, false);
                             else
@@ -1339,11 +1339,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                                     while (expCol.Count > 1)
                                     {
-                                        Expression tempExp2 = expCol.GetExpression(expCol.Count - 1);
+                                        Expression movedExp = expCol.GetExpression(expCol.Count - 1);
                                         op = expCol.GetOperatorOfExpression(expCol.Count - 1);
                                         expCol.RemoveOp(op);
 
-                                        pCol.Insert(offset, tempExp2);
+                                        pCol.Insert(offset, movedExp);
                                         // Each moved operand keeps the operator it had inside the
                                         // brackets.
                                         pCol.ReplaceOp(pCol.GetOperatorOfExpression(offset), op);
@@ -1608,14 +1608,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 int i = colExp.IndexOfOp(op);
                 if (i != -1)
                 {
-                    Expression rightOperand = colExp.GetExpression(i + 1);
-                    if (rightOperand.BaseDataType != string.Empty)
-                        dataType = rightOperand.BaseDataType;
+                    Expression operand = colExp.GetExpression(i + 1);
+                    if (operand.BaseDataType != string.Empty)
+                        dataType = operand.BaseDataType;
                     else
                     {
-                        rightOperand = colExp.GetExpression(i);
-                        if (rightOperand.BaseDataType != string.Empty)
-                            dataType = rightOperand.BaseDataType;
+                        operand = colExp.GetExpression(i);
+                        if (operand.BaseDataType != string.Empty)
+                            dataType = operand.BaseDataType;
                     }
                 }
                 if (dataType == string.Empty)
