@@ -1497,7 +1497,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     }
 
                     Replace(ref parentExp, (_selectedExps[0] as Atom),
-                        temp as Atom);
+                        temp);
                 }
             }
             catch (Exception e)
@@ -1921,7 +1921,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     }
 
                     Replace(ref _expression, (_selectedExps[0] as Atom),
-                        atom as Atom);
+                        atom);
                 }
             }
             catch (DRAVEVIO.Robotics.GeneralException ex)
@@ -1939,7 +1939,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             {
                 if (_selectedExps.Count > 0)
                     Replace(ref _expression, (_selectedExps[0] as Atom),
-                        opNew as Atom);
+                        opNew);
             }
             catch (DRAVEVIO.Robotics.GeneralException ex)
             {
