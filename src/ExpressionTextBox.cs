@@ -186,7 +186,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         private bool DrawRecordExpressionCollection(Graphics g, RapidRecordExpression exp,
             ref float offset, Brush brushPreDefined, string dataType)
         {
-            bool ret = true;
             try
             {
                 // Index 0 is the head of the chain, so a record expression is assumed to hold at
@@ -252,7 +251,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         brush = _brushInValid;
                     DrawAtom(g, tempExp, ref offset, brush);
                 }
-                return ret;
+                return true;
             }
             catch (Exception e)
             {
@@ -316,7 +315,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 }				
 
                 Expression firstExp;
-                Brush expectBrush;
                 Operator op;
                 Expression tempExp;
 
@@ -330,8 +328,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 {
                     firstExp = exp.GetExpression(0);
                     string expectDataType = dataType;
-                    if (brushPreDefined != null)
-                        expectBrush = brushPreDefined;
                     // Operands take the caller's brush, or none, and their own validity decides
                     // their colour. Only operators are coloured here by result type.
                     ret = DrawExpression(g, firstExp, ref offset, brushPreDefined, expectDataType);
@@ -1390,9 +1386,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     //only in this case
                     else if (newValue is RapidRecordExpression)
                     {
-                        int offset;
                         Expression baseExp = oldValue as Expression;
-                        offset = expCol.IndexOf(baseExp);
                         expCol.ReplaceExp(baseExp, newValue as Expression);
                     }
                     //add an expressioncollecion for exmp. ((i++)*j) instead of i++ && j
@@ -2354,8 +2348,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             {
                                 if (atom is Operator)
                                 {
-                                    Operator op = atom as Operator;
-                                    op._selected = true;
+                                    atom._selected = true;
                                 }
                                 else Select((Expression)atom, true);
                                 _selectedExps.Add(atom);
