@@ -18,7 +18,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
     public class ExpressionTextBox : TpsControl
     {
         #region Constants
-        const int _DEAULT_OFFSET = 5;
+        const int _DEFAULT_OFFSET = 5;
         const string DATATYPE_ANYTYPE = "RAPID/ANYTYPE#";
         const string DATATYPE_SWITCH = "switch";
         const string DATATYPE_STRING = "string";
@@ -39,7 +39,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         int _expectedDimension = 0;
         ArrayList _selectedExps;
         Font _fontBigger;
-        float _leftOffset = _DEAULT_OFFSET;
+        float _leftOffset = _DEFAULT_OFFSET;
         bool _noRender = false;
         #endregion
 
@@ -186,12 +186,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         private bool DrawRecordExpressionCollection(Graphics g, RapidRecordExpression exp,
             ref float offset, Brush brushPreDefined, string dataType)
         {
-            bool ret = true;
             try
             {
                 // Index 0 is the head of the chain, so a record expression is assumed to hold at
                 // least one expression.
-                Expression nextExp = exp.GetExpression(0);
+                Expression firstExp = exp.GetExpression(0);
                 string expectDataType = dataType;
                 Brush brush = _brushValid;
                 // A brush passed in by the caller always wins. It carries context from an
@@ -200,9 +199,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     brush = brushPreDefined;
                 else if (exp.BaseDataType != dataType || !exp.ValidContext(dataType))
                     brush = _brushNoContext;
-                else if (!nextExp.Valid)
+                else if (!firstExp.Valid)
                     brush = _brushInValid;
-                DrawAtom(g, nextExp, ref offset, brush);
+                DrawAtom(g, firstExp, ref offset, brush);
                 Operator op;
                 Expression tempExp;
                 float offsetBeforeOP;
@@ -224,7 +223,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         {
                             // When the chain's own type differs from the expected one, the result
                             // type of applying this operator decides green against blue.
-                            expectDataType = op.GetResultDataType(nextExp, tempExp);
+                            expectDataType = op.GetResultDataType(firstExp, tempExp);
                             if (expectDataType == dataType)
                                 brush = _brushValid;
                             else
@@ -252,11 +251,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         brush = _brushInValid;
                     DrawAtom(g, tempExp, ref offset, brush);
                 }
-                return ret;
+                return true;
             }
             catch (Exception e)
             {
-                ExceptionHelp.GenerateException(this, "DrawExpressionCollection", e);
+                ExceptionHelp.GenerateException(this, "DrawRecordExpressionCollection", e);
             }
             return false;
         }
@@ -315,8 +314,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     DrawString(g, "(", ref offset, defaultBrush, exp._selected, parenthesis);
                 }				
 
-                Expression nextExp; ;
-                Brush expectBrush;
+                Expression firstExp;
                 Operator op;
                 Expression tempExp;
 
@@ -328,13 +326,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 }
                 else
                 {
-                    nextExp = exp.GetExpression(0);
+                    firstExp = exp.GetExpression(0);
                     string expectDataType = dataType;
-                    if (brushPreDefined != null)
-                        expectBrush = brushPreDefined;
                     // Operands take the caller's brush, or none, and their own validity decides
                     // their colour. Only operators are coloured here by result type.
-                    ret = DrawExpression(g, nextExp, ref offset, brushPreDefined, expectDataType);
+                    ret = DrawExpression(g, firstExp, ref offset, brushPreDefined, expectDataType);
                     float offsetBeforeOP;
 
                     for (int i = 1; i < exp.Count; i++)
@@ -351,7 +347,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                 // With a context mismatch the operator's result type for its two
                                 // operands is compared with the expected type. A match turns the
                                 // operator green, otherwise blue.
-                                expectDataType = op.GetResultDataType(nextExp, tempExp);
+                                expectDataType = op.GetResultDataType(firstExp, tempExp);
                                 if (expectDataType == dataType)
                                     brush = _brushValid;
                                 else
@@ -864,7 +860,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         !(at is Operator) &&
                         parentCol.IndexOf(at as Expression) == 0))
                     {
-                        _leftOffset = _DEAULT_OFFSET;
+                        _leftOffset = _DEFAULT_OFFSET;
                         return;
                     }
                     float atomWidth = (at is Function) ? ((Function)at)._width : at._area.Width;
@@ -876,9 +872,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         // 180, width 40 and control width 200, the offset decreases by 20.
                         _leftOffset -= (at._area.X + atomWidth) - this.Width;
                         // Moving left never scrolls past the default left margin.
-                        if (!right && _leftOffset > _DEAULT_OFFSET)
+                        if (!right && _leftOffset > _DEFAULT_OFFSET)
                         {
-                            _leftOffset = _DEAULT_OFFSET;
+                            _leftOffset = _DEFAULT_OFFSET;
                         }
                     }
                 }
@@ -1097,11 +1093,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             }
             catch (DRAVEVIO.Robotics.GeneralException ex)
             {
-                ExceptionHelp.ReThrowException(this, "AdjustAddToRecComp", ex);
+                ExceptionHelp.ReThrowException(this, "AdjustAddRemToRecComp", ex);
             }
             catch (Exception e)
             {
-                ExceptionHelp.GenerateException(this, "AdjustAddToRecComp", e);
+                ExceptionHelp.GenerateException(this, "AdjustAddRemToRecComp", e);
             }
             return null;
         }
@@ -1158,11 +1154,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     {
                         Function f = parent as Function;
                         Expression oldExp = (Expression)_selectedExps[0];
-                        bool firstTime = true;
+                        bool awayFromOldArg = true;
                         this.MoveLeft(parentExp, false);
                         // Records whether moving left changed the selection, so the loop below can
                         // walk right until the original argument is selected again.
-                        firstTime = !oldExp.Equals(_selectedExps[0]);
+                        awayFromOldArg = !oldExp.Equals(_selectedExps[0]);
                         Expression fatom = toAdd as Expression;
                         f.ReplaceArgument(fatom, tempCol);
                         tempCol.Add(fatom);
@@ -1172,9 +1168,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         this.MoveRight(parentExp, false);
                         // Stops once the selection equals the old argument again. Functions are
                         // crossed as a unit, other atoms step inside.
-                        while (firstTime)
+                        while (awayFromOldArg)
                         {
-                            firstTime = !oldExp.Equals(_selectedExps[0]);
+                            awayFromOldArg = !oldExp.Equals(_selectedExps[0]);
                             if (oldExp is Function)
                                 this.MoveRight(parentExp, false);
                             else
@@ -1189,7 +1185,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         op = Operator.CreateNew((toAdd as Expression).BaseDataType);
                         tempCol.Add(op, Expression.CreateEmpty());
                         // A new root collection resets scrolling because layout starts over.
-                        _leftOffset = _DEAULT_OFFSET;
+                        _leftOffset = _DEFAULT_OFFSET;
                         this.CalcRegions();
                         this.MoveRight(parentExp, false);
                     }
@@ -1339,11 +1335,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                                     while (expCol.Count > 1)
                                     {
-                                        Expression tempExp2 = expCol.GetExpression(expCol.Count - 1);
+                                        Expression movedExp = expCol.GetExpression(expCol.Count - 1);
                                         op = expCol.GetOperatorOfExpression(expCol.Count - 1);
                                         expCol.RemoveOp(op);
 
-                                        pCol.Insert(offset, tempExp2);
+                                        pCol.Insert(offset, movedExp);
                                         // Each moved operand keeps the operator it had inside the
                                         // brackets.
                                         pCol.ReplaceOp(pCol.GetOperatorOfExpression(offset), op);
@@ -1356,7 +1352,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             }
             catch (Exception e)
             {
-                ExceptionHelp.GenerateException(this, "ChangeParanthesis", e);
+                ExceptionHelp.GenerateException(this, "ChangeParenthesis", e);
             }
         }
         /// <summary>
@@ -1390,9 +1386,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     //only in this case
                     else if (newValue is RapidRecordExpression)
                     {
-                        int offset;
                         Expression baseExp = oldValue as Expression;
-                        offset = expCol.IndexOf(baseExp);
                         expCol.ReplaceExp(baseExp, newValue as Expression);
                     }
                     //add an expressioncollecion for exmp. ((i++)*j) instead of i++ && j
@@ -1497,7 +1491,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     }
 
                     Replace(ref parentExp, (_selectedExps[0] as Atom),
-                        temp as Atom);
+                        temp);
                 }
             }
             catch (Exception e)
@@ -1568,7 +1562,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 {
                     Atom item = _selectedExps[0] as Atom;
                     // Scrolling direction depends on whether the atom starts past the left margin.
-                    MoveCaret(item, (item._area.Left > _DEAULT_OFFSET));
+                    MoveCaret(item, (item._area.Left > _DEFAULT_OFFSET));
                     OnSelectionChange(EventArgs.Empty);
                     this.Refresh();
                 }
@@ -1608,14 +1602,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 int i = colExp.IndexOfOp(op);
                 if (i != -1)
                 {
-                    Expression rightOperand = colExp.GetExpression(i + 1);
-                    if (rightOperand.BaseDataType != string.Empty)
-                        dataType = rightOperand.BaseDataType;
+                    Expression operand = colExp.GetExpression(i + 1);
+                    if (operand.BaseDataType != string.Empty)
+                        dataType = operand.BaseDataType;
                     else
                     {
-                        rightOperand = colExp.GetExpression(i);
-                        if (rightOperand.BaseDataType != string.Empty)
-                            dataType = rightOperand.BaseDataType;
+                        operand = colExp.GetExpression(i);
+                        if (operand.BaseDataType != string.Empty)
+                            dataType = operand.BaseDataType;
                     }
                 }
                 if (dataType == string.Empty)
@@ -1921,7 +1915,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     }
 
                     Replace(ref _expression, (_selectedExps[0] as Atom),
-                        atom as Atom);
+                        atom);
                 }
             }
             catch (DRAVEVIO.Robotics.GeneralException ex)
@@ -1939,7 +1933,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             {
                 if (_selectedExps.Count > 0)
                     Replace(ref _expression, (_selectedExps[0] as Atom),
-                        opNew as Atom);
+                        opNew);
             }
             catch (DRAVEVIO.Robotics.GeneralException ex)
             {
@@ -2043,7 +2037,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     // position.
                     if (_expression.ToString() != value)
                     {
-                        _leftOffset = _DEAULT_OFFSET;
+                        _leftOffset = _DEFAULT_OFFSET;
                         _expression.Clear();
                         // The old atoms are detached, so none of them stays selected.
                         foreach (Atom atom in _selectedExps)
@@ -2354,8 +2348,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             {
                                 if (atom is Operator)
                                 {
-                                    Operator op = atom as Operator;
-                                    op._selected = true;
+                                    atom._selected = true;
                                 }
                                 else Select((Expression)atom, true);
                                 _selectedExps.Add(atom);
@@ -2467,7 +2460,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                 Select(_expression, false);
                                 _selectedExps.Clear();
                                 MoveSelect(_expData, right, false, ref selectNext);
-                                _leftOffset = _DEAULT_OFFSET;
+                                _leftOffset = _DEFAULT_OFFSET;
                             }
                         }
                     }
