@@ -707,7 +707,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						// With more than 500 items and no stored filter, the list is narrowed to
 						// the upper-cased first letter of the current value, for example "p10"
 						// gives "P". This needs a non-empty value here.
-						if( Char.IsLetter( Convert.ToChar( _parameter.Value[0] ) ) )
+						if( Char.IsLetter( _parameter.Value[0] ) )
 						{
                             _filterPnl.FilterString = _parameter.Value[0].ToString().ToUpper();
 							_lbRegExp.Text = _filterPnl.FilterString;
@@ -752,7 +752,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     }
                     else if (nOfItems > _FILTERBREAKPOINT)
                     {
-                        if (Char.IsLetter(Convert.ToChar(_parameter.Value[0])))
+                        if (Char.IsLetter(_parameter.Value[0]))
                         {
                             _filterPnl.FilterString = _parameter.Value[0].ToString().ToUpper();
                             _lbRegExp.Text = _filterPnl.FilterString;
@@ -772,7 +772,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 {
                     if (nOfItems > _FILTERBREAKPOINT)
                     {
-                        if (Char.IsLetter(Convert.ToChar(_parameter.Value[0])))
+                        if (Char.IsLetter(_parameter.Value[0]))
                         {
                             _filterPnl.FilterString = _parameter.Value[0].ToString().ToUpper();
                             _lbRegExp.Text = _filterPnl.FilterString;
@@ -986,7 +986,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 _argumentViewer.SelectedIndex = _previousSelectionIndex;
                 // The tapped switch or optional-argument name made its parameter current: the
                 // selected argument's parameter, limits, filter and menus come back with it.
-                _parameter = GetArgument(((TpsCtrlArgumentViewerItem)_argumentViewer.Arguments[_previousSelectionIndex]).ArgumentNumber - 1);
+                _parameter = GetArgument(_argumentViewer.Arguments[_previousSelectionIndex].ArgumentNumber - 1);
                 UpdateXMLMetaDataInfo(_parameter.Name);
                 _updateFilter();
                 _miChangeDataType.Enabled = _parameter.DataType == "ANYTYPE#";
@@ -1154,7 +1154,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 TpsCtrlArgumentViewerItem avItem;
                 //Hold selected argument from _argumentViewer
                 int selectedIndex = _argumentViewer.SelectedIndex;
-                avItem = (TpsCtrlArgumentViewerItem)_argumentViewer.Arguments[selectedIndex];
+                avItem = _argumentViewer.Arguments[selectedIndex];
                 int brSelectedIndex = _argumentBrowser.SelectedIndex;
                 InstructionParameter tmpParameter = GetArgument(avItem.ArgumentNumber - 1);
 
@@ -1186,7 +1186,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				TpsCtrlArgumentViewerItem avItem;
 				//Hold selected argument from _argumentViewer
 				int selectedIndex = _argumentViewer.SelectedIndex;
-				avItem = (TpsCtrlArgumentViewerItem)_argumentViewer.Arguments[selectedIndex];
+				avItem = _argumentViewer.Arguments[selectedIndex];
 				InstructionParameter tmpParameter = 
 					GetArgument(avItem.ArgumentNumber - 1);
 
@@ -1373,7 +1373,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 							// An optional argument is written right after the previous item, so
 							// the previous item's trailing " ," is removed first.
 							if (animatedArguments.Count > 1){
-								tmpArgument = (TpsCtrlArgumentViewerItem)animatedArguments[animatedArguments.Count - 1];
+								tmpArgument = animatedArguments[animatedArguments.Count - 1];
 								tmpArgument.Text = tmpArgument.Text.Replace(" ,","");
 								animatedArguments[animatedArguments.Count - 1] = tmpArgument;
 							}
@@ -1435,7 +1435,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                 if (parameter.Value != null)
                             {
 		                    tmpArgument = new TpsCtrlArgumentViewerItem();
-		                    tmpArgument.Text = parameter.Value.ToString() + " ,";
+		                    tmpArgument.Text = parameter.Value + " ,";
 		                    tmpArgument.ArgumentNumber = argNbr;
 		                    animatedArguments.Add(tmpArgument);
 	                    }
@@ -1463,7 +1463,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				}
 
 				tmpArgument = 
-					(TpsCtrlArgumentViewerItem)animatedArguments[animatedArguments.Count - 1];
+					animatedArguments[animatedArguments.Count - 1];
 				// The last item's " ," separator becomes ";" so the viewer shows a terminated
 				// statement.
 				tmpArgument.Text = tmpArgument.Text.Replace(" ,",";");
@@ -1756,7 +1756,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			{
 				TpsCtrlArgumentViewerItem avItem;
 				int selectedIndex = _argumentViewer.SelectedIndex;
-				avItem = (TpsCtrlArgumentViewerItem)_argumentViewer.Arguments[selectedIndex];
+				avItem = _argumentViewer.Arguments[selectedIndex];
 				// Argument number 0 is the instruction name and cannot be given a value.
 				if(avItem.ArgumentNumber > 0){
 					InstructionParameter _tmpParameter = GetArgument(avItem.ArgumentNumber - 1);
@@ -1786,7 +1786,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			{
 				TpsCtrlArgumentViewerItem avItem;
 				int selectedIndex = _argumentViewer.SelectedIndex;
-				avItem = (TpsCtrlArgumentViewerItem)_argumentViewer.Arguments[selectedIndex];
+				avItem = _argumentViewer.Arguments[selectedIndex];
 				if( avItem.Parameter != null ){
 					this._tmpParam = avItem.Parameter;
 				}
@@ -1843,7 +1843,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                 TpsCtrlArgumentViewerItem avItem;
                 int selectedIndex = _argumentViewer.SelectedIndex;
-                avItem = (TpsCtrlArgumentViewerItem) _argumentViewer.Arguments[selectedIndex];
+                avItem = _argumentViewer.Arguments[selectedIndex];
                 // _tmpParam was set in ArgumentViewer_argumentClicked, which made it current for
                 // the many-items count.
                 _parameter = this._tmpParam;
@@ -1860,7 +1860,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 }
                 else if ( !this._parameter.Required && _argumentViewer.Arguments.Count > selectedIndex + 1 )
                 {
-                    TpsCtrlArgumentViewerItem nextItem = (TpsCtrlArgumentViewerItem)_argumentViewer.Arguments[selectedIndex + 1];
+                    TpsCtrlArgumentViewerItem nextItem = _argumentViewer.Arguments[selectedIndex + 1];
                     //Skip if the next argument is part of this one
                     if ( nextItem.ArgumentNumber != avItem.ArgumentNumber )
                     {
