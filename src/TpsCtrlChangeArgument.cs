@@ -71,8 +71,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 {
                     // ArrayList.ToArray with a string element type gives a typed array that can be
                     // cast to string[].
-                    Type itemType = System.Type.GetType("System.String");
-                    result = (string[])_declarationTexts.ToArray( itemType );
+                    result = (string[])_declarationTexts.ToArray( typeof(string) );
                 }
                 catch (System.Exception ex)
                 {
@@ -1962,10 +1961,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                              // opens, so RapidDataAdd_Closed can measure how far the statements
                              // moved.
                              _module.GetObjectListExt( siRout.Url,
-                                 (RobObjectListType)Enum.Parse( typeof( RobObjectListType ), RobObjectListType.Statement.ToString() ), out _tpPrevStmtExt );
+                                 RobObjectListType.Statement, out _tpPrevStmtExt );
                          }
                          _module.GetObjectListExt( _url,
-                             (RobObjectListType)Enum.Parse( typeof( RobObjectListType ), RobObjectListType.Declarations.ToString() ),
+                             RobObjectListType.Declarations,
                              out tpDeclarations );
                          rapidDataDialog = new TpsCtrlRapidDataAdd();
                          rapidDataDialog.Init( contrlUrl, _url, robSymbol.Url, tpDeclarations );
