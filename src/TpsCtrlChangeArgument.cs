@@ -1353,7 +1353,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			{
                 int argNbr = 0;
                 int selectedIndex = 0;
-				System.Collections.Generic.List<TpsCtrlArgumentViewerItem> animatedArguments = new System.Collections.Generic.List<TpsCtrlArgumentViewerItem>();  // List of TpsCtrlArgumentViewerItem
+				System.Collections.Generic.List<TpsCtrlArgumentViewerItem> viewerItems = new System.Collections.Generic.List<TpsCtrlArgumentViewerItem>();  // List of TpsCtrlArgumentViewerItem
 				TpsCtrlArgumentViewerItem tmpArgument = null;
 
 				//First argument is always the instruction
@@ -1361,7 +1361,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				{   
 					tmpArgument = new TpsCtrlArgumentViewerItem( 
 						_instructionInfo.Name + " " , argNbr);
-					animatedArguments.Add(tmpArgument);
+					viewerItems.Add(tmpArgument);
 					argNbr++;
 				}
 
@@ -1371,28 +1371,28 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						if (!parameter.Required){
 							// An optional argument is written right after the previous item, so
 							// the previous item's trailing " ," is removed first.
-							if (animatedArguments.Count > 1){
-								tmpArgument = animatedArguments[animatedArguments.Count - 1];
+							if (viewerItems.Count > 1){
+								tmpArgument = viewerItems[viewerItems.Count - 1];
 								tmpArgument.Text = tmpArgument.Text.Replace(" ,","");
-								animatedArguments[animatedArguments.Count - 1] = tmpArgument;
+								viewerItems[viewerItems.Count - 1] = tmpArgument;
 							}
 							if (parameter.DataTypeUrl.IndexOf("switch") > -1){
 								tmpArgument = new TpsCtrlArgumentViewerItem();
 								tmpArgument.Text = "\\" + parameter.Name + " ,";
 								tmpArgument.ArgumentNumber = argNbr;
-								animatedArguments.Add(tmpArgument);
+								viewerItems.Add(tmpArgument);
 							}
 							else if (parameter.DataType.IndexOf("robtarget") > -1 && this._currentInstruction.CheckIfValueIsAliteral(parameter.Value))
 							{
 								tmpArgument = new TpsCtrlArgumentViewerItem();
 								tmpArgument.Text = "\\" + parameter.Name + ":="; 
 								tmpArgument.ArgumentNumber = argNbr;
-								animatedArguments.Add(tmpArgument);
+								viewerItems.Add(tmpArgument);
 
 								tmpArgument = new TpsCtrlArgumentViewerItem();
 								tmpArgument.Text = "* ,";
 								tmpArgument.ArgumentNumber = argNbr;
-								animatedArguments.Add(tmpArgument);
+								viewerItems.Add(tmpArgument);
 							}
 							else{
 								tmpArgument = new TpsCtrlArgumentViewerItem();
@@ -1401,17 +1401,17 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 								if(parameter.Value.IndexOf("?") > 0){
 									tmpArgument.Text = "\\" + parameter.Value + " ,"; 
 									tmpArgument.ArgumentNumber = argNbr;
-									animatedArguments.Add(tmpArgument);
+									viewerItems.Add(tmpArgument);
 								}
 								else {
 									tmpArgument.Text = "\\" + parameter.Name + ":="; 
 									tmpArgument.ArgumentNumber = argNbr;
-									animatedArguments.Add(tmpArgument);
+									viewerItems.Add(tmpArgument);
 
 									tmpArgument = new TpsCtrlArgumentViewerItem();
 									tmpArgument.Text = parameter.Value + " ,";
 									tmpArgument.ArgumentNumber = argNbr;
-									animatedArguments.Add(tmpArgument);
+									viewerItems.Add(tmpArgument);
 								}
 							}
 						}else{
@@ -1420,7 +1420,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		                        tmpArgument = new TpsCtrlArgumentViewerItem();
                                 tmpArgument.Text = "* ,";
 		                        tmpArgument.ArgumentNumber = argNbr;
-		                        animatedArguments.Add(tmpArgument);
+		                        viewerItems.Add(tmpArgument);
 	                }
 	                else
                             if (parameter.DataType.IndexOf("switch") > -1)
@@ -1428,7 +1428,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		                tmpArgument = new TpsCtrlArgumentViewerItem();
 		                tmpArgument.Text = "\\" + parameter.Name + " ,";
 		                tmpArgument.ArgumentNumber = argNbr;
-		                animatedArguments.Add(tmpArgument);
+		                viewerItems.Add(tmpArgument);
 	                }
                             else
                                 if (parameter.Value != null)
@@ -1436,21 +1436,21 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		                    tmpArgument = new TpsCtrlArgumentViewerItem();
 		                    tmpArgument.Text = parameter.Value + " ,";
 		                    tmpArgument.ArgumentNumber = argNbr;
-		                    animatedArguments.Add(tmpArgument);
+		                    viewerItems.Add(tmpArgument);
 	                    }
                             else
                             {
 		                    tmpArgument = new TpsCtrlArgumentViewerItem();
 		                    tmpArgument.Text = " ,";
 		                    tmpArgument.ArgumentNumber = argNbr;
-		                    animatedArguments.Add(tmpArgument);
+		                    viewerItems.Add(tmpArgument);
                             }
 						}
 						// argNbr counts the instruction as 0 plus each visible parameter. The menu
 						// items are set only from the parameter being selected, and selectedIndex
 						// points at that parameter's last viewer item.
 						if (argNbr == indexToSelect){
-                            selectedIndex = animatedArguments.Count - 1;
+                            selectedIndex = viewerItems.Count - 1;
 							// "123..." stays disabled while a number pad is already open, even for
 							// numeric types.
 							this._mi123.Enabled = (RapidData.IsNumericRapidData(parameter.DataType) || parameter.DataType == "identno") && this._numPad == null;
@@ -1462,13 +1462,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				}
 
 				tmpArgument = 
-					animatedArguments[animatedArguments.Count - 1];
+					viewerItems[viewerItems.Count - 1];
 				// The last item's " ," separator becomes ";" so the viewer shows a terminated
 				// statement.
 				tmpArgument.Text = tmpArgument.Text.Replace(" ,",";");
-				animatedArguments[animatedArguments.Count - 1] = tmpArgument;  
+				viewerItems[viewerItems.Count - 1] = tmpArgument;  
 	
-				_argumentViewer.Arguments = animatedArguments;
+				_argumentViewer.Arguments = viewerItems;
 				_argumentViewer.SelectedIndex = selectedIndex;
                 this._previousSelectionIndex = selectedIndex;
                 _argumentViewer.Invalidate();
