@@ -1249,8 +1249,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				expEditor = (TpsCtrlExpressionEditor)sender;
 				if(expEditor.DialogResult == DialogResult.OK)
 				{
-					string newvalue = expEditor.ExpressionText;
-					ChangeValueOfArgumentViewerSelection(newvalue);
+					ChangeValueOfArgumentViewerSelection(expEditor.ExpressionText);
 				}
 				else if ( this._restoreOnExpCancelText != string.Empty )
 				{
@@ -1271,7 +1270,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
 		private string UrlWithoutIP(string url)
 		{
-			string _url = url;
+			string result = url;
 
 			try
 			{
@@ -1282,7 +1281,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					int start = url.IndexOf("RAPID");
 					if (start != -1)
 					{
-						_url = url.Substring(start);
+						result = url.Substring(start);
 					}
 				}
 			}
@@ -1291,7 +1290,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				ExceptionHelp.GenerateException(this, "UrlWithoutIP", ex);
 			}
 
-			return _url;
+			return result;
 		}
 
         /// <summary>
@@ -1758,16 +1757,16 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				avItem = _argumentViewer.Arguments[selectedIndex];
 				// Argument number 0 is the instruction name and cannot be given a value.
 				if(avItem.ArgumentNumber > 0){
-					InstructionParameter _tmpParameter = GetArgument(avItem.ArgumentNumber - 1);
+					InstructionParameter tmpParameter = GetArgument(avItem.ArgumentNumber - 1);
 					// Trailing or leading ";" from viewer text is removed so the terminator is not
 					// stored in the value.
-					string _tmpNewValue = newValue.Trim(';');
-					_tmpParameter.Value = _tmpNewValue;
+					string trimmedValue = newValue.Trim(';');
+					tmpParameter.Value = trimmedValue;
 					// Rebuilding the viewer from the parameter list keeps separators and the final
 					// ";" consistent.
 					InitArgumentViewer( avItem.ArgumentNumber );
 					_argumentViewer.Invalidate();
-                    CheckRange(_tmpNewValue);
+                    CheckRange(trimmedValue);
                     // Any value change enables Apply. Out-of-range values are blocked later in
                     // ActionItem_Click.
                     base.ActionItem.Enabled = true;
@@ -1906,8 +1905,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             TpsCtrlRapidDataAdd rapidDataDialog = null;
             try
             {
-                DRAVEVIO.Robotics.Tps.Windows.Forms.ListView lvi = sender as DRAVEVIO.Robotics.Tps.Windows.Forms.ListView;
-                RobSymbolDynamic robSymbol = (RobSymbolDynamic)lvi.SelectedItem.Tag;
+                DRAVEVIO.Robotics.Tps.Windows.Forms.ListView listView = sender as DRAVEVIO.Robotics.Tps.Windows.Forms.ListView;
+                RobSymbolDynamic robSymbol = (RobSymbolDynamic)listView.SelectedItem.Tag;
                 if ( robSymbol.Type == SymbolType.Function ) // Selected item is a function
                 {
 	                if ( this._expParser == null )
