@@ -71,8 +71,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 {
                     // ArrayList.ToArray with a string element type gives a typed array that can be
                     // cast to string[].
-                    Type itemType = System.Type.GetType("System.String");
-                    result = (string[])_declarationTexts.ToArray( itemType );
+                    result = (string[])_declarationTexts.ToArray( typeof(string) );
                 }
                 catch (System.Exception ex)
                 {
@@ -707,7 +706,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						// With more than 500 items and no stored filter, the list is narrowed to
 						// the upper-cased first letter of the current value, for example "p10"
 						// gives "P". This needs a non-empty value here.
-						if( Char.IsLetter( Convert.ToChar( _parameter.Value[0] ) ) )
+						if( Char.IsLetter( _parameter.Value[0] ) )
 						{
                             _filterPnl.FilterString = _parameter.Value[0].ToString().ToUpper();
 							_lbRegExp.Text = _filterPnl.FilterString;
@@ -752,7 +751,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     }
                     else if (nOfItems > _FILTERBREAKPOINT)
                     {
-                        if (Char.IsLetter(Convert.ToChar(_parameter.Value[0])))
+                        if (Char.IsLetter(_parameter.Value[0]))
                         {
                             _filterPnl.FilterString = _parameter.Value[0].ToString().ToUpper();
                             _lbRegExp.Text = _filterPnl.FilterString;
@@ -772,7 +771,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 {
                     if (nOfItems > _FILTERBREAKPOINT)
                     {
-                        if (Char.IsLetter(Convert.ToChar(_parameter.Value[0])))
+                        if (Char.IsLetter(_parameter.Value[0]))
                         {
                             _filterPnl.FilterString = _parameter.Value[0].ToString().ToUpper();
                             _lbRegExp.Text = _filterPnl.FilterString;
@@ -986,7 +985,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 _argumentViewer.SelectedIndex = _previousSelectionIndex;
                 // The tapped switch or optional-argument name made its parameter current: the
                 // selected argument's parameter, limits, filter and menus come back with it.
-                _parameter = GetArgument(((TpsCtrlArgumentViewerItem)_argumentViewer.Arguments[_previousSelectionIndex]).ArgumentNumber - 1);
+                _parameter = GetArgument(_argumentViewer.Arguments[_previousSelectionIndex].ArgumentNumber - 1);
                 UpdateXMLMetaDataInfo(_parameter.Name);
                 _updateFilter();
                 _miChangeDataType.Enabled = _parameter.DataType == "ANYTYPE#";
@@ -1154,7 +1153,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 TpsCtrlArgumentViewerItem avItem;
                 //Hold selected argument from _argumentViewer
                 int selectedIndex = _argumentViewer.SelectedIndex;
-                avItem = (TpsCtrlArgumentViewerItem)_argumentViewer.Arguments[selectedIndex];
+                avItem = _argumentViewer.Arguments[selectedIndex];
                 int brSelectedIndex = _argumentBrowser.SelectedIndex;
                 InstructionParameter tmpParameter = GetArgument(avItem.ArgumentNumber - 1);
 
@@ -1186,7 +1185,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				TpsCtrlArgumentViewerItem avItem;
 				//Hold selected argument from _argumentViewer
 				int selectedIndex = _argumentViewer.SelectedIndex;
-				avItem = (TpsCtrlArgumentViewerItem)_argumentViewer.Arguments[selectedIndex];
+				avItem = _argumentViewer.Arguments[selectedIndex];
 				InstructionParameter tmpParameter = 
 					GetArgument(avItem.ArgumentNumber - 1);
 
@@ -1250,8 +1249,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				expEditor = (TpsCtrlExpressionEditor)sender;
 				if(expEditor.DialogResult == DialogResult.OK)
 				{
-					string newvalue = expEditor.ExpressionText;
-					ChangeValueOfArgumentViewerSelection(newvalue);
+					ChangeValueOfArgumentViewerSelection(expEditor.ExpressionText);
 				}
 				else if ( this._restoreOnExpCancelText != string.Empty )
 				{
@@ -1272,7 +1270,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
 		private string UrlWithoutIP(string url)
 		{
-			string _url = url;
+			string result = url;
 
 			try
 			{
@@ -1283,7 +1281,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					int start = url.IndexOf("RAPID");
 					if (start != -1)
 					{
-						_url = url.Substring(start);
+						result = url.Substring(start);
 					}
 				}
 			}
@@ -1292,7 +1290,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				ExceptionHelp.GenerateException(this, "UrlWithoutIP", ex);
 			}
 
-			return _url;
+			return result;
 		}
 
         /// <summary>
@@ -1354,7 +1352,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			{
                 int argNbr = 0;
                 int selectedIndex = 0;
-				System.Collections.Generic.List<TpsCtrlArgumentViewerItem> animatedArguments = new System.Collections.Generic.List<TpsCtrlArgumentViewerItem>();  // List of TpsCtrlArgumentViewerItem
+				System.Collections.Generic.List<TpsCtrlArgumentViewerItem> viewerItems = new System.Collections.Generic.List<TpsCtrlArgumentViewerItem>();  // List of TpsCtrlArgumentViewerItem
 				TpsCtrlArgumentViewerItem tmpArgument = null;
 
 				//First argument is always the instruction
@@ -1362,7 +1360,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				{   
 					tmpArgument = new TpsCtrlArgumentViewerItem( 
 						_instructionInfo.Name + " " , argNbr);
-					animatedArguments.Add(tmpArgument);
+					viewerItems.Add(tmpArgument);
 					argNbr++;
 				}
 
@@ -1372,28 +1370,28 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						if (!parameter.Required){
 							// An optional argument is written right after the previous item, so
 							// the previous item's trailing " ," is removed first.
-							if (animatedArguments.Count > 1){
-								tmpArgument = (TpsCtrlArgumentViewerItem)animatedArguments[animatedArguments.Count - 1];
+							if (viewerItems.Count > 1){
+								tmpArgument = viewerItems[viewerItems.Count - 1];
 								tmpArgument.Text = tmpArgument.Text.Replace(" ,","");
-								animatedArguments[animatedArguments.Count - 1] = tmpArgument;
+								viewerItems[viewerItems.Count - 1] = tmpArgument;
 							}
 							if (parameter.DataTypeUrl.IndexOf("switch") > -1){
 								tmpArgument = new TpsCtrlArgumentViewerItem();
 								tmpArgument.Text = "\\" + parameter.Name + " ,";
 								tmpArgument.ArgumentNumber = argNbr;
-								animatedArguments.Add(tmpArgument);
+								viewerItems.Add(tmpArgument);
 							}
 							else if (parameter.DataType.IndexOf("robtarget") > -1 && this._currentInstruction.CheckIfValueIsAliteral(parameter.Value))
 							{
 								tmpArgument = new TpsCtrlArgumentViewerItem();
 								tmpArgument.Text = "\\" + parameter.Name + ":="; 
 								tmpArgument.ArgumentNumber = argNbr;
-								animatedArguments.Add(tmpArgument);
+								viewerItems.Add(tmpArgument);
 
 								tmpArgument = new TpsCtrlArgumentViewerItem();
 								tmpArgument.Text = "* ,";
 								tmpArgument.ArgumentNumber = argNbr;
-								animatedArguments.Add(tmpArgument);
+								viewerItems.Add(tmpArgument);
 							}
 							else{
 								tmpArgument = new TpsCtrlArgumentViewerItem();
@@ -1402,17 +1400,17 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 								if(parameter.Value.IndexOf("?") > 0){
 									tmpArgument.Text = "\\" + parameter.Value + " ,"; 
 									tmpArgument.ArgumentNumber = argNbr;
-									animatedArguments.Add(tmpArgument);
+									viewerItems.Add(tmpArgument);
 								}
 								else {
 									tmpArgument.Text = "\\" + parameter.Name + ":="; 
 									tmpArgument.ArgumentNumber = argNbr;
-									animatedArguments.Add(tmpArgument);
+									viewerItems.Add(tmpArgument);
 
 									tmpArgument = new TpsCtrlArgumentViewerItem();
 									tmpArgument.Text = parameter.Value + " ,";
 									tmpArgument.ArgumentNumber = argNbr;
-									animatedArguments.Add(tmpArgument);
+									viewerItems.Add(tmpArgument);
 								}
 							}
 						}else{
@@ -1421,7 +1419,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		                        tmpArgument = new TpsCtrlArgumentViewerItem();
                                 tmpArgument.Text = "* ,";
 		                        tmpArgument.ArgumentNumber = argNbr;
-		                        animatedArguments.Add(tmpArgument);
+		                        viewerItems.Add(tmpArgument);
 	                }
 	                else
                             if (parameter.DataType.IndexOf("switch") > -1)
@@ -1429,29 +1427,29 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		                tmpArgument = new TpsCtrlArgumentViewerItem();
 		                tmpArgument.Text = "\\" + parameter.Name + " ,";
 		                tmpArgument.ArgumentNumber = argNbr;
-		                animatedArguments.Add(tmpArgument);
+		                viewerItems.Add(tmpArgument);
 	                }
                             else
                                 if (parameter.Value != null)
                             {
 		                    tmpArgument = new TpsCtrlArgumentViewerItem();
-		                    tmpArgument.Text = parameter.Value.ToString() + " ,";
+		                    tmpArgument.Text = parameter.Value + " ,";
 		                    tmpArgument.ArgumentNumber = argNbr;
-		                    animatedArguments.Add(tmpArgument);
+		                    viewerItems.Add(tmpArgument);
 	                    }
                             else
                             {
 		                    tmpArgument = new TpsCtrlArgumentViewerItem();
 		                    tmpArgument.Text = " ,";
 		                    tmpArgument.ArgumentNumber = argNbr;
-		                    animatedArguments.Add(tmpArgument);
+		                    viewerItems.Add(tmpArgument);
                             }
 						}
 						// argNbr counts the instruction as 0 plus each visible parameter. The menu
 						// items are set only from the parameter being selected, and selectedIndex
 						// points at that parameter's last viewer item.
 						if (argNbr == indexToSelect){
-                            selectedIndex = animatedArguments.Count - 1;
+                            selectedIndex = viewerItems.Count - 1;
 							// "123..." stays disabled while a number pad is already open, even for
 							// numeric types.
 							this._mi123.Enabled = (RapidData.IsNumericRapidData(parameter.DataType) || parameter.DataType == "identno") && this._numPad == null;
@@ -1463,13 +1461,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				}
 
 				tmpArgument = 
-					(TpsCtrlArgumentViewerItem)animatedArguments[animatedArguments.Count - 1];
+					viewerItems[viewerItems.Count - 1];
 				// The last item's " ," separator becomes ";" so the viewer shows a terminated
 				// statement.
 				tmpArgument.Text = tmpArgument.Text.Replace(" ,",";");
-				animatedArguments[animatedArguments.Count - 1] = tmpArgument;  
+				viewerItems[viewerItems.Count - 1] = tmpArgument;  
 	
-				_argumentViewer.Arguments = animatedArguments;
+				_argumentViewer.Arguments = viewerItems;
 				_argumentViewer.SelectedIndex = selectedIndex;
                 this._previousSelectionIndex = selectedIndex;
                 _argumentViewer.Invalidate();
@@ -1756,19 +1754,19 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			{
 				TpsCtrlArgumentViewerItem avItem;
 				int selectedIndex = _argumentViewer.SelectedIndex;
-				avItem = (TpsCtrlArgumentViewerItem)_argumentViewer.Arguments[selectedIndex];
+				avItem = _argumentViewer.Arguments[selectedIndex];
 				// Argument number 0 is the instruction name and cannot be given a value.
 				if(avItem.ArgumentNumber > 0){
-					InstructionParameter _tmpParameter = GetArgument(avItem.ArgumentNumber - 1);
+					InstructionParameter tmpParameter = GetArgument(avItem.ArgumentNumber - 1);
 					// Trailing or leading ";" from viewer text is removed so the terminator is not
 					// stored in the value.
-					string _tmpNewValue = newValue.Trim(';');
-					_tmpParameter.Value = _tmpNewValue;
+					string trimmedValue = newValue.Trim(';');
+					tmpParameter.Value = trimmedValue;
 					// Rebuilding the viewer from the parameter list keeps separators and the final
 					// ";" consistent.
 					InitArgumentViewer( avItem.ArgumentNumber );
 					_argumentViewer.Invalidate();
-                    CheckRange(_tmpNewValue);
+                    CheckRange(trimmedValue);
                     // Any value change enables Apply. Out-of-range values are blocked later in
                     // ActionItem_Click.
                     base.ActionItem.Enabled = true;
@@ -1786,7 +1784,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			{
 				TpsCtrlArgumentViewerItem avItem;
 				int selectedIndex = _argumentViewer.SelectedIndex;
-				avItem = (TpsCtrlArgumentViewerItem)_argumentViewer.Arguments[selectedIndex];
+				avItem = _argumentViewer.Arguments[selectedIndex];
 				if( avItem.Parameter != null ){
 					this._tmpParam = avItem.Parameter;
 				}
@@ -1843,7 +1841,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                 TpsCtrlArgumentViewerItem avItem;
                 int selectedIndex = _argumentViewer.SelectedIndex;
-                avItem = (TpsCtrlArgumentViewerItem) _argumentViewer.Arguments[selectedIndex];
+                avItem = _argumentViewer.Arguments[selectedIndex];
                 // _tmpParam was set in ArgumentViewer_argumentClicked, which made it current for
                 // the many-items count.
                 _parameter = this._tmpParam;
@@ -1860,7 +1858,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 }
                 else if ( !this._parameter.Required && _argumentViewer.Arguments.Count > selectedIndex + 1 )
                 {
-                    TpsCtrlArgumentViewerItem nextItem = (TpsCtrlArgumentViewerItem)_argumentViewer.Arguments[selectedIndex + 1];
+                    TpsCtrlArgumentViewerItem nextItem = _argumentViewer.Arguments[selectedIndex + 1];
                     //Skip if the next argument is part of this one
                     if ( nextItem.ArgumentNumber != avItem.ArgumentNumber )
                     {
@@ -1907,8 +1905,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             TpsCtrlRapidDataAdd rapidDataDialog = null;
             try
             {
-                DRAVEVIO.Robotics.Tps.Windows.Forms.ListView lvi = sender as DRAVEVIO.Robotics.Tps.Windows.Forms.ListView;
-                RobSymbolDynamic robSymbol = (RobSymbolDynamic)lvi.SelectedItem.Tag;
+                DRAVEVIO.Robotics.Tps.Windows.Forms.ListView listView = sender as DRAVEVIO.Robotics.Tps.Windows.Forms.ListView;
+                RobSymbolDynamic robSymbol = (RobSymbolDynamic)listView.SelectedItem.Tag;
                 if ( robSymbol.Type == SymbolType.Function ) // Selected item is a function
                 {
 	                if ( this._expParser == null )
@@ -1962,10 +1960,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                              // opens, so RapidDataAdd_Closed can measure how far the statements
                              // moved.
                              _module.GetObjectListExt( siRout.Url,
-                                 (RobObjectListType)Enum.Parse( typeof( RobObjectListType ), RobObjectListType.Statement.ToString() ), out _tpPrevStmtExt );
+                                 RobObjectListType.Statement, out _tpPrevStmtExt );
                          }
                          _module.GetObjectListExt( _url,
-                             (RobObjectListType)Enum.Parse( typeof( RobObjectListType ), RobObjectListType.Declarations.ToString() ),
+                             RobObjectListType.Declarations,
                              out tpDeclarations );
                          rapidDataDialog = new TpsCtrlRapidDataAdd();
                          rapidDataDialog.Init( contrlUrl, _url, robSymbol.Url, tpDeclarations );
