@@ -318,26 +318,26 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         }
 
                         Expression param = null;
-                        Function.Parameter param2 = null;
+                        Function.Parameter matchedParam = null;
 
                         if (funcParams[0] == '\\')
                         {
-                            int idxFinal00 = funcParams.IndexOf("\\", 1);
-                            int idxFinal0 = funcParams.IndexOf(":=");
+                            int idxNextBackslash = funcParams.IndexOf("\\", 1);
+                            int idxNameEnd = funcParams.IndexOf(":=");
 
                             string paramName = string.Empty;
 
                             // If another '\' comes before ":=", the ":=" belongs to a later
                             // argument and this one is a switch.
-                            if ((idxFinal00 != -1) && (idxFinal00 < idxFinal0))
+                            if ((idxNextBackslash != -1) && (idxNextBackslash < idxNameEnd))
                             {
-                                idxFinal0 = -1;
+                                idxNameEnd = -1;
                             }
 
-                            if (idxFinal0 != -1)
+                            if (idxNameEnd != -1)
                             {
-                                paramName = funcParams.Substring(1, idxFinal0 - 1);
-                                funcParams = funcParams.Substring(idxFinal0 + 2);
+                                paramName = funcParams.Substring(1, idxNameEnd - 1);
+                                funcParams = funcParams.Substring(idxNameEnd + 2);
                                 funcParams = funcParams.TrimStart();
                                 param = FindArgument(ref funcParams);
 
@@ -345,13 +345,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                 {
                                     if (funcInfo.Parameters[idx].Name == paramName)
                                     {
-                                        param2 = funcInfo.Parameters[idx];
+                                        matchedParam = funcInfo.Parameters[idx];
                                         break;
                                     }
                                 }
-                                if (param2 != null)
+                                if (matchedParam != null)
                                 {
-                                    funcInfo.AddArgument(param2, param, true);
+                                    funcInfo.AddArgument(matchedParam, param, true);
                                 }
                                 else
                                 {
@@ -361,21 +361,21 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                             else
                             {
-                                int idxFinal1 = funcParams.IndexOf(",");
+                                int idxComma = funcParams.IndexOf(",");
                                 // A switch name runs to the next '\', or to the next ',' when
                                 // there is no further '\'.
-                                if (idxFinal00 == -1)
+                                if (idxNextBackslash == -1)
                                 {
-                                    idxFinal0 = idxFinal1;
+                                    idxNameEnd = idxComma;
                                 }
                                 else
                                 {
-                                    idxFinal0 = idxFinal00;
+                                    idxNameEnd = idxNextBackslash;
                                 }
-                                if (idxFinal0 != -1)
+                                if (idxNameEnd != -1)
                                 {
-                                    paramName = funcParams.Substring(1, idxFinal0 - 1).Trim();
-                                    funcParams = funcParams.Substring(idxFinal0).TrimStart();
+                                    paramName = funcParams.Substring(1, idxNameEnd - 1).Trim();
+                                    funcParams = funcParams.Substring(idxNameEnd).TrimStart();
                                    
                                 }
                                 else
@@ -388,19 +388,19 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                 {
                                     if (funcInfo.Parameters[idx].Name == paramName)
                                     {
-                                        param2 = funcInfo.Parameters[idx];
+                                        matchedParam = funcInfo.Parameters[idx];
                                         break;
                                     }
                                 }
-                                if (param2 != null)
+                                if (matchedParam != null)
                                 {
                                     param = Expression.CreateEmpty();
                                     param._text = string.Empty;
                                     // A named parameter given without a value is accepted only
                                     // when its type is switch.
-                                    if (param2.DataType == "switch")
+                                    if (matchedParam.DataType == "switch")
                                     {
-                                        funcInfo.AddArgument(param2, param, true);
+                                        funcInfo.AddArgument(matchedParam, param, true);
                                     }
                                     else
                                     {
