@@ -902,33 +902,33 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     {
                         if ((source[ptr] == '+') || (source[ptr] == '-') || (source[ptr] == '.'))
                         {
-                            bool dotWasFound = true;
+                            bool mayBeNumber = true;
                             double number = 0.0;
-                            int ptr00 = ptr;
+                            int scanPtr = ptr;
                             // A dot after a numeric prefix is a decimal point, so the scan for the
                             // literal's end resumes after the next limiter instead of at the dot.
-                            if (source[ptr00] == '.')
+                            if (source[scanPtr] == '.')
                             {
-                                if (IsNumber(source.Substring(0, ptr00), out number) == true)
+                                if (IsNumber(source.Substring(0, scanPtr), out number) == true)
                                 {
-                                    int ptr0 = source.IndexOfAny(_limiters, ptr00 + 1);
-                                    if (ptr0 > -1)
+                                    int nextPtr = source.IndexOfAny(_limiters, scanPtr + 1);
+                                    if (nextPtr > -1)
                                     {
-                                        ptr00 = ptr0;
+                                        scanPtr = nextPtr;
                                     }
                                 }
                                 else
                                 {
-                                    dotWasFound = false;
+                                    mayBeNumber = false;
                                 }
                             }
-                            if (dotWasFound == true)
+                            if (mayBeNumber == true)
                             {
-                                int ptr1 = source.IndexOfAny(_limiters, ptr00 + 1);
+                                int endPtr = source.IndexOfAny(_limiters, scanPtr + 1);
                                 string num = source;
-                                if (ptr1 > -1)
+                                if (endPtr > -1)
                                 {
-                                    num = source.Substring(0, ptr1).Trim();
+                                    num = source.Substring(0, endPtr).Trim();
                                 }
                                 bool isNum = IsNumber(num, out number);
                                 // The number is taken whole only when it has an exponent, so a
@@ -938,22 +938,22 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                 // operator.
                                 if ((isNum == true) && (num.ToLower().IndexOf("e") > -1))
                                 {
-                                    ptr = ptr1;
+                                    ptr = endPtr;
                                 }
                             }
                         }
                     }
                     if (paramLimit == true)
                     {
-                        int ptr0 = source.IndexOfAny(",\\".ToCharArray());
-                        if (ptr0 != -1)
+                        int sepPtr = source.IndexOfAny(",\\".ToCharArray());
+                        if (sepPtr != -1)
                         {
                             // A limiter on a dot gives way to a later comma or backslash. For
                             // example, with "1.5, 2" the limiter is the '.' at 1 and the comma at
                             // 3 wins, so the atom is "1.5" and not "1".
-                            if ((ptr == -1) || (ptr0 < ptr) || (source[ptr] == '.'))
+                            if ((ptr == -1) || (sepPtr < ptr) || (source[ptr] == '.'))
                             {
-                                ptr = ptr0;
+                                ptr = sepPtr;
                             }
                         }
                     }
@@ -1057,11 +1057,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                     break;
                                 case '"':
                                     {
-                                        int ptr2 = source.IndexOf('"', 1);
+                                        int closeQuotePtr = source.IndexOf('"', 1);
                                         // A string literal must start at the quote; text such as
                                         // x"abc" becomes one invalid expression that consumes the
                                         // rest.
-                                        if ((source[0] != '"' || (ptr2 == -1 && source.IndexOf(']') == -1)))
+                                        if ((source[0] != '"' || (closeQuotePtr == -1 && source.IndexOf(']') == -1)))
                                         {
                                             res = Expression.CreateInvalidExp(source);
                                             source = string.Empty;
@@ -1077,20 +1077,20 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                                 // matched. For example, "\"ab\"]" gives idx 4, a
                                                 // quote at 3 and text "ab", and source keeps the
                                                 // ']'.
-                                                int idx2 = source.LastIndexOf('"', idx, idx) - 1;
-                                                if (idx2 > 0)
+                                                int textLength = source.LastIndexOf('"', idx, idx) - 1;
+                                                if (textLength > 0)
                                                 {
-                                                    text = source.Substring(1, idx2);
+                                                    text = source.Substring(1, textLength);
                                                     source = source.Substring(idx);
                                                 }
                                             }
                                             // Used when no ']' was found or no closing quote lies
-                                            // before it; for example "\"\"]" gives idx2 0 and
+                                            // before it; for example "\"\"]" gives textLength 0 and
                                             // lands here.
                                             if (text == null)
                                             {
-                                                text = source.Substring(1, ptr2 - 1);
-                                                source = source.Substring(ptr2 + 1);
+                                                text = source.Substring(1, closeQuotePtr - 1);
+                                                source = source.Substring(closeQuotePtr + 1);
                                             }
                                             res = Expression.CreateFromText(text);
                                         }
