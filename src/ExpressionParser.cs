@@ -1120,42 +1120,42 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             {
                 source = source.Trim();
 
-                int id1 = source.IndexOfAny(Operator.OPS_CHAR);
+                int charIdx = source.IndexOfAny(Operator.OPS_CHAR);
 
-                int id2 = -1;
+                int keyWordIdx = -1;
                 string keyWord = string.Empty;
 
                 foreach (string op in Operator.OPS_STRING)
                 {
-                    int id00 = source.IndexOf(op);
-                    if (id00 != -1)
+                    int idx = source.IndexOf(op);
+                    if (idx != -1)
                     {
                         // The earliest keyword wins; at the same position the longer keyword wins.
                         if ((keyWord == string.Empty)
-                            || (id00 < id2)
-                            || ((id00 == id2)
+                            || (idx < keyWordIdx)
+                            || ((idx == keyWordIdx)
                             && (op.Length > keyWord.Length)))
                         {
                             keyWord = op;
-                            id2 = id00;
+                            keyWordIdx = idx;
                         }
                     }
                 }
 
-                if ((id1 == -1) && (id2 == -1))
+                if ((charIdx == -1) && (keyWordIdx == -1))
                 {
                     return null;
                 }
 
                 Operator op1 = null;
-                if (id2 == -1)
+                if (keyWordIdx == -1)
                 {
-                    char op = source[id1];
+                    char op = source[charIdx];
                     op1 = Operator.CreateFromChar(op);
                 }
-                else if ((id1 != -1) && (id1 < id2))
+                else if ((charIdx != -1) && (charIdx < keyWordIdx))
                 {
-                    char op = source[id1];
+                    char op = source[charIdx];
                     op1 = Operator.CreateFromChar(op);
                 }
                 else
@@ -1199,15 +1199,15 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 while (source != string.Empty)
                 {
                     string sourceBack = source;
-                    Operator opChar = FindOperator(ref source);
-                    if (opChar == null)
+                    Operator op = FindOperator(ref source);
+                    if (op == null)
                     {
-                        opChar = Operator.Empty;
+                        op = Operator.Empty;
                     }
                     // After an operator of priority 3, the next operand is read with allowSign
                     // false, so no leading sign or '[' position is taken there.
-                    Expression exp2 = FindExpression(ref source, (opChar.Priority != 3), paramLimit);
-                    res.Add(opChar, exp2);
+                    Expression exp2 = FindExpression(ref source, (op.Priority != 3), paramLimit);
+                    res.Add(op, exp2);
 
                     // If nothing was consumed, the loop would spin forever. When a ']' has been
                     // taken in, the rest is left to the caller; otherwise the remaining text is
@@ -1220,7 +1220,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         }
                         else
                         {
-                            res.Add(opChar, Expression.CreateInvalidExp(source));
+                            res.Add(op, Expression.CreateInvalidExp(source));
                             source = string.Empty;
                             break;
                         }
