@@ -229,7 +229,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             catch (Exception exc)
             {
                 ExceptionHelp.GenerateException(
-                    "ExpressionParse", "FindCharClosed",
+                    "ExpressionParser", "FindCharClosed",
                     exc);
             }
             return -1;
@@ -646,14 +646,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 res = new RapidRecordExpression(
                     RapidRecordComponent.CreateFromExpression(rapidDataDefinition, exp));
 
-                bool idFound = true;
+                bool componentNotFound = true;
                 // Components must follow with no space, comma or backslash in between, as in
                 // ".trans.x"; the name ends at the next space or dot.
                 while ((source != string.Empty) && (source.StartsWith(" ") == false)
                        && (source.StartsWith(",") == false)
                        && (source.StartsWith("\\") == false))
                 {
-                    idFound = true;
+                    componentNotFound = true;
                     if (source[0] == '.')
                     {
                         source = source.Substring(1);
@@ -692,13 +692,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             exp = argument;
                             // The next component is looked up inside the one just matched.
                             rapidDataDefinition = component;
-                            idFound = false;
+                            componentNotFound = false;
                             break;
                         }
                     }
 
                     // An unknown component name ends the chain as an invalid component.
-                    if (idFound == true)
+                    if (componentNotFound == true)
                     {
                         res.Add(Operator.CreateDotOperator(
                                 string.Empty, string.Empty, string.Empty),
