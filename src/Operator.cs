@@ -692,18 +692,17 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         /// result from this operator, will also be an expression. This function will only be
         /// called from System Defined Expression so the types will be known from the beginning.
         /// </summary>
-        /// <param name="rightDataType">DataType for needed on right hand side.</param>
         /// <param name="leftDataType">DataType for needed on the left hand side.</param>
+        /// <param name="rightDataType">DataType for needed on right hand side.</param>
         /// <param name="resultDataType">DataType of the result.</param>
-        public static Operator CreateDotOperator(string rightDataType,
-            string leftDataType,
+        public static Operator CreateDotOperator(string leftDataType,
+            string rightDataType,
             string resultDataType)
         {
             try
             {
-                // Priority 5 makes the dot operator bind tighter than any other. The right-hand
-                // type is stored as the first operand and the left-hand type as the second.
-                return new Operator(".", 5, rightDataType, leftDataType, resultDataType);
+                // Priority 5 makes the dot operator bind tighter than any other.
+                return new Operator(".", 5, leftDataType, rightDataType, resultDataType);
             }
             catch (DRAVEVIO.Robotics.GeneralException ge)
             {
