@@ -353,7 +353,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 }
                 catch (Exception e)
                 {
-                    DRAVEVIO.Robotics.Dcl.ExceptionHelp.GenerateException("ExpressionCommon.cs", "NotEqual", e);
+                    DRAVEVIO.Robotics.Dcl.ExceptionHelp.GenerateException("ExpressionCommon.cs", "get_NotEqual", e);
                 }
                 return null;
             }
@@ -649,7 +649,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             }
             catch (Exception e)
             {
-                DRAVEVIO.Robotics.Dcl.ExceptionHelp.GenerateException("ExpressionCommon.cs", "CreateFromText", e);
+                DRAVEVIO.Robotics.Dcl.ExceptionHelp.GenerateException("ExpressionCommon.cs", "CreateNew", e);
             }
             return null;
         }
@@ -682,7 +682,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             }
             catch (Exception e)
             {
-                DRAVEVIO.Robotics.Dcl.ExceptionHelp.GenerateException("ExpressionCommon.cs", "CreateFromText", e);
+                DRAVEVIO.Robotics.Dcl.ExceptionHelp.GenerateException("ExpressionCommon.cs", "GetOperators", e);
             }
             // On an error the caller receives an empty array, never null.
             return new Operator[]{};
