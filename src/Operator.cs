@@ -424,8 +424,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 {
                     // With no type triples all arrays are empty, so GetResultDataType returns an
                     // empty string and IsValidDataType returns false.
-                    Operator emptyExp = new Operator(string.Empty, 0);
-                    return emptyExp;
+                    Operator retVal = new Operator(string.Empty, 0);
+                    return retVal;
                 }
                 catch (Exception e)
                 {
@@ -511,7 +511,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         /// <returns>True if the datatype is valid, false otherwise.</returns>
         public bool IsValidDataType(string dataType)
         {
-            bool retVal = false;
             try
             {
                 // Only result types are compared; operands are not checked, so any comparison
@@ -526,7 +525,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             {
                 DRAVEVIO.Robotics.Dcl.ExceptionHelp.GenerateException(this, "IsValidDataType", e);
             }
-            return retVal;
+            return false;
         }
         //
         // Override method from Atom
