@@ -229,7 +229,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             catch (Exception exc)
             {
                 ExceptionHelp.GenerateException(
-                    "ExpressionParse", "FindCharClosed",
+                    "ExpressionParser", "FindCharClosed",
                     exc);
             }
             return -1;
@@ -318,26 +318,26 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         }
 
                         Expression param = null;
-                        Function.Parameter param2 = null;
+                        Function.Parameter matchedParam = null;
 
                         if (funcParams[0] == '\\')
                         {
-                            int idxFinal00 = funcParams.IndexOf("\\", 1);
-                            int idxFinal0 = funcParams.IndexOf(":=");
+                            int idxNextBackslash = funcParams.IndexOf("\\", 1);
+                            int idxNameEnd = funcParams.IndexOf(":=");
 
                             string paramName = string.Empty;
 
                             // If another '\' comes before ":=", the ":=" belongs to a later
                             // argument and this one is a switch.
-                            if ((idxFinal00 != -1) && (idxFinal00 < idxFinal0))
+                            if ((idxNextBackslash != -1) && (idxNextBackslash < idxNameEnd))
                             {
-                                idxFinal0 = -1;
+                                idxNameEnd = -1;
                             }
 
-                            if (idxFinal0 != -1)
+                            if (idxNameEnd != -1)
                             {
-                                paramName = funcParams.Substring(1, idxFinal0 - 1);
-                                funcParams = funcParams.Substring(idxFinal0 + 2);
+                                paramName = funcParams.Substring(1, idxNameEnd - 1);
+                                funcParams = funcParams.Substring(idxNameEnd + 2);
                                 funcParams = funcParams.TrimStart();
                                 param = FindArgument(ref funcParams);
 
@@ -345,13 +345,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                 {
                                     if (funcInfo.Parameters[idx].Name == paramName)
                                     {
-                                        param2 = funcInfo.Parameters[idx];
+                                        matchedParam = funcInfo.Parameters[idx];
                                         break;
                                     }
                                 }
-                                if (param2 != null)
+                                if (matchedParam != null)
                                 {
-                                    funcInfo.AddArgument(param2, param, true);
+                                    funcInfo.AddArgument(matchedParam, param, true);
                                 }
                                 else
                                 {
@@ -361,21 +361,21 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                             else
                             {
-                                int idxFinal1 = funcParams.IndexOf(",");
+                                int idxComma = funcParams.IndexOf(",");
                                 // A switch name runs to the next '\', or to the next ',' when
                                 // there is no further '\'.
-                                if (idxFinal00 == -1)
+                                if (idxNextBackslash == -1)
                                 {
-                                    idxFinal0 = idxFinal1;
+                                    idxNameEnd = idxComma;
                                 }
                                 else
                                 {
-                                    idxFinal0 = idxFinal00;
+                                    idxNameEnd = idxNextBackslash;
                                 }
-                                if (idxFinal0 != -1)
+                                if (idxNameEnd != -1)
                                 {
-                                    paramName = funcParams.Substring(1, idxFinal0 - 1).Trim();
-                                    funcParams = funcParams.Substring(idxFinal0).TrimStart();
+                                    paramName = funcParams.Substring(1, idxNameEnd - 1).Trim();
+                                    funcParams = funcParams.Substring(idxNameEnd).TrimStart();
                                    
                                 }
                                 else
@@ -388,19 +388,19 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                 {
                                     if (funcInfo.Parameters[idx].Name == paramName)
                                     {
-                                        param2 = funcInfo.Parameters[idx];
+                                        matchedParam = funcInfo.Parameters[idx];
                                         break;
                                     }
                                 }
-                                if (param2 != null)
+                                if (matchedParam != null)
                                 {
                                     param = Expression.CreateEmpty();
                                     param._text = string.Empty;
                                     // A named parameter given without a value is accepted only
                                     // when its type is switch.
-                                    if (param2.DataType == "switch")
+                                    if (matchedParam.DataType == "switch")
                                     {
-                                        funcInfo.AddArgument(param2, param, true);
+                                        funcInfo.AddArgument(matchedParam, param, true);
                                     }
                                     else
                                     {
@@ -646,14 +646,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 res = new RapidRecordExpression(
                     RapidRecordComponent.CreateFromExpression(rapidDataDefinition, exp));
 
-                bool idFound = true;
+                bool componentNotFound = true;
                 // Components must follow with no space, comma or backslash in between, as in
                 // ".trans.x"; the name ends at the next space or dot.
                 while ((source != string.Empty) && (source.StartsWith(" ") == false)
                        && (source.StartsWith(",") == false)
                        && (source.StartsWith("\\") == false))
                 {
-                    idFound = true;
+                    componentNotFound = true;
                     if (source[0] == '.')
                     {
                         source = source.Substring(1);
@@ -692,13 +692,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             exp = argument;
                             // The next component is looked up inside the one just matched.
                             rapidDataDefinition = component;
-                            idFound = false;
+                            componentNotFound = false;
                             break;
                         }
                     }
 
                     // An unknown component name ends the chain as an invalid component.
-                    if (idFound == true)
+                    if (componentNotFound == true)
                     {
                         res.Add(Operator.CreateDotOperator(
                                 string.Empty, string.Empty, string.Empty),
@@ -902,33 +902,33 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     {
                         if ((source[ptr] == '+') || (source[ptr] == '-') || (source[ptr] == '.'))
                         {
-                            bool dotWasFound = true;
+                            bool mayBeNumber = true;
                             double number = 0.0;
-                            int ptr00 = ptr;
+                            int scanPtr = ptr;
                             // A dot after a numeric prefix is a decimal point, so the scan for the
                             // literal's end resumes after the next limiter instead of at the dot.
-                            if (source[ptr00] == '.')
+                            if (source[scanPtr] == '.')
                             {
-                                if (IsNumber(source.Substring(0, ptr00), out number) == true)
+                                if (IsNumber(source.Substring(0, scanPtr), out number) == true)
                                 {
-                                    int ptr0 = source.IndexOfAny(_limiters, ptr00 + 1);
-                                    if (ptr0 > -1)
+                                    int nextPtr = source.IndexOfAny(_limiters, scanPtr + 1);
+                                    if (nextPtr > -1)
                                     {
-                                        ptr00 = ptr0;
+                                        scanPtr = nextPtr;
                                     }
                                 }
                                 else
                                 {
-                                    dotWasFound = false;
+                                    mayBeNumber = false;
                                 }
                             }
-                            if (dotWasFound == true)
+                            if (mayBeNumber == true)
                             {
-                                int ptr1 = source.IndexOfAny(_limiters, ptr00 + 1);
+                                int endPtr = source.IndexOfAny(_limiters, scanPtr + 1);
                                 string num = source;
-                                if (ptr1 > -1)
+                                if (endPtr > -1)
                                 {
-                                    num = source.Substring(0, ptr1).Trim();
+                                    num = source.Substring(0, endPtr).Trim();
                                 }
                                 bool isNum = IsNumber(num, out number);
                                 // The number is taken whole only when it has an exponent, so a
@@ -938,22 +938,22 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                 // operator.
                                 if ((isNum == true) && (num.ToLower().IndexOf("e") > -1))
                                 {
-                                    ptr = ptr1;
+                                    ptr = endPtr;
                                 }
                             }
                         }
                     }
                     if (paramLimit == true)
                     {
-                        int ptr0 = source.IndexOfAny(",\\".ToCharArray());
-                        if (ptr0 != -1)
+                        int sepPtr = source.IndexOfAny(",\\".ToCharArray());
+                        if (sepPtr != -1)
                         {
                             // A limiter on a dot gives way to a later comma or backslash. For
                             // example, with "1.5, 2" the limiter is the '.' at 1 and the comma at
                             // 3 wins, so the atom is "1.5" and not "1".
-                            if ((ptr == -1) || (ptr0 < ptr) || (source[ptr] == '.'))
+                            if ((ptr == -1) || (sepPtr < ptr) || (source[ptr] == '.'))
                             {
-                                ptr = ptr0;
+                                ptr = sepPtr;
                             }
                         }
                     }
@@ -1057,11 +1057,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                     break;
                                 case '"':
                                     {
-                                        int ptr2 = source.IndexOf('"', 1);
+                                        int closeQuotePtr = source.IndexOf('"', 1);
                                         // A string literal must start at the quote; text such as
                                         // x"abc" becomes one invalid expression that consumes the
                                         // rest.
-                                        if ((source[0] != '"' || (ptr2 == -1 && source.IndexOf(']') == -1)))
+                                        if ((source[0] != '"' || (closeQuotePtr == -1 && source.IndexOf(']') == -1)))
                                         {
                                             res = Expression.CreateInvalidExp(source);
                                             source = string.Empty;
@@ -1077,20 +1077,20 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                                 // matched. For example, "\"ab\"]" gives idx 4, a
                                                 // quote at 3 and text "ab", and source keeps the
                                                 // ']'.
-                                                int idx2 = source.LastIndexOf('"', idx, idx) - 1;
-                                                if (idx2 > 0)
+                                                int textLength = source.LastIndexOf('"', idx, idx) - 1;
+                                                if (textLength > 0)
                                                 {
-                                                    text = source.Substring(1, idx2);
+                                                    text = source.Substring(1, textLength);
                                                     source = source.Substring(idx);
                                                 }
                                             }
                                             // Used when no ']' was found or no closing quote lies
-                                            // before it; for example "\"\"]" gives idx2 0 and
+                                            // before it; for example "\"\"]" gives textLength 0 and
                                             // lands here.
                                             if (text == null)
                                             {
-                                                text = source.Substring(1, ptr2 - 1);
-                                                source = source.Substring(ptr2 + 1);
+                                                text = source.Substring(1, closeQuotePtr - 1);
+                                                source = source.Substring(closeQuotePtr + 1);
                                             }
                                             res = Expression.CreateFromText(text);
                                         }
@@ -1120,42 +1120,42 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             {
                 source = source.Trim();
 
-                int id1 = source.IndexOfAny(Operator.OPS_CHAR);
+                int charIdx = source.IndexOfAny(Operator.OPS_CHAR);
 
-                int id2 = -1;
+                int keyWordIdx = -1;
                 string keyWord = string.Empty;
 
                 foreach (string op in Operator.OPS_STRING)
                 {
-                    int id00 = source.IndexOf(op);
-                    if (id00 != -1)
+                    int idx = source.IndexOf(op);
+                    if (idx != -1)
                     {
                         // The earliest keyword wins; at the same position the longer keyword wins.
                         if ((keyWord == string.Empty)
-                            || (id00 < id2)
-                            || ((id00 == id2)
+                            || (idx < keyWordIdx)
+                            || ((idx == keyWordIdx)
                             && (op.Length > keyWord.Length)))
                         {
                             keyWord = op;
-                            id2 = id00;
+                            keyWordIdx = idx;
                         }
                     }
                 }
 
-                if ((id1 == -1) && (id2 == -1))
+                if ((charIdx == -1) && (keyWordIdx == -1))
                 {
                     return null;
                 }
 
                 Operator op1 = null;
-                if (id2 == -1)
+                if (keyWordIdx == -1)
                 {
-                    char op = source[id1];
+                    char op = source[charIdx];
                     op1 = Operator.CreateFromChar(op);
                 }
-                else if ((id1 != -1) && (id1 < id2))
+                else if ((charIdx != -1) && (charIdx < keyWordIdx))
                 {
-                    char op = source[id1];
+                    char op = source[charIdx];
                     op1 = Operator.CreateFromChar(op);
                 }
                 else
@@ -1199,15 +1199,15 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 while (source != string.Empty)
                 {
                     string sourceBack = source;
-                    Operator opChar = FindOperator(ref source);
-                    if (opChar == null)
+                    Operator op = FindOperator(ref source);
+                    if (op == null)
                     {
-                        opChar = Operator.Empty;
+                        op = Operator.Empty;
                     }
                     // After an operator of priority 3, the next operand is read with allowSign
                     // false, so no leading sign or '[' position is taken there.
-                    Expression exp2 = FindExpression(ref source, (opChar.Priority != 3), paramLimit);
-                    res.Add(opChar, exp2);
+                    Expression exp2 = FindExpression(ref source, (op.Priority != 3), paramLimit);
+                    res.Add(op, exp2);
 
                     // If nothing was consumed, the loop would spin forever. When a ']' has been
                     // taken in, the rest is left to the caller; otherwise the remaining text is
@@ -1220,7 +1220,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         }
                         else
                         {
-                            res.Add(opChar, Expression.CreateInvalidExp(source));
+                            res.Add(op, Expression.CreateInvalidExp(source));
                             source = string.Empty;
                             break;
                         }

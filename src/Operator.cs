@@ -353,7 +353,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 }
                 catch (Exception e)
                 {
-                    DRAVEVIO.Robotics.Dcl.ExceptionHelp.GenerateException("ExpressionCommon.cs", "NotEqual", e);
+                    DRAVEVIO.Robotics.Dcl.ExceptionHelp.GenerateException("ExpressionCommon.cs", "get_NotEqual", e);
                 }
                 return null;
             }
@@ -424,8 +424,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 {
                     // With no type triples all arrays are empty, so GetResultDataType returns an
                     // empty string and IsValidDataType returns false.
-                    Operator emptyExp = new Operator(string.Empty, 0);
-                    return emptyExp;
+                    Operator retVal = new Operator(string.Empty, 0);
+                    return retVal;
                 }
                 catch (Exception e)
                 {
@@ -511,7 +511,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         /// <returns>True if the datatype is valid, false otherwise.</returns>
         public bool IsValidDataType(string dataType)
         {
-            bool retVal = false;
             try
             {
                 // Only result types are compared; operands are not checked, so any comparison
@@ -526,7 +525,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             {
                 DRAVEVIO.Robotics.Dcl.ExceptionHelp.GenerateException(this, "IsValidDataType", e);
             }
-            return retVal;
+            return false;
         }
         //
         // Override method from Atom
@@ -649,7 +648,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             }
             catch (Exception e)
             {
-                DRAVEVIO.Robotics.Dcl.ExceptionHelp.GenerateException("ExpressionCommon.cs", "CreateFromText", e);
+                DRAVEVIO.Robotics.Dcl.ExceptionHelp.GenerateException("ExpressionCommon.cs", "CreateNew", e);
             }
             return null;
         }
@@ -682,7 +681,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             }
             catch (Exception e)
             {
-                DRAVEVIO.Robotics.Dcl.ExceptionHelp.GenerateException("ExpressionCommon.cs", "CreateFromText", e);
+                DRAVEVIO.Robotics.Dcl.ExceptionHelp.GenerateException("ExpressionCommon.cs", "GetOperators", e);
             }
             // On an error the caller receives an empty array, never null.
             return new Operator[]{};
@@ -692,18 +691,17 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         /// result from this operator, will also be an expression. This function will only be
         /// called from System Defined Expression so the types will be known from the beginning.
         /// </summary>
-        /// <param name="rightDataType">DataType for needed on right hand side.</param>
         /// <param name="leftDataType">DataType for needed on the left hand side.</param>
+        /// <param name="rightDataType">DataType for needed on right hand side.</param>
         /// <param name="resultDataType">DataType of the result.</param>
-        public static Operator CreateDotOperator(string rightDataType,
-            string leftDataType,
+        public static Operator CreateDotOperator(string leftDataType,
+            string rightDataType,
             string resultDataType)
         {
             try
             {
-                // Priority 5 makes the dot operator bind tighter than any other. The right-hand
-                // type is stored as the first operand and the left-hand type as the second.
-                return new Operator(".", 5, rightDataType, leftDataType, resultDataType);
+                // Priority 5 makes the dot operator bind tighter than any other.
+                return new Operator(".", 5, leftDataType, rightDataType, resultDataType);
             }
             catch (DRAVEVIO.Robotics.GeneralException ge)
             {
