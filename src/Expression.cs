@@ -634,7 +634,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		/// An empty string means the type has not been computed yet. Every change to the sequence
 		/// must reset it so the next read computes it again.
 		/// </summary>
-		private string _dataTypeCash;
+		private string _dataTypeCache;
 		protected bool _parenthesis;
 		#endregion
 
@@ -650,7 +650,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			_exps = new ArrayList();
 			_ops = new ArrayList();
 			_parenthesis = false;
-			_dataTypeCash = string.Empty;
+			_dataTypeCache = string.Empty;
 		}
 		#endregion
 
@@ -682,16 +682,16 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				{
 					// An invalid sequence also yields an empty string, so its type is computed
 					// again on every read.
-					if (_dataTypeCash == string.Empty)
+					if (_dataTypeCache == string.Empty)
 					{
-						_dataTypeCash = ValidDataType();
+						_dataTypeCache = ValidDataType();
 					}
 				}
 				catch (Exception ex)
 				{
 					ExceptionHelp.GenerateException(this, "BaseDataType", ex);
 				}
-				return _dataTypeCash;
+				return _dataTypeCache;
 			}
 		}
 
@@ -870,7 +870,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				_ops.Insert(index, op);
 				exp._parent = this;
 				op._parent = this;
-				_dataTypeCash = string.Empty;
+				_dataTypeCache = string.Empty;
 				CheckObjModel();
 			}
 			catch (Exception ex)
@@ -894,7 +894,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					oldValue._parent = null;
 					newValue._parent = this;
 					_exps[oldIndex] = newValue;
-					_dataTypeCash = string.Empty;
+					_dataTypeCache = string.Empty;
 				}
 			}
 			catch (Exception ex)
@@ -918,7 +918,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					oldValue._parent = null;
 					newValue._parent = this;
 					_ops[oldIndex] = newValue;
-					_dataTypeCash = string.Empty;
+					_dataTypeCache = string.Empty;
 				}
 			}
 			catch (Exception ex)
@@ -1006,7 +1006,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					((Operator)(_ops[index]))._parent = null;
 					_ops.RemoveAt(index);
 				}
-				_dataTypeCash = string.Empty;
+				_dataTypeCache = string.Empty;
 			}
 			catch (Exception ex)
 			{
@@ -1153,7 +1153,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				this._exps.Clear();
 				this._ops.Clear();
 				this._parenthesis = false;
-				this._dataTypeCash = string.Empty;
+				this._dataTypeCache = string.Empty;
 				base.Clear();
 			}
 			catch (Exception ex)
