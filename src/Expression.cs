@@ -812,29 +812,29 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					do
 					{
 						// With only two operands left there is exactly one operator, at index 0.
-						int higIndex = 0;
+						int highIndex = 0;
 						if (exps.Count > 2)
 						{
-							higIndex = this.GetHighOp(ops);
+							highIndex = this.GetHighOp(ops);
 						}
-						Expression leftExp = (Expression)exps[higIndex];
-						Expression rightExp = (Expression)exps[higIndex + 1];
-						Operator @operator = (Operator)ops[higIndex];
+						Expression leftExp = (Expression)exps[highIndex];
+						Expression rightExp = (Expression)exps[highIndex + 1];
+						Operator op = (Operator)ops[highIndex];
 
 						// Both operands are removed at the same index because the list shifts
 						// after the first removal.
-						exps.RemoveAt(higIndex);
-						exps.RemoveAt(higIndex);
-						ops.RemoveAt(higIndex);
+						exps.RemoveAt(highIndex);
+						exps.RemoveAt(highIndex);
+						ops.RemoveAt(highIndex);
 
-						dataType = @operator.GetResultDataType(leftExp, rightExp);
+						dataType = op.GetResultDataType(leftExp, rightExp);
 						// When nothing is left, this was the last operator, and its result type is
 						// the answer.
 						if (exps.Count > 0)
 						{
 							leftExp = new Expression();
 							leftExp.SetDataType(dataType, dataType);
-							exps.Insert(higIndex, leftExp);
+							exps.Insert(highIndex, leftExp);
 						}
 					}
 					while (exps.Count > 0);
