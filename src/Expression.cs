@@ -367,7 +367,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				// literal. A lone "0" or "0.5" is not prefixed.
 				if (!String.IsNullOrEmpty(strNum) && strNum[0] == '0' && strNum.Length > 1)
 				{
-					switch (Convert.ToChar(strNum[1]).ToString().ToLower())
+					switch (strNum[1].ToString().ToLower())
 					{
 						case "b":
 						case "o":
