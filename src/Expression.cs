@@ -218,19 +218,19 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		/// <returns>false for null value</returns>
 		public static bool IsEmpty(Atom at)
 		{
-			bool e = false;
+			bool isEmpty = false;
 			try
 			{
 				// A placeholder carrying a sign or NOT does not count as empty. Null and
 				// non-Expression atoms give false.
 				if (at is Expression exp && exp.Text == Expression.EMPTYEXP_STR && exp.ExplicitSign == SignStyle.None)
-					e = true;
+					isEmpty = true;
 			}
 			catch (Exception ex)
 			{
 				ExceptionHelp.GenerateException("ExpressionCommon.cs", "IsEmpty", ex);
 			}
-			return e;
+			return isEmpty;
 		}
 		#endregion
 
