@@ -863,13 +863,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			}
 			catch(GeneralException e)
 			{
-				ExceptionHelp.ReThrowException("ExpressionCommon.cs","CreateFromRapidExpression", e);
+				ExceptionHelp.ReThrowException("ExpressionCommon.cs","CreateFromExpression", e);
 			}catch(Exception e)
 			{
-				ExceptionHelp.GenerateException("ExpressionCommon.cs","CreateFromRapidExpression", e);
+				ExceptionHelp.GenerateException("ExpressionCommon.cs","CreateFromExpression", e);
 			}
 			return null;
-		}//end CreateFromRapidExpression
+		}//end CreateFromExpression
 
 		/// <summary>
 		/// create a string represent this
@@ -887,7 +887,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				ExceptionHelp.ReThrowException(this,"ToString", e);
 			}catch(Exception e)
 			{
-				ExceptionHelp.GenerateException(this,"TosString", e);
+				ExceptionHelp.GenerateException(this,"ToString", e);
 			}
 			return sb.ToString();
 		}//end ToString
@@ -961,7 +961,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				ExceptionHelp.ReThrowException(this,"ToString", e);
 			}catch(Exception e)
 			{
-				ExceptionHelp.GenerateException(this,"TosString", e);
+				ExceptionHelp.GenerateException(this,"ToString", e);
 			}
 			return sb.ToString();
 		}//end ToString
