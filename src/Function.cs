@@ -431,7 +431,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				System.Text.StringBuilder sb = new System.Text.StringBuilder(this._text);
 				sb.Append(this.OpenChar);			
 
-				int param               = 0;
+				int argIndex               = 0;
 				foreach (string argName in _argsNames)
 				{
 					Expression argExp   = GetArgument(argName);				
@@ -460,10 +460,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						// Only required arguments are comma-separated here. The counter still
 						// advances for optional ones, so a required argument that comes after an
 						// optional one also gets a leading comma.
-						if (param != 0)
+						if (argIndex != 0)
 							sb.Append(',');
 					}
-					param++;
+					argIndex++;
 					sb.Append(argExp);				
 				}
 				sb.Append(this.CloseChar);
