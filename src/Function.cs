@@ -652,8 +652,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				{
 					// Valid when the number of indexes equals the number of dimensions, or when
 					// there are no indexes at all, meaning the whole array is referenced.
-					int sum		  = _dimensions.Length - ArgumentNames.Count;
-					return (sum == 0 || ArgumentNames.Count == 0);
+					int diff		  = _dimensions.Length - ArgumentNames.Count;
+					return (diff == 0 || ArgumentNames.Count == 0);
 				}
 				catch(Exception e)
 				{
@@ -675,8 +675,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					//check all arguments if it is nums
 					foreach (string argName in ArgumentNames)
 					{
-						Expression Exp = GetArgument(argName);
-						if (Exp.BaseDataType != Expression.STR_NUM)
+						Expression arg = GetArgument(argName);
+						if (arg.BaseDataType != Expression.STR_NUM)
 							return false;
 					}
 					return true;
