@@ -218,19 +218,19 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		/// <returns>false for null value</returns>
 		public static bool IsEmpty(Atom at)
 		{
-			bool e = false;
+			bool isEmpty = false;
 			try
 			{
 				// A placeholder carrying a sign or NOT does not count as empty. Null and
 				// non-Expression atoms give false.
 				if (at is Expression exp && exp.Text == Expression.EMPTYEXP_STR && exp.ExplicitSign == SignStyle.None)
-					e = true;
+					isEmpty = true;
 			}
 			catch (Exception ex)
 			{
 				ExceptionHelp.GenerateException("ExpressionCommon.cs", "IsEmpty", ex);
 			}
-			return e;
+			return isEmpty;
 		}
 		#endregion
 
@@ -367,7 +367,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				// literal. A lone "0" or "0.5" is not prefixed.
 				if (!String.IsNullOrEmpty(strNum) && strNum[0] == '0' && strNum.Length > 1)
 				{
-					switch (Convert.ToChar(strNum[1]).ToString().ToLower())
+					switch (strNum[1].ToString().ToLower())
 					{
 						case "b":
 						case "o":
@@ -634,7 +634,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		/// An empty string means the type has not been computed yet. Every change to the sequence
 		/// must reset it so the next read computes it again.
 		/// </summary>
-		private string _dataTypeCash;
+		private string _dataTypeCache;
 		protected bool _parenthesis;
 		#endregion
 
@@ -650,7 +650,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			_exps = new ArrayList();
 			_ops = new ArrayList();
 			_parenthesis = false;
-			_dataTypeCash = string.Empty;
+			_dataTypeCache = string.Empty;
 		}
 		#endregion
 
@@ -682,16 +682,16 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				{
 					// An invalid sequence also yields an empty string, so its type is computed
 					// again on every read.
-					if (_dataTypeCash == string.Empty)
+					if (_dataTypeCache == string.Empty)
 					{
-						_dataTypeCash = ValidDataType();
+						_dataTypeCache = ValidDataType();
 					}
 				}
 				catch (Exception ex)
 				{
 					ExceptionHelp.GenerateException(this, "BaseDataType", ex);
 				}
-				return _dataTypeCash;
+				return _dataTypeCache;
 			}
 		}
 
@@ -812,29 +812,29 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					do
 					{
 						// With only two operands left there is exactly one operator, at index 0.
-						int higIndex = 0;
+						int highIndex = 0;
 						if (exps.Count > 2)
 						{
-							higIndex = this.GetHighOp(ops);
+							highIndex = this.GetHighOp(ops);
 						}
-						Expression leftExp = (Expression)exps[higIndex];
-						Expression rightExp = (Expression)exps[higIndex + 1];
-						Operator @operator = (Operator)ops[higIndex];
+						Expression leftExp = (Expression)exps[highIndex];
+						Expression rightExp = (Expression)exps[highIndex + 1];
+						Operator op = (Operator)ops[highIndex];
 
 						// Both operands are removed at the same index because the list shifts
 						// after the first removal.
-						exps.RemoveAt(higIndex);
-						exps.RemoveAt(higIndex);
-						ops.RemoveAt(higIndex);
+						exps.RemoveAt(highIndex);
+						exps.RemoveAt(highIndex);
+						ops.RemoveAt(highIndex);
 
-						dataType = @operator.GetResultDataType(leftExp, rightExp);
+						dataType = op.GetResultDataType(leftExp, rightExp);
 						// When nothing is left, this was the last operator, and its result type is
 						// the answer.
 						if (exps.Count > 0)
 						{
 							leftExp = new Expression();
 							leftExp.SetDataType(dataType, dataType);
-							exps.Insert(higIndex, leftExp);
+							exps.Insert(highIndex, leftExp);
 						}
 					}
 					while (exps.Count > 0);
@@ -870,7 +870,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				_ops.Insert(index, op);
 				exp._parent = this;
 				op._parent = this;
-				_dataTypeCash = string.Empty;
+				_dataTypeCache = string.Empty;
 				CheckObjModel();
 			}
 			catch (Exception ex)
@@ -894,7 +894,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					oldValue._parent = null;
 					newValue._parent = this;
 					_exps[oldIndex] = newValue;
-					_dataTypeCash = string.Empty;
+					_dataTypeCache = string.Empty;
 				}
 			}
 			catch (Exception ex)
@@ -918,7 +918,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					oldValue._parent = null;
 					newValue._parent = this;
 					_ops[oldIndex] = newValue;
-					_dataTypeCash = string.Empty;
+					_dataTypeCache = string.Empty;
 				}
 			}
 			catch (Exception ex)
@@ -1006,7 +1006,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					((Operator)(_ops[index]))._parent = null;
 					_ops.RemoveAt(index);
 				}
-				_dataTypeCash = string.Empty;
+				_dataTypeCache = string.Empty;
 			}
 			catch (Exception ex)
 			{
@@ -1153,7 +1153,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				this._exps.Clear();
 				this._ops.Clear();
 				this._parenthesis = false;
-				this._dataTypeCash = string.Empty;
+				this._dataTypeCache = string.Empty;
 				base.Clear();
 			}
 			catch (Exception ex)

@@ -431,7 +431,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				System.Text.StringBuilder sb = new System.Text.StringBuilder(this._text);
 				sb.Append(this.OpenChar);			
 
-				int param               = 0;
+				int argIndex               = 0;
 				foreach (string argName in _argsNames)
 				{
 					Expression argExp   = GetArgument(argName);				
@@ -460,10 +460,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						// Only required arguments are comma-separated here. The counter still
 						// advances for optional ones, so a required argument that comes after an
 						// optional one also gets a leading comma.
-						if (param != 0)
+						if (argIndex != 0)
 							sb.Append(',');
 					}
-					param++;
+					argIndex++;
 					sb.Append(argExp);				
 				}
 				sb.Append(this.CloseChar);
@@ -652,8 +652,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				{
 					// Valid when the number of indexes equals the number of dimensions, or when
 					// there are no indexes at all, meaning the whole array is referenced.
-					int sum		  = _dimensions.Length - ArgumentNames.Count;
-					return (sum == 0 || ArgumentNames.Count == 0);
+					int diff		  = _dimensions.Length - ArgumentNames.Count;
+					return (diff == 0 || ArgumentNames.Count == 0);
 				}
 				catch(Exception e)
 				{
@@ -675,8 +675,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					//check all arguments if it is nums
 					foreach (string argName in ArgumentNames)
 					{
-						Expression Exp = GetArgument(argName);
-						if (Exp.BaseDataType != Expression.STR_NUM)
+						Expression arg = GetArgument(argName);
+						if (arg.BaseDataType != Expression.STR_NUM)
 							return false;
 					}
 					return true;
@@ -863,13 +863,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			}
 			catch(GeneralException e)
 			{
-				ExceptionHelp.ReThrowException("ExpressionCommon.cs","CreateFromRapidExpression", e);
+				ExceptionHelp.ReThrowException("ExpressionCommon.cs","CreateFromExpression", e);
 			}catch(Exception e)
 			{
-				ExceptionHelp.GenerateException("ExpressionCommon.cs","CreateFromRapidExpression", e);
+				ExceptionHelp.GenerateException("ExpressionCommon.cs","CreateFromExpression", e);
 			}
 			return null;
-		}//end CreateFromRapidExpression
+		}//end CreateFromExpression
 
 		/// <summary>
 		/// create a string represent this
@@ -887,7 +887,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				ExceptionHelp.ReThrowException(this,"ToString", e);
 			}catch(Exception e)
 			{
-				ExceptionHelp.GenerateException(this,"TosString", e);
+				ExceptionHelp.GenerateException(this,"ToString", e);
 			}
 			return sb.ToString();
 		}//end ToString
@@ -961,7 +961,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				ExceptionHelp.ReThrowException(this,"ToString", e);
 			}catch(Exception e)
 			{
-				ExceptionHelp.GenerateException(this,"TosString", e);
+				ExceptionHelp.GenerateException(this,"ToString", e);
 			}
 			return sb.ToString();
 		}//end ToString
