@@ -340,7 +340,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 }
                 _instructionTextLength = (int)width;
                 // Scroll buttons depend on the new width, so this must follow the width update.
-                ShowHideScrollButtns();
+                ShowHideScrollButtons();
 
                 // Need this one here to get the right value of visible text.
                 if (-_scrollIndex > _instructionTextLength)
@@ -454,7 +454,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 int scrollToValue = -1;
                 SizeF size;
                 string commaString = ",";
-                string semicommaString = ";";
+                string semicolonString = ";";
                 string text = "";
 
 
@@ -469,7 +469,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 for (int i = 0; i < _argumentArray.Count; i++)
                 {
                     bool drawComma = false;
-                    bool drawSemicomma = false;
+                    bool drawSemicolon = false;
 
                     text = _argumentArray[i].FormatedText;
                     // Draw at the index when finding it
@@ -486,7 +486,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         else if (text.EndsWith(";"))
                         {
                             text = text.TrimEnd(';');
-                            drawSemicomma = true;
+                            drawSemicolon = true;
                         }
 
                         size = g.MeasureString(text, this.Font);
@@ -523,11 +523,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             g.DrawString(commaString, this.Font, _solidBrush, fontRect);
                             fontRect.X += fontRect.Width;
                         }
-                        else if (drawSemicomma && _drawInstruction)
+                        else if (drawSemicolon && _drawInstruction)
                         {
                             fontRect.Width = 13;
                             _solidBrush.Color = _colorText;
-                            g.DrawString(semicommaString, this.Font, _solidBrush, fontRect);
+                            g.DrawString(semicolonString, this.Font, _solidBrush, fontRect);
                             fontRect.X += fontRect.Width;
                         }
                     }
@@ -550,7 +550,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         // Changing the scroll inside paint needs a new paint to show the shifted
                         // row.
                         _scrollIndex -= scrollToValue;
-                        ShowHideScrollButtns();
+                        ShowHideScrollButtons();
                         this.Invalidate();
                     }
                 }
@@ -618,7 +618,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
         #endregion Drawing
 
-        private void ShowHideScrollButtns()
+        private void ShowHideScrollButtons()
         {
             try
             {
@@ -648,7 +648,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             }
             catch (Exception exc)
             {
-                ExceptionHelp.GenerateException(this, "ShowHideScrollButtns", exc);
+                ExceptionHelp.GenerateException(this, "ShowHideScrollButtons", exc);
             }
         }
 
@@ -787,7 +787,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                 // Scroll buttons are refreshed after every press since a scroll step may reach
                 // either end.
-                ShowHideScrollButtns();
+                ShowHideScrollButtons();
 
                 base.OnMouseDown(e);
                 this.Invalidate();
