@@ -180,8 +180,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             {
                 if (this.ArgumentClicked != null)
                 {
-                    EventArgs eS = new EventArgs();
-                    ArgumentClicked(this, eS);
+                    ArgumentClicked(this, new EventArgs());
                 }
             }
             catch (Exception exc)
@@ -327,15 +326,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         /// </summary>
         private string CreateInstructionText()
         {
-            string tt = string.Empty;
-            string result = string.Empty;
+            string text = string.Empty;
             try
             {
                 float width = 0f;
                 foreach (TpsCtrlArgumentViewerItem item in _argumentArray)
                 {
-                    tt += item.Text;
-                    result += item.FormatedText;
+                    text += item.Text;
                     width += _gxOffScreen.MeasureString(item.FormatedText, this.Font).Width;
                 }
                 _instructionTextLength = (int)width;
@@ -353,7 +350,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             {
                 ExceptionHelp.GenerateException(this, "CreateInstructionText", exc);
             }
-            return tt;
+            return text;
         }
 
         #endregion InstructionText handling
