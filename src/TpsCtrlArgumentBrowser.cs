@@ -132,9 +132,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 string shortTypeName;
                 // DataType must be set before Init. For a url like ".../num" only the part after
                 // the last '/' is compared. A slash at index 0 leaves the whole string.
-                int discPos = _dataType.LastIndexOf('/');
-                if (discPos > 0)
-                    shortTypeName = _dataType.Substring(discPos + 1);
+                int slashPos = _dataType.LastIndexOf('/');
+                if (slashPos > 0)
+                    shortTypeName = _dataType.Substring(slashPos + 1);
                 else
                     shortTypeName = _dataType;
 
