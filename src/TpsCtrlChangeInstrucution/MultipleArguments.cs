@@ -283,31 +283,31 @@ namespace DRAVEVIO.Robotics.Tps.Controls.TpsCtrlChangeInstrucution
         {
             try
             {
-                int selectedItem = -1;
+                int selectedIndex = -1;
                 string strArg = string.Empty;
                 string strStatus = string.Empty;
                 string name = string.Empty;
                 bool visible = true;
 
                 //Stores the selected item
-                selectedItem = _listView.SelectedIndex;
+                selectedIndex = _listView.SelectedIndex;
 
                 // Clearing the items resets the selection, so the index was read first.
                 _listView.Items.Clear();
                 Tps.Windows.Forms.ListViewItem li;
-                foreach (InstructionParameter t in _argumentArr)
+                foreach (InstructionParameter param in _argumentArr)
                 {
                     visible = false;
-                    if (t.Visible)
+                    if (param.Visible)
                     {
                         visible = true;
                     }
 
                     //Name of the argument
-                    name = t.Name;
+                    name = param.Name;
                     // An optional argument is shown with a leading backslash, e.g. "Speed" becomes
                     // "\Speed".
-                    if (!t.Required)
+                    if (!param.Required)
                     {
                         name = "\\" + name;
                     }
@@ -328,14 +328,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls.TpsCtrlChangeInstrucution
                     {
                         // A name present in _custAttr is listed only if its value is true; an
                         // absent name is listed. A non-bool value throws here.
-                        if ((_custAttr.Contains(t.Name)) ? (bool)_custAttr[t.Name] : true)
+                        if ((_custAttr.Contains(param.Name)) ? (bool)_custAttr[param.Name] : true)
                         {
                             //Create item
                             li = new Tps.Windows.Forms.ListViewItem(strArg);
                             li.SubItems.Add(strStatus);
 
                             //Store the argument
-                            li.Tag = (object)t;
+                            li.Tag = param;
 
                             //Add item
                             _listView.Items.Add(li);
@@ -348,7 +348,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.TpsCtrlChangeInstrucution
                         li.SubItems.Add(strStatus);
 
                         //Store the argument
-                        li.Tag = (object)t;
+                        li.Tag = param;
 
                         //Add item
                         _listView.Items.Add(li);
@@ -361,10 +361,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls.TpsCtrlChangeInstrucution
                 }
                 // Restores the row by index; -1 means nothing was selected before, so nothing is
                 // selected now.
-                if (selectedItem > -1)
+                if (selectedIndex > -1)
                 {
                     //The selected item is stored
-                    _listView.SelectedIndex = selectedItem;
+                    _listView.SelectedIndex = selectedIndex;
                 }
             }
             catch (Exception e)
