@@ -290,7 +290,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.TpsCtrlChangeInstrucution
                 int idx = url.IndexOf("/RAPID");
                 if (idx != -1)
                 {
-                    string urlTemp = (string)url.Substring(idx);
+                    string urlTemp = url.Substring(idx);
                     itemArray = r.SearchSymbolsAndGetProperties(prop, dtUrl, regExp, urlTemp);
                 }
             }
@@ -360,14 +360,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls.TpsCtrlChangeInstrucution
             RobSymbolDynamic[] outArray = null;
             try
             {
-                RobSymbolDynamic[] routineYInfo;
+                RobSymbolDynamic[] moduleSymbols;
                 SearchPropertiesLimited prop;
                 SearchPropertiesLimited.ResetSearchProperties(out prop);
                 // First lists the task's modules non-recursively, then searches each module for
                 // data and parameters of the type.
                 prop.Types = SymbolType.Module;
                 prop.Method = SymbolSearchMethod.NonRecursive;
-                routineYInfo = r.SearchSymbolsAndGetProperties(prop, String.Empty, String.Empty, taskInfo.Url);
+                moduleSymbols = r.SearchSymbolsAndGetProperties(prop, String.Empty, String.Empty, taskInfo.Url);
                 prop.Types = SymbolType.Constant | SymbolType.Variable | SymbolType.Persistent | SymbolType.Parameter;
                 prop.GlobalVisibility = true;
                 prop.ReadOnly = true;
@@ -376,9 +376,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls.TpsCtrlChangeInstrucution
                 ArrayList outList = new ArrayList();
                 // Results of all modules are concatenated in module order; duplicates are not
                 // removed. A module whose search gives null adds nothing.
-                for (int i = 0; i < routineYInfo.Length; i++)
+                for (int i = 0; i < moduleSymbols.Length; i++)
                 {
-                    RobSymbolDynamic[] outArrayTemp = r.SearchSymbolsAndGetProperties(prop, dataType, String.Empty, routineYInfo[i].Url);
+                    RobSymbolDynamic[] outArrayTemp = r.SearchSymbolsAndGetProperties(prop, dataType, String.Empty, moduleSymbols[i].Url);
                     if (outArrayTemp != null)
                     {
                         outList.AddRange(outArrayTemp);
@@ -405,7 +405,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.TpsCtrlChangeInstrucution
         /// </summary>
         public string FindRoutineFromTextPos(TextPos textPos, string moduleUrl)
         {
-            String _routineUrl = String.Empty;
+            String foundRoutineUrl = String.Empty;
             try
             {
                 TextPos Code, Header;
@@ -422,7 +422,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.TpsCtrlChangeInstrucution
                         // string.
                         if (Code.StartRow <= textPos.StartRow && Code.EndRow >= textPos.EndRow)
                         {
-                            _routineUrl = routineUrl;
+                            foundRoutineUrl = routineUrl;
                         }
                     }
                 }
@@ -435,18 +435,18 @@ namespace DRAVEVIO.Robotics.Tps.Controls.TpsCtrlChangeInstrucution
             {
                 ExceptionHelp.GenerateException(this, "FindRoutineFromTextPos", e);
             }
-            return _routineUrl;
+            return foundRoutineUrl;
         }
         /// <summary>
         /// Method returns an ArrayList with all datatypes in the current task
         /// </summary>
         public ArrayList ListAllDataTypes()
         {
-            ArrayList _list = new ArrayList();
+            ArrayList list = new ArrayList();
             try
             {
-                TaskInfo _task = TaskInfo.CreateFromUrl(_moduleUrl);
-                using (Task t = new Task(_task))
+                TaskInfo taskInfo = TaskInfo.CreateFromUrl(_moduleUrl);
+                using (Task t = new Task(taskInfo))
                 {
                     TextPos txt = new TextPos();
                     // Records, atomics and aliases are listed in that order within the task, each
@@ -456,15 +456,15 @@ namespace DRAVEVIO.Robotics.Tps.Controls.TpsCtrlChangeInstrucution
                     SymbolInfo[] aliasInfo = t.SearchSymbolBySymbolTypes(txt, SymbolType.Alias, SymbolSearchMethod.NonRecursive, "RAPID", true);
                     foreach (SymbolInfo info in recInfo)
                     {
-                        _list.Add(info);
+                        list.Add(info);
                     }
                     foreach (SymbolInfo info in atomicInfo)
                     {
-                        _list.Add(info);
+                        list.Add(info);
                     }
                     foreach (SymbolInfo info in aliasInfo)
                     {
-                        _list.Add(info);
+                        list.Add(info);
                     }
                 }
             }
@@ -476,7 +476,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.TpsCtrlChangeInstrucution
             {
                 ExceptionHelp.GenerateException(this, "ListAllDataTypes", e);
             }
-            return _list;
+            return list;
         }
     }
 }
