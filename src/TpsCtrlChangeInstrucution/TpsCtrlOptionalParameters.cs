@@ -253,7 +253,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.TpsCtrlChangeInstrucution
                     if (GetMultipleArgumentsList(tmpPar, out multiParameter))
                     {
                         MultipleArguments dlg = new MultipleArguments(tmpPar.DataType, multiParameter, _custAttr);
-                        dlg.Closed += new EventHandler(MultipleArgumnets_Closed);
+                        dlg.Closed += new EventHandler(MultipleArguments_Closed);
                         dlg.ShowMe(this);
                     }
                     else
@@ -283,7 +283,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.TpsCtrlChangeInstrucution
             }
         }
 
-        private void MultipleArgumnets_Closed(object sender, EventArgs e)
+        private void MultipleArguments_Closed(object sender, EventArgs e)
         {
             MultipleArguments dlg = null;
             try
@@ -294,7 +294,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.TpsCtrlChangeInstrucution
             }
             catch (Exception ex)
             {
-                Dcl.ExceptionHelp.GenerateException(this, "MultipleArgumnets_Closed", ex);
+                Dcl.ExceptionHelp.GenerateException(this, "MultipleArguments_Closed", ex);
             }
             finally
             {
