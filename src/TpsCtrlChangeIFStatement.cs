@@ -158,8 +158,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 TpsCtrlChangeStatementBase.StatementPart part = (TpsCtrlChangeStatementBase.StatementPart)(_listView.SelectedItem).Tag;
 				// Rows without a tag are placeholders and are created disabled, so activation is
 				// expected only on rows that carry a StatementPart.
-				IFStatementParts english = (IFStatementParts)part.Statement;
-				switch (english)
+				IFStatementParts smt = (IFStatementParts)part.Statement;
+				switch (smt)
 				{
 					case IFStatementParts.IF:
 						// Only one ELSE is offered, so "add ELSE" appears only while none exists.
@@ -196,11 +196,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 TpsCtrlChangeStatementBase.StatementPart tempPart = null;
 
 				bool isPartFound = false;
-				bool keywordIndentFound = false;
+				bool done = false;
 				bool statementIndentFound = false;
 				// Counts IF nesting depth; only keywords at depth 1 start a new row, so nested
 				// blocks stay inside the current part's lines.
-				int ifFound = 0;
+				int depth = 0;
 				
 				foreach (Match match in mCollect)
 				{
@@ -211,17 +211,17 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						// Only the outermost IF opens a part; a nested IF only raises the depth. A
 						// compact IF (a statement and no THEN on its line) has no ENDIF, so it
 						// leaves the depth as it is.
-						if (ifFound == 0)
+						if (depth == 0)
 						{
                             tempPart = new TpsCtrlChangeStatementBase.StatementPart(@"IF <Expression> THEN", IFStatementParts.IF);
 							isPartFound = true;
 						}
 						if (Regex.IsMatch(match.Value, @"\bTHEN\b|^[^;]*$", RegexOptions.IgnoreCase))
-							ifFound++;
+							depth++;
 					}
 					else if (tempPart != null && match.Value.TrimStart().ToUpper().StartsWith(@"ELSEIF "))
 					{
-						if (ifFound == 1)
+						if (depth == 1)
 						{
 							item = new ListViewItem(tempPart.Text);
 							item.Tag = tempPart;
@@ -238,7 +238,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					}
 					else if (tempPart != null && Regex.IsMatch(match.Value, @"^\s*ELSE\b", RegexOptions.IgnoreCase))
 					{
-						if (ifFound == 1)
+						if (depth == 1)
 						{
 							item = new ListViewItem(tempPart.Text);
 							item.Tag = tempPart;
@@ -254,7 +254,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					}
 					else if (tempPart != null && Regex.IsMatch(match.Value, @"^\s*ENDIF\b", RegexOptions.IgnoreCase))
 					{
-						if (ifFound == 1)
+						if (depth == 1)
 						{
 							item = new ListViewItem(tempPart.Text);
 							item.Tag = tempPart;
@@ -281,14 +281,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
 							// Everything after the outer ENDIF is ignored, because lines are
 							// collected only until this flag is set.
-							keywordIndentFound = true;
+							done = true;
 							isPartFound = true;
 						}
-						ifFound--;
+						depth--;
 					}
 
 					// set the rest of the statement in any other case...
-					if (!keywordIndentFound)
+					if (!done)
 					{
 						if (match.Value == string.Empty)
 						{
