@@ -231,9 +231,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 StatementPart sp = null;
 
                 bool breakPos = false;
-                bool _addedColon = false;   // A flag marking that the statement indent has been captured
-                bool _skipLiteralEdit = false; // A flag to indicate that no literal part is present. The literals are then edited as separate parts.
-                bool _nested = false;
+                bool statementIndentFound = false;   // A flag marking that the statement indent has been captured
+                bool skipLiteralEdit = false; // A flag to indicate that no literal part is present. The literals are then edited as separate parts.
+                bool done = false;
 
                 // Only keywords at level 1 start a new part. Lines of a nested TEST, including its
                 // CASE, DEFAULT and ENDTEST lines, stay in the text of the current part.
@@ -253,7 +253,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         {
                             sp = new StatementPart("TEST <Expression>", TESTStatementParts.TEST);
                             breakPos = true;
-                            _skipLiteralEdit = true;
+                            skipLiteralEdit = true;
                         }
                         nestLevel++;
                     }
@@ -271,7 +271,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             // A disabled placeholder follows every CASE and DEFAULT part but never
                             // the TEST header. The removal callback depends on this when it
                             // deletes two rows.
-                            if (_skipLiteralEdit == false)
+                            if (skipLiteralEdit == false)
                             {
                                 item = new ListViewItem(TpsCtrlChangeStatementBase.STR_SMT);
                                 item.Enabled = false;
@@ -281,7 +281,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                             sp = new StatementPart("CASE <Test Value>:", TESTStatementParts.CASE);
                             breakPos = true;
-                            _skipLiteralEdit = false;
+                            skipLiteralEdit = false;
                         }
                     }
                     else if (sp != null && Regex.IsMatch(m.Value, @"^\s*DEFAULT\b", RegexOptions.IgnoreCase))
@@ -293,7 +293,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             item.Tag = sp;
                             this._listView.Items.Add(item);
 
-                            if (_skipLiteralEdit == false)
+                            if (skipLiteralEdit == false)
                             {
                                 item = new ListViewItem(TpsCtrlChangeStatementBase.STR_SMT);
                                 item.Enabled = false;
@@ -303,12 +303,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                             sp = new StatementPart("DEFAULT:", TESTStatementParts.DEFAULT);
                             breakPos = true;
-                            _skipLiteralEdit = false;
+                            skipLiteralEdit = false;
                         }
                     }
                     else if (sp != null && Regex.IsMatch(m.Value, @"^\s*ENDTEST\b", RegexOptions.IgnoreCase))
                     {
-                        // The closing ENDTEST adds its own locked part. After this point _nested
+                        // The closing ENDTEST adds its own locked part. After this point done
                         // stops all further lines from being stored, which also stops this ENDTEST
                         // line from being appended twice.
                         if (nestLevel == 1)
@@ -318,7 +318,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             item.Tag = sp;
                             this._listView.Items.Add(item);
 
-                            if (_skipLiteralEdit == false)
+                            if (skipLiteralEdit == false)
                             {
                                 item = new ListViewItem(TpsCtrlChangeStatementBase.STR_SMT);
                                 item.Enabled = false;
@@ -329,10 +329,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             // Calculate indent:
 
                             // This code is to get the indent of the statement - Do not remove!
-                            Match SMTIsIndentChar = Regex.Match(m.Value, @"\S");
+                            Match mIndent = Regex.Match(m.Value, @"\S");
                             try
                             {
-                                _stKeyWordIndent = m.Value.Substring(0, SMTIsIndentChar.Index);
+                                _stKeyWordIndent = m.Value.Substring(0, mIndent.Index);
                             }
                             catch
                             {
@@ -347,16 +347,16 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             item.Enabled = false; // Does not allow the user to edit the endtest statement. 
                             this._listView.Items.Add(item);
 
-                            _nested = true;
+                            done = true;
                             breakPos = true;
-                            _skipLiteralEdit = false;
+                            skipLiteralEdit = false;
                         }
                         nestLevel--;
                     }
 
                     // Text from before TEST through the closing ENDTEST is stored. An empty match
                     // stands for a line break.
-                    if (_nested == false)
+                    if (done == false)
                     {
                         // Store the code to be edited
                         if (m.Value == string.Empty)
@@ -368,18 +368,18 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             sp.Lines.Append(m.Value);
                             // Only the first body line, one that is not itself a keyword line,
                             // sets the statement indent. New CASE and DEFAULT bodies reuse it.
-                            if (!breakPos && !_addedColon)
+                            if (!breakPos && !statementIndentFound)
                             {
                                 // This code is to get the indent of the statement - Do not remove!
-                                Match SMTIsIndentChar = Regex.Match(m.Value, @"\S");
+                                Match mIndent = Regex.Match(m.Value, @"\S");
                                 try
                                 {
-                                    _stStatementIndent = m.Value.Substring(0, SMTIsIndentChar.Index);
+                                    _stStatementIndent = m.Value.Substring(0, mIndent.Index);
                                 }
                                 catch
                                 {
                                 }
-                                _addedColon = SMTIsIndentChar.Success;
+                                statementIndentFound = mIndent.Success;
 
                             }
                         }
@@ -405,7 +405,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         }
 
 
-        protected override void AddListViewItem(int posLeft, int posRight, object statmentPart, ref string text)
+        protected override void AddListViewItem(int posLeft, int posRight, object statementPart, ref string text)
         {
 
         }
@@ -428,8 +428,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     {
                         StatementPart sp = ((StatementPart)item.Tag);
 
-                        TESTStatementParts statementText = ((TESTStatementParts)sp.Statement);
-                        if (statementText == TESTStatementParts.DEFAULT)
+                        TESTStatementParts state = ((TESTStatementParts)sp.Statement);
+                        if (state == TESTStatementParts.DEFAULT)
                         {
                             ret = true;
                             break;
@@ -454,13 +454,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         {
             try
             {
-                StatementPart sp2 = ((StatementPart)this._listView.Items[this._listView.SelectedIndex].Tag);
+                StatementPart sp = ((StatementPart)this._listView.Items[this._listView.SelectedIndex].Tag);
                 
                 // Insert later
                 int n = 2; // After the statment
 
                 // In case we are on the TEST statement, append first or after depending on what we got
-                if (((TESTStatementParts)sp2.Statement) == TESTStatementParts.TEST)
+                if (((TESTStatementParts)sp.Statement) == TESTStatementParts.TEST)
                 {
                     n = 1;
                 }
