@@ -49,25 +49,25 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 // For TEST
                 //Add Case (active if TEST or CASE selected, not visible if DEFAULT selected)
                 this._miAddCase = new MenuItem();
-                this._miAddCase.Text = ((System.Resources.ResourceManager)this._tpsRM).GetString("CHANGEINSTR_BTNTXT_ADDCASE");
+                this._miAddCase.Text = this._tpsRM.GetString("CHANGEINSTR_BTNTXT_ADDCASE");
                 this._miAddCase.Click += new EventHandler(AddCASE_CmdBarItemPressed);
                 this._miAddCase.Width = 160;
 
                 //Remove Case (active if CASE selected, not visible if TEST or DEFAULT selected)
                 this._miRemoveCase = new MenuItem();
-                this._miRemoveCase.Text = ((System.Resources.ResourceManager)this._tpsRM).GetString("CHANGEINSTR_BTNTXT_REMOVECASE");
+                this._miRemoveCase.Text = this._tpsRM.GetString("CHANGEINSTR_BTNTXT_REMOVECASE");
                 this._miRemoveCase.Width = 160;
                 this._miRemoveCase.Click += new EventHandler(RemoveCASE_CmdBarItemPressed);
 
                 //Add Default (active if TEST selected and no DEFAULT exists, not visible otherwise)
                 this._miAddDefault = new MenuItem();
-                this._miAddDefault.Text = ((System.Resources.ResourceManager)this._tpsRM).GetString("CHANGEINSTR_BTNTXT_ADDDEFAULT");
+                this._miAddDefault.Text = this._tpsRM.GetString("CHANGEINSTR_BTNTXT_ADDDEFAULT");
                 this._miAddDefault.Click += new EventHandler(AddDEFAULT_CmdBarItemPressed);
                 this._miAddDefault.Width = 160;
 
                 //Remove Default (active if DEFAULT selected, not visible if TEST or CASE selected)
                 this._miRemoveDefault = new MenuItem();
-                this._miRemoveDefault.Text = ((System.Resources.ResourceManager)this._tpsRM).GetString("CHANGEINSTR_BTNTXT_REMOVEDEFAULT");
+                this._miRemoveDefault.Text = this._tpsRM.GetString("CHANGEINSTR_BTNTXT_REMOVEDEFAULT");
                 this._miRemoveDefault.Click += new EventHandler(RemoveDEFAULT_CmdBarItemPressed);
                 this._miRemoveDefault.Width = 160;
 
@@ -156,8 +156,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             try // Mandatory
             {
                 this.Icon = this._tpsRM.GetImage("tpu-rapidEditor16.png");
-                this.Text = ((System.Resources.ResourceManager)this._tpsRM).GetString("CHANGEINSTR_TXT_TESTCAPTION");       //"Test"
-                this.Action = ((System.Resources.ResourceManager)this._tpsRM).GetString("CHANGEINSTR_TXT_TESTACTION");       //"Test"
+                this.Text = this._tpsRM.GetString("CHANGEINSTR_TXT_TESTCAPTION");       //"Test"
+                this.Action = this._tpsRM.GetString("CHANGEINSTR_TXT_TESTACTION");       //"Test"
             }
             catch (Exception ex)
             {
@@ -538,8 +538,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     // GTPUMessageBox wrapper saves the result when messagebox is closed. 
                     // Delete the list items at that time.
                     GTPUMessageBox.Show(this, new MessageBoxEventHandler(TpsMessageBoxRemove_Callback),
-                        ((System.Resources.ResourceManager)this._tpsRM).GetString("CHANGEINSTR_TXT_DELETECASE") + valToDisplay,
-                        ((System.Resources.ResourceManager)this._tpsRM).GetString("CHANGEINSTR_TXT_WARNING"),
+                        this._tpsRM.GetString("CHANGEINSTR_TXT_DELETECASE") + valToDisplay,
+                        this._tpsRM.GetString("CHANGEINSTR_TXT_WARNING"),
                         MessageBoxIcon.Warning, MessageBoxButtons.OKCancel);
 
                 }
@@ -569,8 +569,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     // GTPUMessageBox wrapper saves the result when messagebox is closed. 
                     // Delete the list items at that time.
                     GTPUMessageBox.Show(this, new MessageBoxEventHandler(TpsMessageBoxRemove_Callback),
-                        ((System.Resources.ResourceManager)this._tpsRM).GetString("CHANGEINSTR_TXT_DELETEDEFAULT") + valToDisplay ,
-                        ((System.Resources.ResourceManager)this._tpsRM).GetString("CHANGEINSTR_TXT_WARNING"),
+                        this._tpsRM.GetString("CHANGEINSTR_TXT_DELETEDEFAULT") + valToDisplay ,
+                        this._tpsRM.GetString("CHANGEINSTR_TXT_WARNING"),
                         MessageBoxIcon.Warning, MessageBoxButtons.OKCancel);    
                 
                 }
