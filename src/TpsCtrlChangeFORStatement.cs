@@ -167,7 +167,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                 string type = "FOR";
 
-                ListViewItem det;
+                ListViewItem item;
 				StatementPart sp = null;
 				bool haveText = false;
 				bool indentFound = false;
@@ -204,14 +204,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					{
 						if (depth == 1)
 						{
-							det = new ListViewItem(sp.Text);
-							det.Tag = sp;
-							this._listView.Items.Add(det);
+							item = new ListViewItem(sp.Text);
+							item.Tag = sp;
+							this._listView.Items.Add(item);
 
-							det = new ListViewItem(STR_SMT);
-							det.Enabled = false;
-							det.Tag = null;
-							this._listView.Items.Add(det);
+							item = new ListViewItem(STR_SMT);
+							item.Enabled = false;
+							item.Tag = null;
+							this._listView.Items.Add(item);
 
 							// The indent is everything before the first non-space character; when
 							// Regex finds none, Substring throws and the empty catch keeps the old
@@ -227,10 +227,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
 							sp = new StatementPart("ENDFOR", FORStatementParts.ENDFOR);
 							sp.Lines.Append(mc[i].Value);
-							det = new ListViewItem(sp.Text);
-							det.Tag = sp;
-							det.Enabled = false;
-							this._listView.Items.Add(det);						
+							item = new ListViewItem(sp.Text);
+							item.Tag = sp;
+							item.Enabled = false;
+							this._listView.Items.Add(item);						
 
 							done = true;
 							haveText = true;
