@@ -30,7 +30,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
 		private TpsCtrlProcCallWizard _ctrlProcWizard;
 
-		public TpsCtrlChangeGotoStatement(ObjectInfo oInfo, string conText, DRAVEVIO.Robotics.Dcl.Rapid.Rapid dclRapid, Module module)
+		public TpsCtrlChangeGotoStatement(ObjectInfo oInfo, string gotoText, DRAVEVIO.Robotics.Dcl.Rapid.Rapid dclRapid, Module module)
 		{
 			try
 			{
@@ -41,7 +41,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				ABBinit();
 
 				_objInfo = oInfo;
-				_stStatementText = conText;
+				_stStatementText = gotoText;
 				if (dclRapid != null)
 					_dclrapid = dclRapid;
 				else
