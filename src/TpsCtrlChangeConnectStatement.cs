@@ -28,7 +28,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         private ListView _listView = null;
 
         private TpsCtrlEditDataObjectReference _ctrlEditDataObjectReferences = null;
-        private TpsCtrlTrapCallWizard _ctrlProcWizard = null;
+        private TpsCtrlTrapCallWizard _ctrlTrapWizard = null;
 
 
         /// <summary>
@@ -325,15 +325,15 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 }
                 else
                 {
-                    if (_ctrlProcWizard != null)
+                    if (_ctrlTrapWizard != null)
                     {
-                        _ctrlProcWizard.Dispose();
+                        _ctrlTrapWizard.Dispose();
                     }
-                    _ctrlProcWizard = new TpsCtrlTrapCallWizard(_module, _dclrapid, SymbolType.Trap);
-                    _ctrlProcWizard.Closed += new System.EventHandler(this._ctrlProcWizard_Closed);
-                    _ctrlProcWizard.Text = _tpsRM.GetString("CHANGEINSTR_TXT_BROWSETRAPCAPTION");
-                    _ctrlProcWizard.ActionText = _tpsRM.GetString("CHANGEINSTR_TXT_BROWSETRAPACTION");
-                    _ctrlProcWizard.ShowMe(this);
+                    _ctrlTrapWizard = new TpsCtrlTrapCallWizard(_module, _dclrapid, SymbolType.Trap);
+                    _ctrlTrapWizard.Closed += new System.EventHandler(this._ctrlTrapWizard_Closed);
+                    _ctrlTrapWizard.Text = _tpsRM.GetString("CHANGEINSTR_TXT_BROWSETRAPCAPTION");
+                    _ctrlTrapWizard.ActionText = _tpsRM.GetString("CHANGEINSTR_TXT_BROWSETRAPACTION");
+                    _ctrlTrapWizard.ShowMe(this);
                 }
             }
             catch (System.Exception ee)
@@ -368,29 +368,29 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             _ctrlEditDataObjectReferences = null;
         }
 
-        private void _ctrlProcWizard_Closed(object sender, System.EventArgs e)
+        private void _ctrlTrapWizard_Closed(object sender, System.EventArgs e)
         {
             try
             {
-                if (_ctrlProcWizard.DialogResult == System.Windows.Forms.DialogResult.OK)
+                if (_ctrlTrapWizard.DialogResult == System.Windows.Forms.DialogResult.OK)
                 {
                     // The wizard's StatementText is taken as the new trap name.
-                    this._listView.Items[1].SubItems[1].Text = _ctrlProcWizard.StatementText;
+                    this._listView.Items[1].SubItems[1].Text = _ctrlTrapWizard.StatementText;
                     this.ActionItem.Enabled = true;
                 }
             }
-            catch (System.Exception eee)
+            catch (System.Exception ee)
             {
-                ExceptionHelp.HandleException(this, "_ctrlProcWizard_Closed", eee);
+                ExceptionHelp.HandleException(this, "_ctrlTrapWizard_Closed", ee);
             }
             finally
             {
                 // The finally block releases the wizard even if reading its result fails.
-                if (this._ctrlProcWizard != null)
+                if (this._ctrlTrapWizard != null)
                 {
-                    _ctrlProcWizard.Dispose();
+                    _ctrlTrapWizard.Dispose();
                 }
-                _ctrlProcWizard = null;
+                _ctrlTrapWizard = null;
             }
         }
 
@@ -419,11 +419,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         }
                         _ctrlEditDataObjectReferences = null;
 
-                        if (_ctrlProcWizard != null)
+                        if (_ctrlTrapWizard != null)
                         {
-                            _ctrlProcWizard.Dispose();
+                            _ctrlTrapWizard.Dispose();
                         }
-                        _ctrlProcWizard = null;
+                        _ctrlTrapWizard = null;
 
                         // _dclrapid is released only when this dialog created it.
                         if (_bRapidCreated && (_dclrapid != null))
