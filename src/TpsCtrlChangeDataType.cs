@@ -22,7 +22,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		private DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem _miView;
 		private DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem _miViewUsed;
 		private DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem _miViewAll;
-        private DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem _miViewPrefered;
+        private DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem _miViewPreferred;
 		private TpsResourceManager _tpsRM;
 
 		private RapidDataBrowser _rdBrowser;
@@ -69,7 +69,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				{
 					_miViewAll.Checked = true;
 					_miViewUsed.Checked = false;
-                    _miViewPrefered.Checked = false;
+                    _miViewPreferred.Checked = false;
 				}
 
 				this.Name = "ChgInstChgDataType";
@@ -93,7 +93,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			_miView = new DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem();
 			_miViewUsed = new DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem();
 			_miViewAll = new DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem();
-			_miViewPrefered = new DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem();
+			_miViewPreferred = new DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem();
 			_lvDataTypes.Location = new Point(0, -1);
 			_lvDataTypes.View = Forms.View.SmallIcon;
 			_lvDataTypes.ForeColor = Color.Green;
@@ -121,8 +121,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			_miViewUsed.Checked = true;
 			_miViewUsed.Click += new EventHandler(_miViewUsed_Click);
 
-            _miViewPrefered.Text = _tpsRM.GetString("VIEWRDA_TXT_PREFDATATYPES");
-            _miViewPrefered.Click += new EventHandler(_miViewPrefered_Click);
+            _miViewPreferred.Text = _tpsRM.GetString("VIEWRDA_TXT_PREFDATATYPES");
+            _miViewPreferred.Click += new EventHandler(_miViewPreferred_Click);
 
 			// Add controls to controls
 
@@ -271,10 +271,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     // and made the checked view.
                     if (_prefDataTypesList.Length > 0)
                     {
-                        _miView.MenuItems.Add(this._miViewPrefered);
+                        _miView.MenuItems.Add(this._miViewPreferred);
                         _miViewAll.Checked = false;
                         _miViewUsed.Checked = false;
-                        _miViewPrefered.Checked = true;
+                        _miViewPreferred.Checked = true;
                     }
                 }
                 // Both overloads end in FillData, so the list is rebuilt every time the dialog is
@@ -305,7 +305,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                 // Order matters: preferred is tested first, then all, and used is the fallback
                 // when neither is checked.
-                if (_miViewPrefered.Checked)
+                if (_miViewPreferred.Checked)
                 {
                     dataList = this._prefDataTypesList;
                 }
@@ -374,7 +374,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			{
 				_miViewAll.Checked = true;
 				_miViewUsed.Checked = false;
-                _miViewPrefered.Checked = false;
+                _miViewPreferred.Checked = false;
 				FillData();
 			}
 			catch (Exception ex)
@@ -389,7 +389,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			{
 				_miViewUsed.Checked = true;
 				_miViewAll.Checked = false;
-                _miViewPrefered.Checked = false;
+                _miViewPreferred.Checked = false;
 				FillData();
 			}
 			catch (Exception ex)
@@ -398,18 +398,18 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			}
 		}
 
-        private void _miViewPrefered_Click(object sender, EventArgs e)
+        private void _miViewPreferred_Click(object sender, EventArgs e)
         {
             try
             {
                 _miViewUsed.Checked = false;
                 _miViewAll.Checked = false;
-                _miViewPrefered.Checked = true;
+                _miViewPreferred.Checked = true;
                 FillData();
             }
             catch (Exception ex)
             {
-                ExceptionHelp.HandleException(this, "_miViewPrefered_Click", ex);
+                ExceptionHelp.HandleException(this, "_miViewPreferred_Click", ex);
             }
         }
 
