@@ -186,7 +186,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             bool bInOut = false;
             if (rd.Type == SymbolType.RAPID_SYM_RAPID_DATA)
             {
-                ObjectScope os = (ObjectScope)(Prop3)rd.Prop3;
+                ObjectScope os = (ObjectScope)rd.Prop3;
                 bInOut = (os == ObjectScope.RAPID_OBJ_PAR);
             }
             return bInOut;
