@@ -440,9 +440,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls {
 				searchProperties.Types = _filter;
 				searchProperties.Method = SymbolSearchMethod.PatternMatching;
 
-				RobSymbolDynamic[] robAxisSymbolDynamics = _dclRapid.SearchSymbolsAndGetProperties(searchProperties, 
+				RobSymbolDynamic[] globalSymbols = _dclRapid.SearchSymbolsAndGetProperties(searchProperties, 
 					String.Empty, String.Empty, _module.Info.Url);
-				foreach (RobSymbolDynamic robSymbolDynamic in robAxisSymbolDynamics) {
+				foreach (RobSymbolDynamic robSymbolDynamic in globalSymbols) {
 					// Image index 1 is the TRAP icon.
 					AddItem( robSymbolDynamic.Name, robSymbolDynamic, 1,  expression ); 
 				}
@@ -453,9 +453,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls {
 				searchProperties.Method = SymbolSearchMethod.ListAll;
 				searchProperties.GlobalVisibility = false;
 
-				RobSymbolDynamic[] robAxisSymbolDynamics1 = _dclRapid.SearchSymbolsAndGetProperties(searchProperties, 
+				RobSymbolDynamic[] localSymbols = _dclRapid.SearchSymbolsAndGetProperties(searchProperties, 
 					String.Empty, String.Empty, _module.Info.Url);
-				foreach (RobSymbolDynamic robSymbolDynamic in robAxisSymbolDynamics1) {
+				foreach (RobSymbolDynamic robSymbolDynamic in localSymbols) {
 					AddItem( robSymbolDynamic.Name, robSymbolDynamic, 1,  expression ); 
 				}
 
@@ -508,7 +508,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls {
 							_statementText = symbolInfo.Name;
 						}
 					} else {
-						_statementText = ((tpswf.ListViewItem)_listView.SelectedItem).Text;
+						_statementText = _listView.SelectedItem.Text;
 					}
 
 					ActionItem.Enabled = true;
