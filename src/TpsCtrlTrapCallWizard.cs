@@ -26,7 +26,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls {
 				// added after the filter item.
 				InitializeComponent();
 			} catch( Exception exc ) {
-				ExceptionHelp.GenerateException(this, "TpsCtrlConnectProcCallWizard", 
+				ExceptionHelp.GenerateException(this, "TpsCtrlTrapCallWizard", 
 					exc);
 			}
 		}
@@ -87,7 +87,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls {
 					addTrap.Dispose();
 					addTrap = null;
 				}
-				ExceptionHelp.HandleException(this, "OnNew_Click", eEx);
+				ExceptionHelp.HandleException(this, "OnNewTrap_Click", eEx);
 			}
 		}
 
