@@ -605,7 +605,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             }
             catch (Exception ex) 
             {
-                ExceptionHandler.HandleException(null, "UpdateMaxMin", ex);
+                ExceptionHandler.HandleException(null, "UpdateXMLMetaDataInfo", ex);
             }
         
         }

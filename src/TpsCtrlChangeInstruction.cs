@@ -1049,7 +1049,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			}
 			catch(Exception exc)
 			{
-				ExceptionHelp.GenerateException(this, "OpenAlphaPadEx", exc);
+				ExceptionHelp.GenerateException(this, "alphaPadEx_Closing", exc);
 			}
 		}
 
@@ -1075,7 +1075,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			}
 			catch(Exception exc)
 			{
-				ExceptionHelp.HandleException(this, "AlphaPad_Closed", exc);
+				ExceptionHelp.HandleException(this, "alphaPadEx_Closed", exc);
 			}
 			finally 
 			{
@@ -2352,7 +2352,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				}
 				catch(Exception exc)
 				{
-					ExceptionHelp.HandleException("TpsCtrlChangeInstruction", "GetFont", exc);
+					ExceptionHelp.HandleException("TpsCtrlChangeInstruction", "get_RapidFont", exc);
 				}
 				return null;
 			}
@@ -2415,7 +2415,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			    // Any failure discards all paths, including files already copied, so no rule file
 			    // from that registry is read.
 			    aPaths = null;
-				ExceptionHelp.HandleException(null, "GetFilesFromMetaDataRegFilePath", exc);   
+				ExceptionHelp.HandleException(null, "GetXmlFilesFromMetaDataRegFile", exc);   
 			}
 			finally 
 			{

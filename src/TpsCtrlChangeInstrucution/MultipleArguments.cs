@@ -156,7 +156,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.TpsCtrlChangeInstrucution
             }
             catch (Exception e)
             {
-                ExceptionHelp.GenerateException(this, "set_ArgumentArr", e);
+                ExceptionHelp.GenerateException(this, "InitArgArr", e);
             }
         }
 

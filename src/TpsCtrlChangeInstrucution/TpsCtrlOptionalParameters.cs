@@ -227,10 +227,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls.TpsCtrlChangeInstrucution
                 parameters.CopyTo(multiParameter);
             }
             catch (GeneralException ex) {
-                Dcl.ExceptionHelp.ReThrowException(this, "MultipleArguments", ex);
+                Dcl.ExceptionHelp.ReThrowException(this, "GetMultipleArgumentsList", ex);
             }
             catch (Exception e) {
-                Dcl.ExceptionHelp.GenerateException(this, "MultipleArguments", e);
+                Dcl.ExceptionHelp.GenerateException(this, "GetMultipleArgumentsList", e);
             }
 
             return multiParameter.Length > 1;
