@@ -110,11 +110,6 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         RAPID_OBJ_PAR
     }
 
-    /// <summary>Scope code carried in RobSymbolDynamic.Prop3 of a data hit (an ObjectScope value).</summary>
-    public enum Prop3
-    {
-    }
-
     public enum SymbolSearchMethod
     {
         UrlLimited,
